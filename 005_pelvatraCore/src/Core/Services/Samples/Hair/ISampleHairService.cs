@@ -1,0 +1,7 @@
+namespace pelvatra.Core.Services.Samples.Hair
+{
+    public interface ISampleHairService
+    {
+        HairData GetHairData(string hairName);
+    }
+}

@@ -1,0 +1,10 @@
+using System.Threading.Tasks;
+
+
+namespace pelvatra.Core.Services.Time
+{
+    public interface ITimeProviderService
+    {
+        Task<long> GetNtpTimeAsync();
+    }
+}

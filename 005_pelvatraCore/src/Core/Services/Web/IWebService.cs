@@ -1,0 +1,7 @@
+namespace pelvatra.Core.Services.Web
+{
+    public interface IWebService
+    {
+        void OpenWebPage(string url);
+    }
+}

@@ -1,0 +1,9 @@
+namespace pelvatra.Core.Services.DataBundles
+{
+	public enum LocalPreviewState
+	{
+		NotStarted,
+		Calculating,
+		Ready
+	}
+}

@@ -1,0 +1,10 @@
+namespace pelvatra.Core.ViewModels
+{
+    public enum TipsType
+    {
+        TipLight,
+        TipDistance,
+        TipGlasses,
+        TipStandStill
+    }
+}

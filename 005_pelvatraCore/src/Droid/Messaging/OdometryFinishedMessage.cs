@@ -1,0 +1,14 @@
+using MvvmCross.Plugins.Messenger;
+
+namespace pelvatra.Core.Messaging
+{
+	public class OdometryFinishedMessage : MvxMessage
+	{
+		public OdometryFinishedMessage(object sender, int bundleId) : base(sender)
+		{
+			BundleId = bundleId;
+		}
+
+		public int BundleId { get; set; }
+	}
+}

@@ -1,0 +1,10 @@
+namespace pelvatra.Core.ViewModels.DisplayItems
+{
+    public enum ModelStatus
+    {
+        Idle,
+        LoRes,
+        HiRes,
+        Failed
+    }
+}

@@ -1,0 +1,9 @@
+namespace pelvatra.Core.ViewModels.DisplayItems.Panels
+{
+    public enum ModelFileFormat
+    {
+        PlyFormat,
+        ObjFormat,
+        WrlFormat
+    }
+}

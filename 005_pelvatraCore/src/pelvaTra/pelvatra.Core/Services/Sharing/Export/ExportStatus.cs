@@ -1,0 +1,9 @@
+namespace pelvatra.Core.Services.Sharing.Export
+{
+    public class ExportStatus
+    {
+        public bool IsCompleted { get; set; }
+
+        public string Message { get; set; }
+    }
+}

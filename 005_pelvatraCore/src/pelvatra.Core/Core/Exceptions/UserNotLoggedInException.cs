@@ -1,0 +1,9 @@
+namespace pelvatra.Core.Exceptions
+{
+    using System;
+
+    public class UserNotLoggedInException : Exception
+    {
+        public UserNotLoggedInException(string message) : base(message) {}
+    }
+}

@@ -1,0 +1,7 @@
+namespace pelvatra.Core.Graphics
+{
+    public interface IScanRenderer
+    {
+        void DrawImage();
+    }
+}

@@ -1,0 +1,8 @@
+namespace pelvatra.Core.Graphics
+{
+    public enum ModelContentType
+    {
+        Unknown,
+        Hair
+    }
+}

@@ -1,0 +1,7 @@
+namespace pelvatra.Core.Services.DataBundles
+{
+    public interface IBundleFilesMutexService
+    {
+        object  GetMutex(int bundleId);
+    }
+}

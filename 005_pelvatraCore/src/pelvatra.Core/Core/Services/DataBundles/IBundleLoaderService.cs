@@ -1,0 +1,10 @@
+using System.Threading.Tasks;
+
+namespace pelvatra.Core.Services.DataBundles
+{
+    public interface IBundleLoaderService
+    {
+        void Init();
+        Task GetBundleTask(int bundleId);
+    }
+}

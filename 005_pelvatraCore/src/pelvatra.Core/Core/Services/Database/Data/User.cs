@@ -1,0 +1,10 @@
+namespace pelvatra.Core.Services.Database.Data
+{
+    public enum ClientType
+    {
+        NonCommercial,
+        Individual,
+        Shop,
+        ShopPartner
+    }
+}

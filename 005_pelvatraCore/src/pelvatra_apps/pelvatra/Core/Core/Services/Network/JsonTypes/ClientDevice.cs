@@ -1,0 +1,5 @@
+namespace pelvatra.Core.Services.Network.JsonTypes {
+	public class ClientDevice {
+		public string secret{ get; set; }
+	}
+}

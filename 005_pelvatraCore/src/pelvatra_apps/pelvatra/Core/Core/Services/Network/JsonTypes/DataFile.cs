@@ -1,0 +1,5 @@
+namespace pelvatra.Core.Services.Network.JsonTypes {
+	public class DataFile {
+		public string name { get; set; }
+	}
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace pelvatra.UI.WinDesktop.Controls.Media
+{
+    struct SubtitleRecord
+    {
+        public TimeSpan startTime;
+        public TimeSpan endTime;
+        public String label;
+    }
+}
