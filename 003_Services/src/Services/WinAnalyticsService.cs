@@ -37,7 +37,7 @@ namespace pelvatra.Windows.Services
             if (appParams.ClientID == Guid.Empty)
             {
                 appParams.ClientID = Guid.NewGuid();
-                appParamsService.SaveParameters(clientID: appParams.ClientID);
+                appParamsService.SaveParameters(clientId: appParams.ClientID);
                 isFirstLaunch = true;
             }
 

@@ -16,7 +16,6 @@ using pelvatra.Core.DllImport;
 using pelvatra.Core.Services.Database.Data;
 using pelvatra.Core.Exceptions;
 using pelvatra.Core.Resources;
-using pelvatra.Core.Util;
 using MvvmCross.Platform;
 using MvvmCross.Core.ViewModels;
 using System.Windows.Input;
@@ -24,16 +23,6 @@ using pelvatra.Core.ViewModels.DisplayItems;
 
 namespace pelvatra.Core.ViewModels
 {
-    public enum CapturingState
-    {
-        Initializing,
-        Starting,
-        Scanning,
-        Stopping,
-        Stopped,
-        NotInitialized
-    }
-
 	public class ScanningViewModel : MvxViewModel
 	{
         #region Private fields
@@ -891,7 +880,7 @@ namespace pelvatra.Core.ViewModels
             CapturingState = CapturingState.Starting;
             IsCapturing = true;
 
-            if (scanningMode != ScanningMode.WHOLE_BODY)
+            if (scanningMode != ScanningMode.FULL_BODY)
                 LoadFaceDetectorImages();
         }
 
@@ -1104,7 +1093,7 @@ namespace pelvatra.Core.ViewModels
 
                 ScanningSdkStatus sdkScanningStatus = scanningService.StartCapturing(currentBundleId, scanningParams, drawingParams, isCaptureDataSetMode);
 
-                if (sdkScanningStatus != ScanningSdkStatus.SCANNING_SDK_SUCCESS)
+                if (sdkScanningStatus != ScanningSdkStatus.SCANNING_SDK_OK)
                 {
                     Mvx.Error("Couldn't start capturing.");
 

@@ -19,7 +19,7 @@ namespace pelvatra.Core
 			if (!isApplicationContextInitialized)
 			{
 				ScanningSdkStatus initializationResult = InitializeApplicationContext("pelvaTra Scanner 2.0");
-				if (initializationResult != ScanningSdkStatus.Ok)
+				if (initializationResult != ScanningSdkStatus.SCANNING_SDK_OK)
 					Mvx.Error("Unable to create application context: {0}", initializationResult);
 				else
 				{

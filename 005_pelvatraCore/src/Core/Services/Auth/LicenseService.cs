@@ -1,5 +1,5 @@
 using System;
-using SharedLibrary;
+using static pelvatra.Core.SharedLibrary;
 using System.Threading.Tasks;
 using pelvatra.Core.Services.Database;
 using pelvatra.Core.Services.Database.Data;

@@ -23,7 +23,7 @@ using MvvmCross.Platform.Platform;
 using MvvmCross.Plugins.File;
 using MvvmCross.Plugins.Messenger;
 using Newtonsoft.Json.Linq;
-using SharedLibrary;
+using static pelvatra.Core.SharedLibrary;
 
 namespace pelvatra.Core.Services.DataBundles
 {
@@ -212,7 +212,7 @@ namespace pelvatra.Core.Services.DataBundles
 
 				if (updateView) {
 					messenger.Publish (new BundleChangedMessage (this, bundle.Id, 
-						bundle.State == BundleState.Deleting ? BundleChangingType.Remove : BundleChangingType.Update));
+						bundle.State == BundleState.Deleting ? BundleChangingType.Delete : BundleChangingType.Update));
 				}
 			}
 		}
@@ -438,7 +438,7 @@ namespace pelvatra.Core.Services.DataBundles
 				Mvx.Trace ("Start decompressing bundle {0}", bundleId);
 				string bundleDir = BundleFileUtility.GetDirectory(bundleId, BundleDir.RESULTS);
 
-				string [] fileNames = fileStore.GetFilesIn (bundleDir);
+				var fileNames = fileStore.GetFilesIn (bundleDir);
 
 				foreach (string fileName in fileNames) {
 					if (!fileName.EndsWith (".zip"))

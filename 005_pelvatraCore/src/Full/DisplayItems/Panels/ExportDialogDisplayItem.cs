@@ -201,7 +201,7 @@ namespace pelvatra.Core.ViewModels.DisplayItems.Panels
                     progressDialogDisplayItem.Update(exportStatus.Message, Localization.ExportTitle, true);
                     
                     // To not lose entered dialog values on retry
-                    bundleService.UpdateNameAndDescription(bundle.Id, Title, Description, isExported: true);
+                    bundleService.UpdateNameAndDescription(bundle.Id, Title, Description, needCloudSync: false);
                 }
                 else
                 {

@@ -9,7 +9,7 @@ using System.Windows.Input;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Plugins.File;
 using MvvmCross.Platform;
-using SharedLibrary;
+using static pelvatra.Core.SharedLibrary;
 using MvvmCross.Plugins.Messenger;
 
 using pelvatra.Core.Graphics;
@@ -26,9 +26,7 @@ using pelvatra.Core.Services.Application;
 using pelvatra.UserInteractionPlugin;
 using pelvatra.Core.Services.Web;
 using pelvatra.Core.Services.Auth;
-using pelvatra.Core.Entities;
 using pelvatra.Core.Messaging;
-using pelvatra.Core.Services.Picture;
 using pelvatra.Core.Services.Sharing.Export;
 using pelvatra.Core.Services.Sharing;
 using pelvatra.Core.Services.Samples.Hair;
@@ -319,7 +317,7 @@ namespace pelvatra.Core.ViewModels
                     Mvx.Trace("Started loading new model data...");
                     IsOpenMeshProgressBarVisible = true;
 
-                    BundleFile meshBundleFile = IsHiresMeshOpened ? BundleFile.MODEL_MESH_OLD : BundleFile.MODEL_MESH_PLY;
+                    BundleFile meshBundleFile = IsHiresMeshOpened ? BundleFile.MODEL_MESH_PLY : BundleFile.MODEL_MESH_PLY;
     
                     ModelInfo meshInfo = new ModelInfo
                     {
@@ -550,7 +548,7 @@ namespace pelvatra.Core.ViewModels
 			var dialog = new ProgressDialogDisplayItem();
 			var cancelSource = new CancellationTokenSource();
 			dialog.Update(Resources.Localization.DialogUpdatingTheLicense, Resources.Localization.UpdateLicense, false, true,
-				cancelButtonTitle: Resources.Localization.Cancel);
+				noButtonLabel: Resources.Localization.Cancel);
 			InvokeShowDialog(DialogType.ProgressDialog, dialog);
 
 			bool canceled = false;

@@ -8,7 +8,7 @@ using MvvmCross.Platform;
 using MvvmCross.Plugins.Messenger;
 using MvvmCross.Plugins.File;
 using System.Collections.ObjectModel;
-using UserInteractionPlugin;
+using pelvatra.UserInteractionPlugin;
 using pelvatra.Core.Messaging;
 using pelvatra.Core.Services.Database;
 using pelvatra.Core.Services.Database.Data;
@@ -529,7 +529,7 @@ namespace pelvatra.Core.ViewModels {
         public ICommand OpenBustVideoCommand {
             get {
                 return new MvxCommand(() => {
-                    ShowViewModel<HelpViewModel>(new { helpType = (int)HelpViewModel.HelpType.Bust });
+                    ShowViewModel<HelpViewModel>(new { openedVideoIndex = (int)HelpViewModel.HelpType.Bust });
                 });
             }
         }
@@ -537,7 +537,7 @@ namespace pelvatra.Core.ViewModels {
         public ICommand OpenFullbodyVideoCommand {
             get {
                 return new MvxCommand(() => {
-                    ShowViewModel<HelpViewModel>(new { helpType = (int)HelpViewModel.HelpType.Fullbody });
+                    ShowViewModel<HelpViewModel>(new { openedVideoIndex = (int)HelpViewModel.HelpType.Fullbody });
                 });
             }
         }
@@ -631,7 +631,7 @@ namespace pelvatra.Core.ViewModels {
                     ShowViewModel<ModelViewerViewModel>(new
                         {
                             meshId = bundleDisplayItem.Bundle.Id,
-                            meshType = photoMode ? ModelViewerViewModel.MeshType.PhotoFinal : ModelViewerViewModel.MeshType.LocalFinal
+                            meshType = photoMode ? ModelViewerViewModel.MeshType.PhotoFinalModel : ModelViewerViewModel.MeshType.FinalModel
                         }
                     );
                 }
@@ -750,7 +750,7 @@ namespace pelvatra.Core.ViewModels {
 
      
             List<DataBundle> wrongBundles = bundleService.GetBundles(b => 
-                                                                     b.State != BundleState.Idle && b.State != BundleState.Deleting && (int)b.State<(int)BundleState.SyncedWithSamePhoto);
+                                                                     b.State != BundleState.Deleting && (int)b.State<(int)BundleState.LastState);
             foreach (var b in wrongBundles)
             {
                 dataBundles.Insert(0, new DataBundleDisplayItem(this, bundleService, b, analyticsService, userInteraction, fileStore, webService, networkService,userService, messenger, appInfoService));

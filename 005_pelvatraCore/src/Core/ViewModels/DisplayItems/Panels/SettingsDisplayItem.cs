@@ -378,7 +378,7 @@ namespace pelvatra.Core.ViewModels.DisplayItems.Panels
 
 					if (showSuggestChangeServerMessage)
 					{
-						appParamsService.SaveParameters(primaryServerAddress:ServerAddress);
+						appParamsService.SaveParameters(serverAddress:ServerAddress);
 						networkService.UpdateServerAddress(ServerAddress);
 
 						await userInteraction.AlertAsync(Localization.ServerWasChanged, "", "OK");

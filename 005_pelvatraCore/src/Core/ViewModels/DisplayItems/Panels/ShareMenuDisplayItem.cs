@@ -14,7 +14,7 @@ using pelvatra.Core.ViewModels.BaseViewModels;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;
 using MvvmCross.Plugins.File;
-using SharedLibrary;
+using static pelvatra.Core.SharedLibrary;
 using pelvatra.Core.Services.Sharing;
 using pelvatra.Core.Services.Web;
 using pelvatra.UserInteractionPlugin;

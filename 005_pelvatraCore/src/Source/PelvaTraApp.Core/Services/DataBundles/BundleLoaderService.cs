@@ -9,7 +9,6 @@ using pelvatra.Core.Messaging;
 using pelvatra.Core.Services.Database.Data;
 using pelvatra.Core.Services.Network;
 using pelvatra.Core.Services.Network.JsonTypes;
-using pelvatra.Core.Services.File;
 using pelvatra.Core.Services.Analytics;
 
 namespace pelvatra.Core.Services.DataBundles
@@ -171,8 +170,8 @@ namespace pelvatra.Core.Services.DataBundles
             int filesCount = BundleFileUtility.GetFilesToSend (bundleId).Count;
             string serverAddress = networkService.GetMainServerAddress ();
             bundleService.UpdateBundleFields (
-                bundleId: bundleId,
-                filesCount: filesCount,
+                id: bundleId,
+                size: filesCount,
                 serverAddress: serverAddress);
 
             Mvx.Trace ("Registering bundle #{0}, server: {1}", bundle.Id, serverAddress);
@@ -185,10 +184,10 @@ namespace pelvatra.Core.Services.DataBundles
             }
 
             bundleService.UpdateBundleFields (
-                bundleId: bundleId,
-                serverId: response.Content.code,
+                id: bundleId,
+                code: response.Content.code,
                 serverState: response.Content.status.Parse (),
-        		isComputedOnCloud: true);
+        		isComputedLocally: false);
 
             return BundleState.Sending;
         }
@@ -216,10 +215,10 @@ namespace pelvatra.Core.Services.DataBundles
             BundleServerState serverState = status.Parse ();
 
             bundleService.UpdateBundleFields (
-                bundleId: bundle.Id,
+                id: bundle.Id,
                 progress: response.Content.progress,
                 serverState: status.Parse (),
-                isComputedOnCloud: true);
+                isComputedLocally: false);
             
             if (serverState.IsProcessing ()) {
                 return BundleState.Processing;

@@ -167,7 +167,7 @@ namespace pelvatra.Core.ViewModels.DisplayItems.Panels
 							catch (FreeLicenseCommitException exception)
 							{
 								Mvx.Error("Sketchfab export failed {0}", exception.Message);
-								sketchfabPanel.Update(exception.UserMessage, Localization.ErrorOccured, failed: true);
+								sketchfabPanel.Update(exception.UserMessage, Localization.ErrorOccured, isButtonEnabled: true);
 								viewModel.InvokeShowDialog(ModelViewerViewModel.DialogType.ProgressDialog, sketchfabPanel);
 								await sketchfabPanel.WaitForCloseAsync();
 								return;
@@ -175,7 +175,7 @@ namespace pelvatra.Core.ViewModels.DisplayItems.Panels
 							catch (NoConnectionException)
 							{
 								Mvx.Trace("Sketchfab export failed: No connection");
-								sketchfabPanel.Update(Localization.SketchfabFailed, Localization.DialogNoConnection, failed: true);
+								sketchfabPanel.Update(Localization.SketchfabFailed, Localization.DialogNoConnection, isButtonEnabled: true);
 								viewModel.InvokeShowDialog(ModelViewerViewModel.DialogType.ProgressDialog, sketchfabPanel);
 								await sketchfabPanel.WaitForCloseAsync();
 								return;
@@ -184,7 +184,7 @@ namespace pelvatra.Core.ViewModels.DisplayItems.Panels
 							if (exportCommited)
 							{
 								Mvx.Trace("Sketchfab export commited");
-								sketchfabPanel.Update(Localization.ShareToSketchfab, Localization.SketchfabUploadingModel, failed: true, disableCancel: false);
+								sketchfabPanel.Update(Localization.ShareToSketchfab, Localization.SketchfabUploadingModel, isButtonEnabled: true);
 							}
 							else
 							{
@@ -201,19 +201,19 @@ namespace pelvatra.Core.ViewModels.DisplayItems.Panels
 					if (string.IsNullOrEmpty(idTuple.Item1))
 					{
 						var imagePath = idTuple.Item2;
-						sketchfabPanel.Update(Localization.SketchfabFallback, Localization.SketchfabFailed, failed: true, imagePath: imagePath);
+						sketchfabPanel.Update(Localization.SketchfabFallback, Localization.SketchfabFailed, isButtonEnabled: true, modelLink: imagePath);
 						analyticsService.TrackEvent(AnalyticsCategory.Sharing, "Sketchfab", "Failed");
 					}
 					else
 					{
 						var url = sketchfabService.GetModelUrl(idTuple.Item1);
-						sketchfabPanel.Update(Localization.SketchfabLink, Localization.SketchfabSharedSuccessfully, failed: true, imagePath: url);
+						sketchfabPanel.Update(Localization.SketchfabLink, Localization.SketchfabSharedSuccessfully, isButtonEnabled: true, modelLink: url);
 						analyticsService.TrackEvent(AnalyticsCategory.Sharing, "Sketchfab", "OK");
 						analyticsService.TrackEvent(AnalyticsCategory.Sharing, url, null);
 
 						if (viewModel.BundleDisplayItem != null && viewModel.BundleDisplayItem.Bundle != null)
 						{
-							bundleService.UpdateBundleFields(viewModel.BundleDisplayItem.Bundle.Id, sketchfabShareLink: url, syncModel: true);
+							bundleService.UpdateBundleFields(viewModel.BundleDisplayItem.Bundle.Id, sketchfabLink: url);
 						}
 
 						sketchfabService.SetShadelessFlag(idTuple.Item1, token);

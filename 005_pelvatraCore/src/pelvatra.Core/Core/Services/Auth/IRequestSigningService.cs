@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 
-using pelvatra.Core.Helpers;
 using pelvatra.Core.Services.Database;
 using pelvatra.Core.Services.Database.Data;
 using MvvmCross.Platform;

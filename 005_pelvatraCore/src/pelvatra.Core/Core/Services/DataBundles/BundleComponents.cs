@@ -1,7 +1,6 @@
 namespace pelvatra.Core.Services.DataBundles
 {
     using Newtonsoft.Json;
-    using pelvatra.Core.Services.Version;
 
     public enum BundleDir
     {

@@ -5,15 +5,12 @@ using MvvmCross.Plugins.Messenger;
 using MvvmCross.Platform.Core;
 using MvvmCross.Platform.Plugins;
 
-using pelvatra.Core.Helpers;
-using pelvatra.Core.Services.Http;
 using pelvatra.Core.Services.Database;
 using pelvatra.Core.Services.FileSystem;
 using pelvatra.Core.Services.Database.Data;
 using pelvatra.Core.Messaging;
 using pelvatra.Core.Services.Analytics;
 using pelvatra.Core.Exceptions;
-using pelvatra.Core.Services.Version;
 
 namespace pelvatra.Core.Services.DataBundles
 {

@@ -6,18 +6,14 @@ using System.Collections.Generic;
 using MvvmCross.Plugins.Messenger;
 using MvvmCross.Platform;
 
-using pelvatra.Core.Helpers;
 using pelvatra.Core.DllImport;
 using pelvatra.Core.ScanningApi;
 using pelvatra.Core.Services.Analytics;
-using pelvatra.Core.Services.Archiver;
 using pelvatra.Core.Services.Database;
 using pelvatra.Core.Services.Database.Data;
 using pelvatra.Core.Services.FileSystem;
-using pelvatra.Core.Services.Http;
 using pelvatra.Core.Messaging;
 using pelvatra.Core.Exceptions;
-using pelvatra.Core.Interactors;
 
 namespace pelvatra.Core.Services.DataBundles
 {

@@ -69,7 +69,7 @@ namespace pelvatra.Core.ViewModels.DisplayItems
                 return new MvxCommand(
                   () =>
                   {
-                      appParamsService.SaveParameters(isLicenseAgreementSigned: true);
+                      appParamsService.SaveParameters(isLicenseAccepted: true);
                       isAccepted = true;
                       analyticsService.TrackEvent(AnalyticsCategory.LicenseAgreement, "Accepted");
                       closeHandle.Set();

@@ -91,7 +91,7 @@ namespace pelvatra.Core.ViewModels.DisplayItems
                         Localization.Delete, Localization.NotNow);
                 if (confirmResult)
                 {
-                    bundleDisplayItem.DeleteModelCommand.Execute();
+                    bundleDisplayItem.DeleteModelCommand.Execute(null);
                     analyticsService.TrackEvent(Services.Analytics.AnalyticsCategory.ModelModifying, "Delete", "From context menu");
                 }
             });

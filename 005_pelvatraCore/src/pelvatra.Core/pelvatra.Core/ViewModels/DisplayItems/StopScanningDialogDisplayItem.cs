@@ -48,7 +48,7 @@ namespace pelvatra.Core.ViewModels.DisplayItems
                   {
                       if (NotToAskAgain)
                       {
-                          appParamsService.SaveParameters(isShowQuitDialog: false);
+                          appParamsService.SaveParameters(showQuitDialogDuringScanning: false);
                           viewModel.NeedToShowQuitDialog = false;
                       }
                       viewModel.CloseQuitDialog(false);
@@ -65,7 +65,7 @@ namespace pelvatra.Core.ViewModels.DisplayItems
                   {
                       if (NotToAskAgain)
                       {
-                          appParamsService.SaveParameters(isShowQuitDialog: false);
+                          appParamsService.SaveParameters(showQuitDialogDuringScanning: false);
                           viewModel.NeedToShowQuitDialog = false;
                       }
                       viewModel.CloseQuitDialog(true);

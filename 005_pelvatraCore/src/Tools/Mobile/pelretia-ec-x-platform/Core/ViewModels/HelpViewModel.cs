@@ -37,6 +37,8 @@ namespace pelvatra.Core.ViewModels
             this.VideoItem = new DisplayItems.VideoTutorialDisplayItem();
         }
 
+        public enum HelpType { Bust, Fullbody }
+
         public void Init(int openedVideoIndex = -1)
         {
             this.SelectedTab = 2;

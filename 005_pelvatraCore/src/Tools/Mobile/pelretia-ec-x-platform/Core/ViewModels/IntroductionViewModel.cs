@@ -35,7 +35,7 @@ namespace pelvatra.Core.ViewModels
                 return new MvxCommand(() =>
                 {
                     if (needToShowVideo)
-                        appParamsService.SaveParameters(showIntroduction: false);
+                        appParamsService.SaveParameters(showIntroVideo: false);
                     if (isLicenseAccepted)
                     {
                         ShowViewModel<GalleryViewModel>();

@@ -321,7 +321,7 @@ namespace pelvatra.Core.ViewModels.DisplayItems
 				{ 
 					if (Bundle.State == BundleState.Finished)
 						parentViewModel.HandleBundleClick(this);
-					else if (Bundle.State != BundleState.Deleting && Bundle.State != BundleState.NotSent)
+					else if (Bundle.State != BundleState.Deleting && Bundle.State != BundleState.Idle)
 						parentViewModel.OpenOnlineMesh(Bundle.Id);
 				});
 			}
