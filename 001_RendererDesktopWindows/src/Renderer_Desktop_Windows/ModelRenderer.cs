@@ -1,6 +1,6 @@
 using System;
 using pelvatra.Core.Graphics;
-using pelvatra.Core.SharedLibrary;
+using static pelvatra.Core.SharedLibrary;
 
 namespace pelvatra.OpenGL.Win
 {
@@ -75,7 +75,7 @@ namespace pelvatra.OpenGL.Win
         /// <param name="mode">Mode with or without texture</param>
         public virtual void ChangeModelMode(ModelMode mode)
         {
-            byte textureMode = (byte)((mode == ModelMode.WithoutTexture) ? 1 : 0);
+            byte textureMode = (byte)((mode == ModelMode.Surface) ? 1 : 0);
             ModelRendererMethods.ChangeRenderingMode(nativeRenderer, textureMode > 0);
             DrawScene();
         }

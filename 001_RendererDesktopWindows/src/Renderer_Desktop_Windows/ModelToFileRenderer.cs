@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using pelvatra.Core.Graphics;
-using pelvatra.Core.SharedLibrary;
+using static pelvatra.Core.SharedLibrary;
 
 namespace pelvatra.OpenGL.Win
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using pelvatra.Core.SharedLibrary;
+using static pelvatra.Core.SharedLibrary;
 
 namespace pelvatra.OpenGL.Win
 {

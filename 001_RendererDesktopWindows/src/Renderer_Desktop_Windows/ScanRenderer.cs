@@ -1,5 +1,5 @@
 using pelvatra.Core.Graphics;
-using pelvatra.Core.SharedLibrary;
+using static pelvatra.Core.SharedLibrary;
 
 namespace pelvatra.OpenGL.Win
 {

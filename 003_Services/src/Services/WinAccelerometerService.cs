@@ -33,6 +33,17 @@ namespace pelvatra.Windows.Services
             }
         }
 
+        public void UnsubscribeFromDataChangedEvent(AccelerometerDataChanged method)
+        {
+            lock (dataChangedCallbacks)
+            {
+                if (dataChangedCallbacks.Remove(method) && dataChangedCallbacks.Count == 0 && accelerometer != null)
+                {
+                    accelerometer.ReadingChanged -= this.ReadingChanged;
+                }
+            }
+        }
+
         private void ReadingChanged(Accelerometer sender, AccelerometerReadingChangedEventArgs e)
         {
             var reading = e.Reading;

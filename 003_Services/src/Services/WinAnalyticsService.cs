@@ -95,7 +95,7 @@ namespace pelvatra.Windows.Services
 
             if (isFirstLaunch == true)
             {
-                TrackEvent(AnalyticsCategory.Applaunch, "First launch");
+                TrackEvent(AnalyticsCategory.Application, "First launch");
                 isFirstLaunch = false;
             }
         }

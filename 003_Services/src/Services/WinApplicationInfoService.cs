@@ -38,7 +38,7 @@ namespace pelvatra.Windows.Services
 
         public ApplicationType GetAppType()
         {
-            return ApplicationType.WindowsDesktop;
+            return ApplicationType.Scanner;
         }
 
         public string GetAppName()

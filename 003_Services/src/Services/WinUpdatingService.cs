@@ -59,7 +59,7 @@ namespace pelvatra.Windows.Services
             {
                 Mvx.Error("Exception during checking for updates: {0}", e);
 
-                CurrentState = UpdatingState.Error;
+                CurrentState = UpdatingState.NoUpdates;
                 return CurrentState;
             }
         }
@@ -68,7 +68,7 @@ namespace pelvatra.Windows.Services
         {
             try
             {
-                analyticsService.TrackEvent(AnalyticsCategory.Updates, "Downloading");
+                analyticsService.TrackEvent(AnalyticsCategory.Update, "Downloading");
 
                 string updatesFolderPath = fileStore.NativePath(updatesFolderName);
                 fileStore.CleanDirectory(updatesFolderPath);
@@ -133,7 +133,7 @@ namespace pelvatra.Windows.Services
 
                 Mvx.Trace("Start update app: {0}", installerFileName);
 
-                analyticsService.TrackEvent(AnalyticsCategory.Updates, "Install");
+                analyticsService.TrackEvent(AnalyticsCategory.Update, "Install");
 
                 // Starting the downloaded exe that will atomatically install itself. 
                 Process.Start(new ProcessStartInfo()
@@ -171,7 +171,7 @@ namespace pelvatra.Windows.Services
 
         private void InvokeDownloadingComplete(bool isSuccess)
         {
-            analyticsService.TrackEvent(AnalyticsCategory.Updates, isSuccess ? "Downloaded" : "Not downloaded");
+            analyticsService.TrackEvent(AnalyticsCategory.Update, isSuccess ? "Downloaded" : "Not downloaded");
 
             if (DownloadingComplete != null)
             {
@@ -198,13 +198,13 @@ namespace pelvatra.Windows.Services
                 if (lines.Length < 1 || lines[0] == null)
                 {
                     Mvx.Warning("CheckForUpdates: couldn't determinate latest version. Version info: {0}", versionString);
-                    return UpdatingState.Error;
+                    return UpdatingState.NoUpdates;
                 }
 
                 if (!Version.TryParse(lines[0], out latestVersion))
                 {
                     Mvx.Warning("CheckForUpdates: couldn't parse latest version: {0}", lines[0]);
-                    return UpdatingState.Error;
+                    return UpdatingState.NoUpdates;
                 }
 
                 if (lines.Length >= 2 && lines[1] != null)
@@ -226,17 +226,17 @@ namespace pelvatra.Windows.Services
             catch (Exception e)
             {
                 Mvx.Error("Exception during getting latest version file: {0}", e);
-                return UpdatingState.Error;
+                return UpdatingState.NoUpdates;
             }
 
             if (latestVersion.CompareTo(currentVersion) > 0)
             {
                 Mvx.Trace("Update availbale");
-                return UpdatingState.Available;
+                return UpdatingState.UpdateAvailable;
             }
 
             Mvx.Trace("There are no updates");
-            return UpdatingState.Error;
+            return UpdatingState.NoUpdates;
         }
 
         private string DeterminateDownloadingFile()

@@ -6,7 +6,7 @@ using MvvmCross.Platform;
 using MvvmCross.Platform.Converters;
 using System.Collections.Concurrent;
 using NLog;
-using pelvatra.SharedLibrary;
+using static pelvatra.Core.SharedLibrary;
 using NLog.Targets;
 using NLog.Layouts;
 using MvvmCross.Core.ViewModels;

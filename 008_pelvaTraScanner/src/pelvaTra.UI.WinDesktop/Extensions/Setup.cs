@@ -1,7 +1,8 @@
-using Cirrious.CrossCore;
-using Cirrious.CrossCore.Platform;
-using Cirrious.MvvmCross.Wpf.Platform;
-using Cirrious.MvvmCross.Wpf.Views;
+using MvvmCross.Core.ViewModels;
+using MvvmCross.Platform;
+using MvvmCross.Platform.Platform;
+using MvvmCross.Wpf.Platform;
+using MvvmCross.Wpf.Views;
 using pelvatra.Core;
 using pelvatra.Core.Graphics;
 using pelvatra.Core.ScanningApi;
@@ -19,9 +20,7 @@ using pelvatra.OpenGL.Win;
 using pelvatra.UI.WinDesktop.Services;
 using pelvatra.Windows.Services;
 using pelvatra.Windows.Services.Plugins;
-using pelvatra.Windows.Services.Services;
 using pelvatra.Windows.Services.SystemServices;
-using pelvatra.Windows.Services.Utils;
 using MvvmCross.Plugins.File;
 using System.Windows.Threading;
 
@@ -35,7 +34,7 @@ namespace pelvatra.UI.WinDesktop
         {
         }
 
-        protected override Cirrious.MvvmCross.ViewModels.IMvxApplication CreateApp()
+        protected override IMvxApplication CreateApp()
         {
             var fileStore = new FileStoreLocalPath();
             Mvx.RegisterSingleton<IMvxFileStore>(fileStore);
@@ -51,11 +50,14 @@ namespace pelvatra.UI.WinDesktop
             Mvx.RegisterType<ISystemUtilsService, WinSystemUtilsService>();
 
             Mvx.LazyConstructAndRegisterSingleton<IApplicationInfoService, ApplicationInfoService>();
-            Mvx.LazyConstructAndRegisterSingleton<ILocalPreviewService, WinLocalPreviewService>();
             Mvx.RegisterSingleton<IDebugService>(debugTrace);
             Mvx.LazyConstructAndRegisterSingleton<IAnalyticsService, AnalyticsService>();
             Mvx.LazyConstructAndRegisterSingleton<IAccelerometerService, AccelerometerService>();
-            return new pelvatra.Core.App();
+            var app = new pelvatra.Core.App();
+            app.AddAlreadyRegisteredTypes(typeof(IScanningService), typeof(ICrypto), typeof(IModelToFileRenderer), typeof(IFacebookService),
+                typeof(IWebService), typeof(IFileHelperService), typeof(ISampleService), typeof(ISystemUtilsService), typeof(IApplicationInfoService),
+                typeof(IDebugService), typeof(IAnalyticsService), typeof(IAccelerometerService), typeof(IUpdatingService), typeof(IImageLoaderService));
+            return app;
         }
 
         public override void Initialize()

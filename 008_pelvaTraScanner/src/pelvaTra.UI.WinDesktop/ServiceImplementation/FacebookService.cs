@@ -1,19 +1,24 @@
 using pelvatra.UI.WinDesktop.Controls.Dialogs;
 using pelvatra.Core.Services.Sharing;
+using System.Threading.Tasks;
+using System.Windows;
 
 namespace pelvatra.UI.WinDesktop.Services
 {
     class WpfFacebookService : FacebookService
     {
-        protected override string RequestAccessToken()
+        protected override Task<string> RequestAccessTokenAsync()
         {
-            var dlg = new FacebookDialog();
+            return Application.Current.Dispatcher.InvokeAsync(() =>
+            {
+                var dlg = new FacebookDialog();
 
-            var accessToken = dlg.ShowDialog();
-            if (accessToken.HasValue && accessToken.Value)
-                return dlg.AccessToken;
+                var accessToken = dlg.ShowDialog();
+                if (accessToken.HasValue && accessToken.Value)
+                    return dlg.AccessToken;
 
-            return string.Empty;
+                return string.Empty;
+            }).Task;
         }
     }
 }

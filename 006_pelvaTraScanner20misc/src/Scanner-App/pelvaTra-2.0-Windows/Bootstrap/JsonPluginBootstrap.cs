@@ -1,6 +1,4 @@
 using MvvmCross.Plugins.Json;
-using pelvatra.UI.WinDesktop.Converters;
-using pelvatra.Core.Models.CaptureOptions;
 
 namespace pelvatra.UI.WinDesktop.Bootstrap
 {

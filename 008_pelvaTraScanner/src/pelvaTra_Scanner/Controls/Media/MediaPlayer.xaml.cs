@@ -1,5 +1,6 @@
-using Cirrious.CrossCore;
+using MvvmCross.Platform;
 using pelvatra.Core.Resources;
+using Localization = pelvatra.Core.Resources.Localization;
 using System;
 using System.Collections.Generic;
 using System.IO;
