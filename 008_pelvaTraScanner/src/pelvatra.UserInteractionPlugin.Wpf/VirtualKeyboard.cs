@@ -11,6 +11,7 @@ namespace pelvatra.UserInteractionPlugin.Wpf
         const int WM_SYSCOMMAND = 0x0112;
         const int SC_CLOSE = 0xF060;
         const int WS_VISIBLE = 0x10000000;
+        const int WS_DISABLED = 0x08000000;
         const int GWL_STYLE = -16;
 
         [DllImport("user32.dll", CharSet = CharSet.Unicode)]
@@ -29,7 +30,8 @@ namespace pelvatra.UserInteractionPlugin.Wpf
             get
             {
                 var window = FindKeyboardWindow();
-                return window != IntPtr.Zero && (GetWindowLong(window, GWL_STYLE) & WS_VISIBLE) != 0;
+                var style = window != IntPtr.Zero ? GetWindowLong(window, GWL_STYLE) : 0;
+                return (style & WS_VISIBLE) != 0 && (style & WS_DISABLED) == 0;
             }
         }
 
