@@ -723,7 +723,7 @@ namespace pelvatra.Core.ViewModels
                 notificationService.TipHidden -= HideTip;
 
                 Mvx.Trace("Returning back to gallery...");
-                await Task.Run(() => ShowViewModel<GalleryViewModel>(new { openMyEditor = currentBundleId != 0 }));
+                await Task.Run(() => ShowViewModel<GalleryViewModel>(new { displayMyModelTab = currentBundleId != 0 }));
             }
         }
 

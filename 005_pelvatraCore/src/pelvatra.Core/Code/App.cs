@@ -37,6 +37,7 @@ namespace pelvatra.Core
 				.RegisterAsLazySingleton ();
 
 			Mvx.LazyConstructAndRegisterSingleton<IDataStore, DataStore>();
+			Mvx.LazyConstructAndRegisterSingleton<ScanningApi.ICameraApi, ScanningApi.CameraApi>();
 			Mvx.Resolve<ILocalizationService>().Initialize();
 
 			RegisterAppStart<IntroductionViewModel> ();

@@ -862,7 +862,7 @@ namespace pelvatra.Core.ViewModels
 
         public void OpenProfilePanel()
         {
-            ShowViewModel<GalleryViewModel>(new { updateProfile = true });		
+            ShowViewModel<GalleryViewModel>(new { isProfilePanelOpened = true });		
 	    }
 
         public void OpenPreview(int bundleId)

@@ -350,7 +350,7 @@ namespace pelvatra.Core.ViewModels {
         public void OpenSampleModel(Sample sampleModel)
         {
             ShowViewModel<ModelViewerViewModel>(new {
-                meshId = sampleModel.Name,
+                sampleModelName = sampleModel.Name,
                 meshType = ModelViewerViewModel.MeshType.SampleModel
             });
         }
@@ -615,7 +615,7 @@ namespace pelvatra.Core.ViewModels {
 
             ShowViewModel<ModelViewerViewModel>(new
             {
-                meshId = id,
+                bundleId = id,
                 meshType = ModelViewerViewModel.MeshType.OnlineMesh
             });
         }
@@ -630,7 +630,7 @@ namespace pelvatra.Core.ViewModels {
                     var photoMode = bundleDisplayItem.Bundle.BundleType == BundleType.PhotoBundle;
                     ShowViewModel<ModelViewerViewModel>(new
                         {
-                            meshId = bundleDisplayItem.Bundle.Id,
+                            bundleId = bundleDisplayItem.Bundle.Id,
                             meshType = photoMode ? ModelViewerViewModel.MeshType.PhotoFinalModel : ModelViewerViewModel.MeshType.FinalModel
                         }
                     );

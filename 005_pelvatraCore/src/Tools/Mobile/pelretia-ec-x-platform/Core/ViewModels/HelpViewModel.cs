@@ -171,7 +171,7 @@ namespace pelvatra.Core.ViewModels
                     {
                         await HideScanModeDialog();
                     }
-                    ShowViewModel<ScanningViewModel>(new { scanMode = DllImport.ScanningMode.BUST });
+                    ShowViewModel<ScanningViewModel>(new { scanningMode = DllImport.ScanningMode.BUST });
                 });
             }
         }
@@ -186,7 +186,7 @@ namespace pelvatra.Core.ViewModels
                     {
                         await HideScanModeDialog();
                     }
-                    ShowViewModel<ScanningViewModel>(new { scanMode = DllImport.ScanningMode.FULL_BODY });
+                    ShowViewModel<ScanningViewModel>(new { scanningMode = DllImport.ScanningMode.FULL_BODY });
                 });
             }
         }
@@ -201,7 +201,7 @@ namespace pelvatra.Core.ViewModels
                     {
                         await HideScanModeDialog();
                     }
-                    ShowViewModel<ScanningViewModel>(new { scanMode = DllImport.ScanningMode.OBJECT });
+                    ShowViewModel<ScanningViewModel>(new { scanningMode = DllImport.ScanningMode.OBJECT });
                 });
             }
         }
