@@ -74,7 +74,7 @@ namespace pelvatra.Core.Tests
             Assert.IsType<RealSenseScanningApi>(Mvx.Resolve<IScanningService>());
             string name, firmware;
             Assert.True(ScanningService.GetCameraNameAndFW(out name, out firmware));
-            Assert.DoesNotContain("\0", name + firmware);
+            Assert.DoesNotContain('\0', name + firmware);
             Assert.NotEmpty(name);
             foreach (var type in new[] { typeof(IntroductionViewModel), typeof(LicenseAgreementViewModel), typeof(GalleryViewModel),
                 typeof(HelpViewModel), typeof(ScanningViewModel), typeof(ModelViewerViewModel) })
