@@ -1,6 +1,7 @@
 using System;
 using System.Buffers.Binary;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
@@ -79,6 +80,20 @@ namespace pelvatra.Core.Tests
             foreach (var type in new[] { typeof(IntroductionViewModel), typeof(LicenseAgreementViewModel), typeof(GalleryViewModel),
                 typeof(HelpViewModel), typeof(ScanningViewModel), typeof(ModelViewerViewModel) })
                 Assert.NotNull(Mvx.IocConstruct(type));
+        }
+
+        [Fact]
+        public void GalleryOpensModelsByTheViewerInitParameters()
+        {
+            var platform = StartApp();
+            var gallery = Mvx.IocConstruct<GalleryViewModel>();
+            gallery.OpenSampleModel(new Sample { Name = "bust" });
+            gallery.OpenOnlineMesh(7);
+
+            var init = typeof(ModelViewerViewModel).GetMethod("Init").GetParameters().Select(p => p.Name).ToList();
+            Assert.All(platform.Requests, r => Assert.Empty(r.ParameterValues.Keys.Except(init)));
+            Assert.Equal("bust", platform.Requests[0].ParameterValues["sampleModelName"]);
+            Assert.Equal(7, platform.Requests[1].ParameterValues["bundleId"]);
         }
 
         [Fact]
