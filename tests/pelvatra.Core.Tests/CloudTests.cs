@@ -1,14 +1,23 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Threading.Tasks;
 using MvvmCross.Platform;
 using MvvmCross.Platform.IoC;
+using MvvmCross.Plugins.File;
+using pelvatra.Core.DllImport;
+using pelvatra.Core.Graphics;
 using pelvatra.Core.Services.Application;
 using pelvatra.Core.Services.Auth;
 using pelvatra.Core.Services.Database;
 using pelvatra.Core.Services.Database.Data;
+using pelvatra.Core.Services.DataBundles;
+using pelvatra.Core.Services.FileSystem;
+using pelvatra.Core.Services.Sharing.Export;
 using pelvatra.Core.Services.UserSettings;
 using pelvatra.Core.Utils;
 using pelvatra.Windows.Services;
@@ -21,6 +30,7 @@ namespace pelvatra.Core.Tests
     {
         readonly TestPlatform platform = new TestPlatform();
         readonly CloudServer cloud = new CloudServer();
+        readonly Recorder store = (Recorder)(object)DispatchProxy.Create<IDataStore, Recorder>();
 
         public CloudTests()
         {
@@ -30,8 +40,12 @@ namespace pelvatra.Core.Tests
             probe.Stop();
             cloud.Start(port);
 
+            store.Inner = new DataStore(Mvx.Resolve<IMvxFileStore>());
+            Mvx.RegisterSingleton<IDataStore>((IDataStore)(object)store);
             Mvx.RegisterType<ICrypto, WinCrypto>();
-            Mvx.RegisterSingleton<IApplicationInfoService>(DispatchProxy.Create<IApplicationInfoService, Version>());
+            Mvx.RegisterSingleton(DispatchProxy.Create<IApplicationInfoService, Platform>());
+            Mvx.RegisterSingleton(DispatchProxy.Create<IFileHelperService, Platform>());
+            Mvx.RegisterSingleton(DispatchProxy.Create<IModelToFileRenderer, Platform>());
             typeof(App).Assembly.CreatableTypes().EndingWith("Service").AsInterfaces().RegisterAsLazySingleton();
             Mvx.Resolve<IAppParamsService>().SaveParameters(serverAddress: cloud.Address);
             Mvx.Resolve<IDeviceRegistrationService>().Init();
@@ -43,12 +57,33 @@ namespace pelvatra.Core.Tests
             cloud.Stop();
         }
 
-        // The program's version, which NetworkService puts in its User-Agent.
-        public class Version : TestPlatform.Idle
+        // Platform services, answering what these jobs ask of them: the version, the installation folder, a drawn thumbnail.
+        public class Platform : TestPlatform.Idle
         {
             protected override object Invoke(MethodInfo method, object[] args)
             {
-                return method.Name == "GetVersion" ? "2.0" : base.Invoke(method, args);
+                switch (method.Name)
+                {
+                    case "GetVersion": return "2.0";
+                    case "GetInstallationDirectoryPath": return AppContext.BaseDirectory;
+                    case "RenderModelToFile": return true;
+                }
+                return base.Invoke(method, args);
+            }
+        }
+
+        // The data store, noting each state a bundle is saved in.
+        public class Recorder : DispatchProxy
+        {
+            public IDataStore Inner;
+            public readonly List<BundleState> States = new List<BundleState>();
+
+            protected override object Invoke(MethodInfo method, object[] args)
+            {
+                var bundle = args.Length == 1 ? args[0] as DataBundle : null;
+                if (bundle != null && method.Name == "Update" && States.LastOrDefault() != bundle.State)
+                    States.Add(bundle.State);
+                return method.Invoke(Inner, args);
             }
         }
 
@@ -95,6 +130,31 @@ namespace pelvatra.Core.Tests
             Assert.True((await users.UpdateUserInfoAsync()).IsOk);
             users.LogOut();
             Assert.False(users.CanUseAnonymousAccount());
+        }
+
+        [Fact]
+        public async Task CapturedScanIsProcessedInTheCloudAndExportedByEmail()
+        {
+            var bundles = Mvx.Resolve<IBundleService>();
+            var users = Mvx.Resolve<IUserService>();
+            Assert.True((await users.SignUpAnonymous()).IsOk);
+            var id = bundles.CreateNewBundle(ScanningMode.BUST).Id;
+            File.WriteAllText(BundleFileUtility.GetFile(id, BundleFile.ONLINE_MESH), "ply\nformat ascii 1.0\nelement vertex 0\nend_header\n");
+            bundles.FinalizeNewBundle(id, BundleState.Idle, 100, BundleType.ScanBundle);
+
+            Mvx.Resolve<IBundleLoaderService>().Init();
+            bundles.SendToRender(id, users.CurrentUser.Email);
+            Until(() => bundles.GetBundleById(id).State == BundleState.Finished, 60);
+
+            Assert.Equal(new[] { BundleState.Idle, BundleState.Compressing, BundleState.Registering, BundleState.Sending, BundleState.Processing,
+                BundleState.Downloading, BundleState.Decompressing, BundleState.Thumbnailing, BundleState.Finished }, store.States);
+            Assert.Equal(BundleServerState.Completed, bundles.GetBundleById(id).ServerState);
+            Assert.True(File.Exists(BundleFileUtility.GetFile(id, BundleFile.MODEL_MESH_PLY)));
+            Assert.True(File.Exists(BundleFileUtility.GetFile(id, BundleFile.MODEL_TEXTURE)));
+
+            var export = await Mvx.Resolve<IExportService>().ExportBundleByEmailAsync(id, "Bust", null, "bob@example.org");
+            Assert.True(export.IsCompleted);
+            Assert.Equal("bob@example.org", Assert.Single(cloud.Exports).Emails);
         }
     }
 }
