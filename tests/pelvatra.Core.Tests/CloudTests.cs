@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using System.Reflection;
 using System.Threading.Tasks;
 using MvvmCross.Platform;
@@ -20,6 +21,7 @@ using pelvatra.Core.Services.FileSystem;
 using pelvatra.Core.Services.Sharing.Export;
 using pelvatra.Core.Services.UserSettings;
 using pelvatra.Core.Utils;
+using pelvatra.Core.ViewModels.DisplayItems;
 using pelvatra.Windows.Services;
 using PelvatraCloud;
 using Xunit;
@@ -155,6 +157,23 @@ namespace pelvatra.Core.Tests
             var export = await Mvx.Resolve<IExportService>().ExportBundleByEmailAsync(id, "Bust", null, "bob@example.org");
             Assert.True(export.IsCompleted);
             Assert.Equal("bob@example.org", Assert.Single(cloud.Exports).Emails);
+        }
+    
+        [Fact]
+        public async Task UpdateLicenseGetsNoLicense()
+        {
+            var user = new User { Email = "ann@example.org", FirstName = "Ann", LastName = "Lee" };
+            user.EncryptPassword("secret1");
+            Assert.True((await Mvx.Resolve<IUserService>().SignUpAsync(user)).IsOk);
+            var license = Mvx.Resolve<ILicenseService>();
+            LicenseProperties update = null;
+            license.LicenseUpdated += properties => update = properties;
+            var toBuy = false;
+
+            Assert.False(await license.UpdateLicense(new ProgressDialogDisplayItem(), () => { }, async () => toBuy = true, CancellationToken.None));
+            Assert.True(toBuy);
+            Assert.False(update.HasValidLicense);
+            Assert.Equal(3, update.FreeExportsLeft);
         }
     }
 }
