@@ -2,6 +2,7 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Documents;
 using System.Windows.Markup;
 using System.Windows.Media;
 
@@ -10,8 +11,24 @@ using System.Windows.Media;
 
 namespace MahApps.Metro.Controls
 {
+    // The window's content stays in place; dialogs are laid over it in the template's "PART_Dialogs" grid.
     public class MetroWindow : Window
     {
+        public MetroWindow()
+        {
+            var root = new FrameworkElementFactory(typeof(Grid));
+            root.SetValue(Panel.BackgroundProperty, new TemplateBindingExtension(BackgroundProperty));
+            root.AppendChild(new FrameworkElementFactory(typeof(ContentPresenter)));
+            root.AppendChild(new FrameworkElementFactory(typeof(Grid), "PART_Dialogs"));
+            var decorator = new FrameworkElementFactory(typeof(AdornerDecorator));
+            decorator.AppendChild(root);
+            Template = new ControlTemplate(typeof(MetroWindow)) { VisualTree = decorator };
+        }
+
+        internal Grid DialogHost
+        {
+            get { ApplyTemplate(); return (Grid)Template.FindName("PART_Dialogs", this); }
+        }
     }
 
     public class Flyout : ContentControl

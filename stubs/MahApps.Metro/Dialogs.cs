@@ -21,32 +21,23 @@ namespace MahApps.Metro.Controls.Dialogs
     {
         public static Task ShowMetroDialogAsync(this MetroWindow window, BaseMetroDialog dialog, MetroDialogSettings settings = null)
         {
-            var overlay = window.Content as DialogOverlay;
-            if (overlay == null)
-            {
-                var content = window.Content;
-                overlay = new DialogOverlay();
-                window.Content = overlay;
-                overlay.Children.Add(new ContentPresenter { Content = content });
-            }
-            overlay.Children.Add(new Border { Background = new SolidColorBrush(Color.FromArgb(0x80, 0, 0, 0)), Child = dialog });
+            window.Dispatcher.Invoke(() => window.DialogHost.Children.Add(
+                new Border { Background = new SolidColorBrush(Color.FromArgb(0x80, 0, 0, 0)), Child = dialog }));
             return Task.CompletedTask;
         }
 
         public static Task HideMetroDialogAsync(this MetroWindow window, BaseMetroDialog dialog, MetroDialogSettings settings = null)
         {
-            var overlay = window.Content as DialogOverlay;
-            var border = dialog.Parent as Border;
-            if (overlay != null && border != null && overlay.Children.Contains(border))
+            window.Dispatcher.Invoke(() =>
             {
-                border.Child = null;
-                overlay.Children.Remove(border);
-            }
+                var border = dialog.Parent as Border;
+                if (border != null && window.DialogHost.Children.Contains(border))
+                {
+                    border.Child = null;
+                    window.DialogHost.Children.Remove(border);
+                }
+            });
             return Task.CompletedTask;
-        }
-
-        private class DialogOverlay : Grid
-        {
         }
     }
 }

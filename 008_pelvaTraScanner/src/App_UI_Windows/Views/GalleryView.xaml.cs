@@ -4,15 +4,9 @@ using System.Windows;
 using System.Windows.Input;
 using MahApps.Metro.Controls;
 using MahApps.Metro.Controls.Dialogs;
-using Cirrious.CrossCore;
-using Cirrious.CrossCore.Messenger;
-using Cirrious.MvvmCross.Wpf.Views;
-using pelvatra.Core;
-using pelvatra.Core.Messages;
-using pelvatra.Core.Model;
-using pelvatra.Core.Services;
+using MvvmCross.Wpf.Views;
 using pelvatra.Core.ViewModels;
-using pelvatra.UI.WinDesktop.Common;
+using pelvatra.Core.ViewModels.DisplayItems;
 using pelvatra.UI.WinDesktop.Controls;
 using pelvatra.UI.WinDesktop.Controls.Dialogs;
 using pelvatra.UserInteractionPlugin.Wpf;
@@ -73,24 +67,34 @@ namespace pelvatra.UI.WinDesktop.Views
             e.Handled = true;
         }
 
-        private Task OnShowDialog(GalleryViewModel.DialogType dialogType, object dataContext)
+        private async Task OnShowDialog(GalleryViewModel.DialogType dialogType, object dataContext)
         {
             switch (dialogType)
             {
-                case GalleryViewModel.DialogType.ChooseScanningModeDialog:
+                case GalleryViewModel.DialogType.ScanMode:
                     scanningModeDialog = new ChooseScanningModeDialog();
                     scanningModeDialog.DataContext = dataContext;
                     var parentWindow1 = Window.GetWindow(this) as MetroWindow;
-                    return DialogManager.ShowMetroDialogAsync(parentWindow1, scanningModeDialog, dialogSettings);
-                case GalleryViewModel.DialogType.UpdateDialog:
+                    await DialogManager.ShowMetroDialogAsync(parentWindow1, scanningModeDialog, dialogSettings);
+                    break;
+                case GalleryViewModel.DialogType.Update:
                     updateDialog = new UpdateDialog();
                     updateDialog.DataContext = dataContext;
                     var parentWindow2 = Window.GetWindow(this) as MetroWindow;
-                    return DialogManager.ShowMetroDialogAsync(parentWindow2, updateDialog, dialogSettings);
-                case GalleryViewModel.DialogType.DownloadingUpdateDialog:
+                    await DialogManager.ShowMetroDialogAsync(parentWindow2, updateDialog, dialogSettings);
+                    break;
+                case GalleryViewModel.DialogType.ProgressDialog:
                     var parentWindow3 = Window.GetWindow(this) as MetroWindow;
                     WpfProgressDialog progressDialog = new WpfProgressDialog(parentWindow3) { DataContext = dataContext };
-                    return DialogManager.ShowMetroDialogAsync(parentWindow3, progressDialog, dialogSettings);
+                    await DialogManager.ShowMetroDialogAsync(parentWindow3, progressDialog, dialogSettings);
+                    break;
+                case GalleryViewModel.DialogType.License:
+                    var parentWindow4 = Window.GetWindow(this) as MetroWindow;
+                    LicenseDialog licenseDialog = new LicenseDialog() { DataContext = dataContext };
+                    await DialogManager.ShowMetroDialogAsync(parentWindow4, licenseDialog, dialogSettings);
+                    await ((LicenseDialogDisplayItem)dataContext).WaitForCloseAsync();
+                    await DialogManager.HideMetroDialogAsync(parentWindow4, licenseDialog);
+                    break;
                 default:
                     throw new Exception("Unknown dialog type");
             }
@@ -100,11 +104,11 @@ namespace pelvatra.UI.WinDesktop.Views
         {
             switch (dialogType)
             {
-                case GalleryViewModel.DialogType.ChooseScanningModeDialog:
+                case GalleryViewModel.DialogType.ScanMode:
                     var parentWindow1 = Window.GetWindow(this) as MetroWindow;
                     await DialogManager.HideMetroDialogAsync(parentWindow1, scanningModeDialog);
                     return scanningModeDialog.DataContext;
-                case GalleryViewModel.DialogType.UpdateDialog:
+                case GalleryViewModel.DialogType.Update:
                     var parentWindow2 = Window.GetWindow(this) as MetroWindow;
                     await DialogManager.HideMetroDialogAsync(parentWindow2, updateDialog);
                     return updateDialog.DataContext;

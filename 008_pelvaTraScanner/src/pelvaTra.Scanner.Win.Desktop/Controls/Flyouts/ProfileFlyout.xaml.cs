@@ -2,7 +2,7 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Cirrious.CrossCore;
+using MvvmCross.Platform;
 using pelvatra.Core.Services.Web;
 using pelvatra.UserInteractionPlugin.Wpf;
 
