@@ -27,17 +27,15 @@ namespace pelvatra.Core.Tests
             Mvx.RegisterSingleton<IFileHelperService>(new FileHelper(platform.Root));
             TestPlatform.Register<Graphics.IModelViewer>();
             TestPlatform.Register<Services.Application.ISystemUtilsService>();
-            TestPlatform.Register<Services.Sharing.IEmailSharingService>();
             TestPlatform.Register<Services.Samples.ISampleService>();
             TestPlatform.Register<Services.Media.IImageLoaderService>();
             TestPlatform.Register<Services.Sharing.IFacebookService>();
-            TestPlatform.Register<ICameraApi>();
-            TestPlatform.Register<Services.ZIP.IZipService>();
-            TestPlatform.Register<Services.Time.ITimeProviderService>();
+            Environment.SetEnvironmentVariable("PELVATRA_NTP_SERVER", "ntp.invalid"); // the licence check asks no outside clock
             // BundleFileUtility keeps the first test's bundles folder in a static; empty it, as bundle ids restart.
             if (Directory.Exists(BundleFileUtility.GetBundlesDirectory()))
                 Directory.Delete(BundleFileUtility.GetBundlesDirectory(), true);
             typeof(App).Assembly.CreatableTypes().EndingWith("Service").AsInterfaces().RegisterAsLazySingleton();
+            Mvx.LazyConstructAndRegisterSingleton<ICameraApi, CameraApi>();
         }
 
         class FileHelper : FileHelperService
