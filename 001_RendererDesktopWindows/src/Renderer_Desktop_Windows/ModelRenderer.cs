@@ -18,6 +18,18 @@ namespace pelvatra.OpenGL.Win
         }
 
         /// <summary>
+        /// Create the native viewer, if no model was loaded yet, and initialize it on the current context
+        /// </summary>
+        public override void InitializeRenderer()
+        {
+            if (nativeRenderer == IntPtr.Zero)
+            {
+                nativeRenderer = ModelRendererMethods.CreateModelViewerRenderer();
+            }
+            base.InitializeRenderer();
+        }
+
+        /// <summary>
         /// Load model and texture
         /// </summary>
         /// <param name="model">3D model</param>

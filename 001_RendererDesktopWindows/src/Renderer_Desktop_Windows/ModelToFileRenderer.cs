@@ -97,6 +97,15 @@ namespace pelvatra.OpenGL.Win
             return false;
         }
 
+        /// <summary>
+        /// Set the size of the rendered image
+        /// </summary>
+        public override void Resize(int width, int height)
+        {
+            imageWidth = width;
+            imageHeight = height;
+        }
+
         private void Initialize()
         {
             m_hWnd = CreateInvisibleWindow();

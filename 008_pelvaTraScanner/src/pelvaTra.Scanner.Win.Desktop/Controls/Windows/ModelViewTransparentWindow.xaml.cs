@@ -4,7 +4,7 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using pelvatra.Windows.Services.SystemServices;
 using MahApps.Metro.Controls;
-using Cirrious.CrossCore;
+using MvvmCross.Platform;
 
 using pelvatra.Core.Services.Web;
 using pelvatra.Core.ViewModels;
@@ -81,7 +81,7 @@ namespace pelvatra.UI.WinDesktop.Controls.Windows
             var viewModel = this.DataContext as ModelViewerViewModel;
             if (viewModel != null)
             {
-                viewModel.EditModelInfoCommand.Execute(null);
+                viewModel.ModelPropertiesPanel.EditModelInfoCommand.Execute(null);
             }
         }
 
@@ -95,7 +95,7 @@ namespace pelvatra.UI.WinDesktop.Controls.Windows
             var viewModel = this.DataContext as ModelViewerViewModel;
             if (viewModel != null)
             {
-                viewModel.OpenSketchfabModelCommand.Execute(null);
+                viewModel.ModelPropertiesPanel.OpenSketchfabModelCommand.Execute(null);
             }
         }
 
@@ -134,7 +134,7 @@ namespace pelvatra.UI.WinDesktop.Controls.Windows
                 }
                 catch (Exception ex)
                 {
-                    Cirrious.CrossCore.Mvx.Error("Exception during openning Sketchfab page: {0}", ex);
+                    Mvx.Error("Exception during openning Sketchfab page: {0}", ex);
                 }
             }
         }

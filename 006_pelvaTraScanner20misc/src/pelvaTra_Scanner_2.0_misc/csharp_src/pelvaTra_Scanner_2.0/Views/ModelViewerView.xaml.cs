@@ -59,24 +59,30 @@ namespace pelvatra.UI.WinDesktop.Views {
 
                 if (oldModel != null) {
                     oldModel.ShowDialog -= OnShowDialog;
+                    oldModel.PropertyChanged -= OnViewModelPropertyChanged;
                 }
 
                 if (newModel != null) {
                     newModel.ShowDialog += OnShowDialog;
+                    newModel.PropertyChanged += OnViewModelPropertyChanged;
                 }
             }
         }
 
+        private void OnViewModelPropertyChanged (object sender, System.ComponentModel.PropertyChangedEventArgs e) {
+            openGLControl.Invalidate ();
+        }
+
         private async void OnShowDialog (ModelViewerViewModel.DialogType dialogType, object displayItem) {
             switch (dialogType) {
-                case ModelViewerViewModel.DialogType.FileSave:
+                case ModelViewerViewModel.DialogType.ProgressDialog:
                 {
                     var metroDialog = new WpfProgressDialog (propertiesWindow);
                     metroDialog.DataContext = displayItem;
                     await DialogManager.ShowMetroDialogAsync (propertiesWindow, metroDialog, dialogSettings);
                     break;
                 }
-                case ModelViewerViewModel.DialogType.SketchfabUpload:
+                case ModelViewerViewModel.DialogType.SketchfabProgressDialog:
                 {
                     var metroDialog = new SketchfabProgressDialog (propertiesWindow);
                     metroDialog.DataContext = displayItem;

@@ -2,7 +2,7 @@ using System.Windows;
 using System.ComponentModel;
 using MvvmCross.Wpf.Views;
 using MvvmCross.Platform;
-using pelvatra.Windows.Services;
+using SystemServices = pelvatra.Windows.Services.SystemServices;
 using pelvatra.Core.Graphics;
 using pelvatra.Core.ViewModels;
 using pelvatra.OpenGL.Win;
@@ -58,12 +58,14 @@ namespace pelvatra.UI.WinDesktop.Views {
         }
 
         private void OnApplicationClosing (object sender, CancelEventArgs e) {
-            if (ViewModel.CapturingState != CapturingState.Terminated) {
+            if (ViewModel.CapturingState != CapturingState.Stopped && ViewModel.CapturingState != CapturingState.NotInitialized) {
                 e.Cancel = true;
+                ViewModel.PropertyChanged += (o, a) => {
+                    if (ViewModel.CapturingState == CapturingState.Stopped) {
+                        Application.Current.Shutdown ();
+                    }
+                };
                 ViewModel.CloseApplication ();
-                if (ViewModel.CapturingState == CapturingState.Terminated) {
-                    Application.Current.Shutdown ();
-                }
             }
         }
     }
