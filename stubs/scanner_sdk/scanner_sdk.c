@@ -24,6 +24,7 @@ enum { EVENT_TRACKING_STABLE = 0x2, EVENT_KEYFRAMES_COUNT = 0x20, EVENT_COVERAGE
 enum { STOP_NONE, STOP_SAVE, STOP_DISCARD };
 
 #define MESH_FILE "model_mesh.ply"
+#define ONLINE_MESH_FILE "onlineMesh.ply"
 #define TEXTURE_FILE "model_texture.jpg"
 #define RESULT_INFO_FILE "result_information.json"
 #define TEXTURE_SIZE 256
@@ -975,7 +976,7 @@ static void postprocess(void)
 	tex = progress(25) ? scan_texture(S.keyframes, TEXTURE_SIZE) : NULL;
 	if (tex && progress(50) && !make_dirs(S.output_dir)
 		&& !save_image(join(path, sizeof path, S.output_dir, TEXTURE_FILE), tex, TEXTURE_SIZE, TEXTURE_SIZE) && progress(75)
-		&& !ply_save(join(path, sizeof path, S.output_dir, MESH_FILE), &m))
+		&& !ply_save(join(path, sizeof path, S.output_dir, ONLINE_MESH_FILE), &m))
 		progress(100);
 	free(tex);
 	mesh_free(&m);
@@ -1166,7 +1167,7 @@ int calculate3DModel(const char *inputDir, const char *outputDir, int bundleCode
 		return fail(SDK_INVALID_DIRECTORY, "No captured data directory %s", inputDir ? inputDir : "(null)");
 	if (progressCallback)
 		progressCallback(bundleCode, 0);
-	if ((status = ply_load(join(in, sizeof in, inputDir, MESH_FILE), &m)))
+	if ((status = ply_load(join(in, sizeof in, inputDir, ONLINE_MESH_FILE), &m)))
 		return status;
 	if (!m.nt || !m.uv) {
 		mesh_free(&m);

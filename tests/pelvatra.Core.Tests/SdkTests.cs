@@ -83,7 +83,7 @@ namespace pelvatra.Core.Tests
         public void ScanningSessionLeavesMeshInBundle()
         {
             int id = Scan(ScanningMode.BUST);
-            Assert.True(File.Exists(Path.Combine(BundleFileUtility.GetDirectory(id, BundleDir.CAPTURED_DATA), "model_mesh.ply")));
+            Assert.True(File.Exists(BundleFileUtility.GetFile(id, BundleFile.ONLINE_MESH)));
             Assert.Equal(BundleState.Idle, Mvx.Resolve<IBundleService>().GetBundleById(id).State);
         }
 

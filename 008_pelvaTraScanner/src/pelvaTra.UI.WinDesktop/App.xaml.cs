@@ -2,6 +2,7 @@ using System.Windows;
 using MvvmCross.Core.ViewModels;
 using MvvmCross.Platform;
 using MvvmCross.Wpf.Views;
+using pelvatra.Core.Services.Analytics;
 
 namespace pelvatra.UI.WinDesktop
 {
@@ -17,6 +18,12 @@ namespace pelvatra.UI.WinDesktop
             new Setup(Dispatcher, presenter).Initialize();
             Mvx.Resolve<IMvxAppStart>().Start();
             mainWindow.Show();
+        }
+
+        protected override void OnExit(ExitEventArgs e)
+        {
+            Mvx.Resolve<IAnalyticsService>().EndSession();
+            base.OnExit(e);
         }
     }
 }
