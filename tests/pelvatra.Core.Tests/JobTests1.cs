@@ -129,7 +129,10 @@ namespace pelvatra.Core.Tests
         {
             var gallery = Gallery(1);
             var card = gallery.DataBundles[0];
+            var raised = new List<string>();
+            gallery.ModelInfoPanel.PropertyChanged += (o, e) => raised.Add(e.PropertyName);
             card.EditModelInfoCommand.Execute(null);
+            Assert.Contains("IsEnabled", raised); // the panel's fields were bound disabled
             Assert.Equal("Bust", gallery.ModelInfoPanel.ModelName);
             gallery.ModelInfoPanel.ModelName = "Anna";
             gallery.ModelInfoPanel.ModelDescription = "first scan";

@@ -59,7 +59,7 @@ namespace pelvatra.Core.ViewModels.DisplayItems.Panels
             {
                 bundleId = value;
                 UpdateModelNameAndDescription();
-                isEnabled = true;
+                IsEnabled = true;
             }
         }
 
