@@ -16,7 +16,7 @@ namespace pelvatra.Windows.Services
 {
     public class UpdatingService : IUpdatingService
     {
-        protected readonly string updateServer = "https://releases.scanner-updates.example/scanner-app/";
+        protected readonly string updateServer = Environment.GetEnvironmentVariable("PELVATRA_UPDATE_SERVER") ?? "https://releases.scanner-updates.example/scanner-app/";
         protected readonly string versionFile = "app.version";
 
         protected readonly string setupFilePattern = "pelvatra_scanner_{0}.exe";

@@ -47,8 +47,8 @@ namespace pelvatra.Core.Services.Auth
 
             var installationPluginsDir = Path.Combine(fileHelperService.GetInstallationDirectoryPath(), pluginsDir);
 
-            if (fileStore.Exists(installationPluginsDir))
-                if (!fileStore.Exists(licensePluginsDir))
+            if (fileStore.FolderExists(installationPluginsDir))
+                if (!fileStore.FolderExists(licensePluginsDir))
                     fileStore.TryCopy(installationPluginsDir, licensePluginsDir, true);
         }
 

@@ -647,6 +647,7 @@ namespace pelvatra.Core.ViewModels.DisplayItems.Panels
 							if (response.IsOk)
 							{
 								await userInteraction.AlertAsync(Localization.ProfileUseActivationLink, Localization.ProfileUserRegistration, Localization.OK);
+								if (anonymousUser != null) ReassignModelsFromAnonymousAccount(anonymousUser);
 							}
 							else
 							{
@@ -688,6 +689,7 @@ namespace pelvatra.Core.ViewModels.DisplayItems.Panels
 									await userInteraction.AlertAsync(Localization.ProfileUseActivationLink, Localization.ProfileAccountIsNotActivated, Localization.OK);
 								}
 								bundleService.SyncAllBundlesWithCloud();
+								if (anonymousUser != null) ReassignModelsFromAnonymousAccount(anonymousUser);
 							}
 
 							analyticsService.TrackEvent(AnalyticsCategory.Profile, "Sign In", response.IsOk ? "OK" : "Failed");
