@@ -25,13 +25,14 @@ using pelvatra.Core.Services.Update;
 using pelvatra.Core.Services.UserSettings;
 using pelvatra.Core.Utils;
 using pelvatra.Core.ViewModels;
+using pelvatra.Core.ViewModels.BaseViewModels;
 using pelvatra.Core.ViewModels.DisplayItems;
 using pelvatra.Windows.Services;
 using Xunit;
 
 namespace pelvatra.Core.Tests
 {
-    // Jobs 13, 15, 16 and 17 as the program joins them: profile panel, settings panel, help screen, update check at the gallery's start.
+    // Jobs 10, 13, 15, 16 and 17 as the program joins them: Sketchfab panel, profile panel, settings panel, help screen, update check at the gallery's start.
     public class JobTests2
     {
         // Platform services that answer what these jobs ask (version, folders) and note every call.
@@ -82,6 +83,26 @@ namespace pelvatra.Core.Tests
                 Assert.True(DateTime.UtcNow < end, "timed out");
                 Thread.Sleep(20);
             }
+        }
+
+        [Fact]
+        public void SketchfabShareOpensItsPanelAndStopsWithoutFreeExports()
+        {
+            new SdkTests(); // the scanning SDK stand-in under the core's services
+            Mvx.Resolve<IDataStore>().UpdateSingleItem(new DeviceExports { HardwareFingerPrint = SharedLibrary.LicenseMethods.GetHardwareFingerprint(), ExportsCount = 3 });
+            var viewer = Mvx.IocConstruct<ModelViewerViewModel>();
+            viewer.Init(-1, "Sample", ModelViewerViewModel.MeshType.SampleModel);
+            ProgressDialogDisplayItem dialog = null;
+            viewer.ShowDialog += (type, context) => dialog = (ProgressDialogDisplayItem)context;
+
+            viewer.ShareMenuItem.ShareToSketchfabCommand.Execute(null);
+            Assert.Equal(ViewModelWithPanels.PanelType.ShareToSketchfab, viewer.ActivePanel);
+            Assert.Equal("Sample", viewer.SketchfabPanel.Title);
+            viewer.SketchfabPanel.Token = "token";
+            viewer.SketchfabPanel.ShareCommand.Execute(null);
+            Until(() => dialog?.Title == Resources.Localization.DialogNoFreeModelExportsAreAvailable);
+            Assert.IsType<SketchfabProgressDialogDisplayItem>(dialog);
+            dialog.NoButtonClickCommand.Execute(null);
         }
 
         [Fact]
