@@ -184,7 +184,7 @@ namespace pelvatra.Core.ViewModels.DisplayItems.Panels
 							if (exportCommited)
 							{
 								Mvx.Trace("Sketchfab export commited");
-								sketchfabPanel.Update(Localization.ShareToSketchfab, Localization.SketchfabUploadingModel, isButtonEnabled: true);
+								sketchfabPanel.Update(Localization.SketchfabUploadingModel, Localization.ShareToSketchfab, isButtonEnabled: true);
 							}
 							else
 							{
