@@ -17,7 +17,7 @@ namespace pelvatra.Core.Services.Database.Data
         public int ScanningFPS { get; set; }
         public bool IsDebugTracing { get; set; }
         public bool IsLicenseAccepted { get; set; }
-        public int CountModelsForAnonymousAccount { get; set; }
+        public int CountModelsForAnonymousAccount { get; set; } = 3;
         public string ServerAddress { get; set; }
     }
 }
