@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
@@ -11,16 +13,27 @@ using MvvmCross.Platform.IoC;
 using pelvatra.Core.DllImport;
 using pelvatra.Core.Graphics;
 using pelvatra.Core.ScanningApi;
+using pelvatra.Core.Services.Application;
+using pelvatra.Core.Services.Auth;
+using pelvatra.Core.Services.Database;
+using pelvatra.Core.Services.Samples;
+using pelvatra.Core.Services.UserSettings;
 using pelvatra.Core.Services.Database.Data;
 using pelvatra.Core.Services.DataBundles;
 using pelvatra.Core.Services.FileSystem;
+using pelvatra.Core.Utils;
 using pelvatra.Core.ViewModels;
+using pelvatra.Core.ViewModels.DisplayItems;
+using pelvatra.UI.WinDesktop.Services;
 using pelvatra.UserInteractionPlugin;
+using pelvatra.Windows.Services;
+using PelvatraCloud;
 using Xunit;
 
 namespace pelvatra.Core.Tests
 {
-    // Jobs 6-8 from the gallery: the 3D viewer, editing a model's name and description, deleting models.
+    // Jobs from the gallery: processing without an account, the 3D viewer, editing a model's name and description,
+    // deleting models, exporting a model to a file.
     public class JobTests1
     {
         readonly TestPlatform platform = new TestPlatform();
@@ -30,9 +43,9 @@ namespace pelvatra.Core.Tests
         public JobTests1()
         {
             root = Directory.CreateDirectory(Path.Combine(platform.Root, "helper")).FullName;
-            Mvx.RegisterSingleton<IFileHelperService>(DispatchProxy.Create<IFileHelperService, Folders>());
+            Mvx.RegisterSingleton<IFileHelperService>(new Folders());
             Mvx.RegisterSingleton<IModelViewer>(DispatchProxy.Create<IModelViewer, Viewer>());
-            Mvx.RegisterSingleton<IUserInteraction>(DispatchProxy.Create<IUserInteraction, Yes>());
+            Mvx.RegisterSingleton<IUserInteraction>(DispatchProxy.Create<IUserInteraction, User>());
             TestPlatform.Register<Services.Application.ISystemUtilsService>();
             TestPlatform.Register<Services.Samples.ISampleService>();
             TestPlatform.Register<Services.Media.IImageLoaderService>();
@@ -42,7 +55,9 @@ namespace pelvatra.Core.Tests
                 Directory.Delete(BundleFileUtility.GetBundlesDirectory(), true);
             typeof(App).Assembly.CreatableTypes().EndingWith("Service").AsInterfaces().RegisterAsLazySingleton();
             Mvx.LazyConstructAndRegisterSingleton<ICameraApi, CameraApi>();
+            Environment.SetEnvironmentVariable("PELVATRA_NTP_SERVER", "ntp.invalid"); // the licence check asks no outside clock
             viewerCalls.Clear();
+            User.Answer = true;
         }
 
         // The platform's renderer: notes each call, every model loads.
@@ -55,22 +70,41 @@ namespace pelvatra.Core.Tests
             }
         }
 
-        // Every folder the file helper names is one folder of the test platform.
-        public class Folders : TestPlatform.Idle
+        // The platform's file helper: every folder it names, and the folder the user browses to, is one test folder.
+        class Folders : FileHelperService
         {
+            public override string GetInstallationDirectoryPath() { return root; }
+            public override string BrowseDirectory() { return root; }
+            public override void SendFileByEmail(string filePath, string toEmail, string subject, string message) { }
+            public override string GetEULAFile() { return null; }
+        }
+
+        // The user gives one answer to every question.
+        public class User : TestPlatform.Idle
+        {
+            public static bool Answer;
+
             protected override object Invoke(MethodInfo method, object[] args)
             {
-                return method.ReturnType == typeof(string) ? root : base.Invoke(method, args);
+                return method.ReturnType == typeof(Task<bool>) ? Task.FromResult(Answer) : base.Invoke(method, args);
             }
         }
 
-        // The user says yes to every question.
-        public class Yes : TestPlatform.Idle
+        // The cloud stand-in on a free port, with the program pointed at it and the device registered.
+        static CloudServer Cloud()
         {
-            protected override object Invoke(MethodInfo method, object[] args)
-            {
-                return method.ReturnType == typeof(Task<bool>) ? Task.FromResult(true) : base.Invoke(method, args);
-            }
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            var cloud = new CloudServer();
+            cloud.Start(port);
+            Mvx.RegisterType<ICrypto, WinCrypto>();
+            Mvx.RegisterSingleton(DispatchProxy.Create<IApplicationInfoService, CloudTests.Platform>());
+            Mvx.Resolve<IAppParamsService>().SaveParameters(serverAddress: cloud.Address);
+            Mvx.Resolve<IDeviceRegistrationService>().Init();
+            Until(() => Mvx.Resolve<IDataStore>().Find<DeviceCredentials>(d => d.Server == cloud.Address).Count > 0);
+            return cloud;
         }
 
         static void Until(Func<bool> done)
@@ -84,7 +118,7 @@ namespace pelvatra.Core.Tests
         }
 
         // Finished models in the store, then the gallery as the program opens it.
-        static GalleryViewModel Gallery(int count)
+        static GalleryViewModel Gallery(int count, BundleState state = BundleState.Finished)
         {
             var bundles = Mvx.Resolve<IBundleService>();
             Thread.Sleep(200); // the start-up clean-up of unfinished scans runs first
@@ -92,7 +126,7 @@ namespace pelvatra.Core.Tests
             {
                 int id = bundles.CreateNewBundle(ScanningMode.BUST).Id;
                 File.WriteAllText(BundleFileUtility.GetFile(id, BundleFile.MODEL_MESH_PLY), "ply");
-                bundles.FinalizeNewBundle(id, BundleState.Finished, 100, BundleType.ScanBundle);
+                bundles.FinalizeNewBundle(id, state, 100, BundleType.ScanBundle);
             }
             var gallery = Mvx.IocConstruct<GalleryViewModel>();
             gallery.Init();
@@ -102,6 +136,26 @@ namespace pelvatra.Core.Tests
         static DataBundle Stored(int id)
         {
             return Mvx.Resolve<IBundleService>().GetBundleById(id);
+        }
+
+        [Fact]
+        public void ScanIsSentToTheCloudWithoutAnAccount()
+        {
+            var cloud = Cloud();
+            try
+            {
+                var card = Gallery(1, BundleState.Idle).DataBundles[0];
+                User.Answer = false; // "Proceed" without registration
+                card.FinalModelButtonCommand.Execute(null);
+                Until(() => Stored(card.Bundle.Id).State >= BundleState.Compressing && Stored(card.Bundle.Id).State < BundleState.Finished);
+                var users = Mvx.Resolve<IUserService>();
+                Assert.True(users.IsUserAnonymous);
+                Assert.Equal(2, users.CountModelsForAnonymousAccount());
+            }
+            finally
+            {
+                cloud.Stop();
+            }
         }
 
         [Fact]
@@ -168,6 +222,35 @@ namespace pelvatra.Core.Tests
             Assert.NotNull(Stored(cards[2].Bundle.Id));
             Assert.Equal(new[] { cards[2].Bundle.Id.ToString() },
                 Directory.GetDirectories(BundleFileUtility.GetBundlesDirectory()).Select(Path.GetFileName));
+        }
+
+        [Fact]
+        public void SampleIsExportedWithAFreeExport()
+        {
+            var cloud = Cloud();
+            try
+            {
+                Mvx.RegisterSingleton<ISampleService>(new WinSampleService(Mvx.Resolve<MvvmCross.Plugins.File.IMvxFileStore>(),
+                    DispatchProxy.Create<IFileHelperService, GallerySamplesTests.ProgramFolder>()));
+                var gallery = Gallery(0);
+                Until(() => gallery.SampleModels.Count == 1);
+                gallery.SampleModels[0].OpenSampleModelCommand.Execute(null);
+                var viewer = (ModelViewerViewModel)new MvxViewModelLoader().LoadViewModel(platform.Requests.Last());
+                var dialogs = new List<ProgressDialogDisplayItem>();
+                viewer.ShowDialog += (type, context) => dialogs.Add((ProgressDialogDisplayItem)context);
+                viewer.ShareMenuItem.SaveAsObjCommand.Execute(null);
+                Until(() => dialogs.Count == 1 && dialogs[0].Title == Resources.Localization.DialogFreeExports);
+                dialogs[0].YesButtonClickCommand.Execute(null);
+                Until(() => dialogs.Count == 2 && dialogs[1].Title == Resources.Localization.ShareModelSuccessfullyExported);
+                Assert.StartsWith("v ", File.ReadAllLines(Path.Combine(root, "Tetrahedron_obj", "model_mesh.obj")).First(l => l.StartsWith("v ")));
+                Assert.True(File.Exists(Path.Combine(root, "Tetrahedron_obj", "model_texture.jpg")));
+                Assert.Equal(2, Mvx.Resolve<ILicenseService>().FreeExportsLeft());
+                dialogs[1].YesButtonClickCommand.Execute(null);
+            }
+            finally
+            {
+                cloud.Stop();
+            }
         }
     }
 }
