@@ -139,6 +139,28 @@ namespace pelvatra.Core.Tests
         }
 
         [Fact]
+        public void FullBodyScanIsSavedAndTheGalleryShowsMyModels()
+        {
+            Mvx.Resolve<IBundleService>();
+            Thread.Sleep(200); // the start-up clean-up of unfinished scans runs first
+            Mvx.LazyConstructAndRegisterSingleton<IScanningService, RealSenseScanningApi>();
+            var scanning = Mvx.IocConstruct<ScanningViewModel>();
+            scanning.Init(ScanningMode.FULL_BODY, false, false);
+            Assert.Equal(4, scanning.DisplayedTips.Count); // first scan: every tip, the camera waits for "Got it"
+            scanning.HideInitTipsCommand.Execute(null);
+            Until(() => scanning.CapturingState == CapturingState.Starting);
+            scanning.ScanningCommand.Execute(null);
+            Until(() => scanning.CapturingState == CapturingState.Scanning && scanning.IsStartButtonEnabled);
+            scanning.ScanningCommand.Execute(null);
+            Until(() => platform.Requests.Count == 1);
+            Assert.Equal(true, platform.Requests[0].ParameterValues["displayMyModelTab"]);
+            var bundle = Mvx.Resolve<IBundleService>().GetAllBundles().Single();
+            Until(() => Stored(bundle.Id).State == BundleState.Idle);
+            Assert.True(File.Exists(BundleFileUtility.GetFile(bundle.Id, BundleFile.ONLINE_MESH)));
+            Assert.True(Mvx.Resolve<IAppParamsService>().GetParameters().IsFirstScanDone);
+        }
+
+        [Fact]
         public void ScanIsSentToTheCloudWithoutAnAccount()
         {
             var cloud = Cloud();
