@@ -25,6 +25,7 @@ enum { STOP_NONE, STOP_SAVE, STOP_DISCARD };
 
 #define MESH_FILE "model_mesh.ply"
 #define ONLINE_MESH_FILE "onlineMesh.ply"
+#define DISPLAY_IMAGE_FILE "display_image.png"
 #define TEXTURE_FILE "model_texture.jpg"
 #define RESULT_INFO_FILE "result_information.json"
 #define TEXTURE_SIZE 256
@@ -729,7 +730,7 @@ static struct {
 	int stage, stop, mode, fps, rate, mask, frames, keyframes;
 	float volume;
 	double gravity[3];
-	char *output_dir;
+	char *output_dir, *image_dir;
 	EventHandler on_event;
 	StageHandler on_stage;
 	ProgressHandler on_progress;
@@ -978,6 +979,8 @@ static void postprocess(void)
 		&& !save_image(join(path, sizeof path, S.output_dir, TEXTURE_FILE), tex, TEXTURE_SIZE, TEXTURE_SIZE) && progress(75)
 		&& !ply_save(join(path, sizeof path, S.output_dir, ONLINE_MESH_FILE), &m))
 		progress(100);
+	if (tex && S.image_dir && !make_dirs(S.image_dir))
+		save_image(join(path, sizeof path, S.image_dir, DISPLAY_IMAGE_FILE), tex, TEXTURE_SIZE, TEXTURE_SIZE);
 	free(tex);
 	mesh_free(&m);
 }
@@ -1024,6 +1027,8 @@ int startCameraCapturingExt(ScanningParamsExt params, DrawingParams drawing, int
 	join_worker();
 	free(S.output_dir);
 	S.output_dir = strdup(out);
+	free(S.image_dir);
+	S.image_dir = params.imageDirectory && *params.imageDirectory ? strdup(params.imageDirectory) : NULL;
 	S.mode = params.baseParams.scanningMode;
 	S.mask = params.baseParams.eventsMask;
 	S.on_event = params.baseParams.eventHandler;

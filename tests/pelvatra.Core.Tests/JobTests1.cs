@@ -157,6 +157,7 @@ namespace pelvatra.Core.Tests
             var bundle = Mvx.Resolve<IBundleService>().GetAllBundles().Single();
             Until(() => Stored(bundle.Id).State == BundleState.Idle);
             Assert.True(File.Exists(BundleFileUtility.GetFile(bundle.Id, BundleFile.ONLINE_MESH)));
+            Assert.True(File.Exists(BundleFileUtility.GetFile(bundle.Id, BundleFile.DISPLAY_IMAGE))); // the card's picture of the scan
             Assert.True(Mvx.Resolve<IAppParamsService>().GetParameters().IsFirstScanDone);
         }
 
@@ -173,6 +174,8 @@ namespace pelvatra.Core.Tests
                 var users = Mvx.Resolve<IUserService>();
                 Assert.True(users.IsUserAnonymous);
                 Assert.Equal(2, users.CountModelsForAnonymousAccount());
+                Mvx.Resolve<IBundleService>().DeleteBundleAsync(card.Bundle.Id); // waits for the loader's step, then no work is left
+                Until(() => Stored(card.Bundle.Id) == null);
             }
             finally
             {
