@@ -40,6 +40,7 @@ namespace pelvatra.Core.Tests
         {
             public static readonly List<(string Name, object[] Args)> Calls = new List<(string, object[])>();
             public static string Folder;
+            public static (string Name, object[] Args)[] Seen { get { lock (Calls) return Calls.ToArray(); } }
 
             protected override object Invoke(MethodInfo method, object[] args)
             {
@@ -61,7 +62,7 @@ namespace pelvatra.Core.Tests
             var platform = new TestPlatform();
             ThreadPool.SetMinThreads(64, 64); // the bundle queues and dialogs of earlier tests each hold a pool thread
             Recorder.Folder = Directory.CreateDirectory(Path.Combine(platform.Root, "Logs")).FullName;
-            Recorder.Calls.Clear();
+            lock (Recorder.Calls) Recorder.Calls.Clear();
             Environment.SetEnvironmentVariable("PELVATRA_NTP_SERVER", "ntp.invalid");
             Mvx.RegisterSingleton(DispatchProxy.Create<IDebugService, Recorder>());
             Mvx.RegisterSingleton(DispatchProxy.Create<IFileHelperService, Recorder>());
@@ -136,15 +137,15 @@ namespace pelvatra.Core.Tests
             var settings = Mvx.IocConstruct<GalleryViewModel>().SettingsPanel;
             settings.GetLogsCommand.Execute(null);
             var names = new[] { "StopLogging", "SendFileByEmail", "StartLogging" };
-            Assert.Equal(names, Recorder.Calls.Select(c => c.Name).Where(names.Contains));
-            var mail = Recorder.Calls.Single(c => c.Name == "SendFileByEmail").Args;
+            Assert.Equal(names, Recorder.Seen.Select(c => c.Name).Where(names.Contains));
+            var mail = Recorder.Seen.Single(c => c.Name == "SendFileByEmail").Args;
             Assert.Equal("support@vendor.example", mail[1]);
             using (var archive = ZipFile.OpenRead((string)mail[0]))
                 Assert.Equal("log_1.txt", Assert.Single(archive.Entries).Name);
 
             settings.IsDebugModeEnabled = true;
             Assert.True(new AppParamsService(new DataStore(Mvx.Resolve<IMvxFileStore>())).GetParameters().IsDebugTracing);
-            Assert.Contains(Recorder.Calls, c => c.Name == "set_IsDebugMode" && (bool)c.Args[0]);
+            Assert.Contains(Recorder.Seen, c => c.Name == "set_IsDebugMode" && (bool)c.Args[0]);
         }
 
         [Fact]
@@ -215,7 +216,7 @@ namespace pelvatra.Core.Tests
                 update.YesButtonCommand.Execute(null);
                 Until(() => hidden);
                 Assert.Equal(installer, File.ReadAllBytes(Path.Combine(platform.Root, "Updates", "pelvatra_scanner_2.0.1.msi")));
-                Assert.Contains(Recorder.Calls, c => c.Name == "TrackEvent" && (string)c.Args[1] == "Install");
+                Assert.Contains(Recorder.Seen, c => c.Name == "TrackEvent" && (string)c.Args[1] == "Install");
                 Environment.SetEnvironmentVariable("PELVATRA_UPDATE_SERVER", null);
             }
         }
