@@ -113,13 +113,7 @@ namespace MvvmCross.Core.ViewModels
 		}
 	}
 
-	public interface IMvxCommand : ICommand
-	{
-		void RaiseCanExecuteChanged();
-		void Execute();
-	}
-
-	public class MvxCommand : IMvxCommand
+	public class MvxCommand : ICommand
 	{
 		readonly Action execute;
 		readonly Func<bool> canExecute;
@@ -134,8 +128,6 @@ namespace MvvmCross.Core.ViewModels
 
 		public bool CanExecute(object parameter = null) { return canExecute == null || canExecute(); }
 		public void Execute(object parameter) { if (CanExecute(parameter)) execute(); }
-		public void Execute() { Execute(null); }
-		public void RaiseCanExecuteChanged() { CanExecuteChanged?.Invoke(this, EventArgs.Empty); }
 	}
 
 	public interface IMvxApplication

@@ -18,11 +18,6 @@ namespace MvvmCross.Platform
 			lock (locker) registrations[typeof(TInterface)] = () => instance;
 		}
 
-		public static void RegisterSingleton<TInterface>(Func<TInterface> constructor) where TInterface : class
-		{
-			RegisterLazySingleton(typeof(TInterface), () => constructor());
-		}
-
 		public static void RegisterType<TInterface, TType>() where TInterface : class where TType : class, TInterface
 		{
 			lock (locker) registrations[typeof(TInterface)] = () => IocConstruct(typeof(TType));
@@ -87,7 +82,6 @@ namespace MvvmCross.Platform
 		public static void Trace(MvxTraceLevel level, string format, params object[] args) { MvxTrace.Trace(level, format, args); }
 		public static void Warning(string format, params object[] args) { MvxTrace.Trace(MvxTraceLevel.Warning, format, args); }
 		public static void Error(string format, params object[] args) { MvxTrace.Trace(MvxTraceLevel.Error, format, args); }
-		public static void TaggedTrace(MvxTraceLevel level, string tag, string format, params object[] args) { MvxTrace.TaggedTrace(level, tag, format, args); }
 	}
 }
 

@@ -88,10 +88,9 @@ namespace MvvmCross.Plugins.File
 		Stream OpenWrite(string path);
 	}
 
+	// Registered by the program's Setup; nothing calls its members.
 	public interface IMvxFileStoreAsync
 	{
-		Task<bool> TryReadTextFileAsync(string path, Action<string> onRead);
-		Task WriteFileAsync(string path, string contents);
 	}
 
 	// The file store over System.IO: relative paths are taken from the base folder.
@@ -169,16 +168,6 @@ namespace MvvmCross.Plugins.File
 			Directory.CreateDirectory(Path.GetDirectoryName(fullPath));
 			return new FileStream(fullPath, FileMode.Create, FileAccess.Write);
 		}
-
-		public Task<bool> TryReadTextFileAsync(string path, Action<string> onRead)
-		{
-			string contents;
-			var read = TryReadTextFile(path, out contents);
-			if (read) onRead(contents);
-			return Task.FromResult(read);
-		}
-
-		public Task WriteFileAsync(string path, string contents) { return Task.Run(() => WriteFile(path, contents)); }
 	}
 
 	public class PluginLoader : IMvxPluginLoader
@@ -199,7 +188,6 @@ namespace MvvmCross.Platform.Platform
 		string SerializeObject(object toSerialise);
 		T DeserializeObject<T>(string inputText);
 		T DeserializeObject<T>(Stream inputStream);
-		object DeserializeObject(Type type, string inputText);
 	}
 }
 
@@ -211,7 +199,6 @@ namespace MvvmCross.Plugins.Json
 	{
 		public string SerializeObject(object toSerialise) { return JsonConvert.SerializeObject(toSerialise); }
 		public T DeserializeObject<T>(string inputText) { return JsonConvert.DeserializeObject<T>(inputText); }
-		public object DeserializeObject(Type type, string inputText) { return JsonConvert.DeserializeObject(inputText, type); }
 
 		public T DeserializeObject<T>(Stream inputStream)
 		{

@@ -44,14 +44,13 @@ namespace pelvatra.Core.Tests
 
             store.Inner = new DataStore(Mvx.Resolve<IMvxFileStore>());
             Mvx.RegisterSingleton<IDataStore>((IDataStore)(object)store);
-            Mvx.RegisterType<ICrypto, WinCrypto>();
             Mvx.RegisterSingleton(DispatchProxy.Create<IApplicationInfoService, Platform>());
             Mvx.RegisterSingleton(DispatchProxy.Create<IFileHelperService, Platform>());
             Mvx.RegisterSingleton(DispatchProxy.Create<IModelToFileRenderer, Platform>());
-            typeof(App).Assembly.CreatableTypes().EndingWith("Service").AsInterfaces().RegisterAsLazySingleton();
+            TestPlatform.RegisterCoreServices();
             Mvx.Resolve<IAppParamsService>().SaveParameters(serverAddress: cloud.Address);
             Mvx.Resolve<IDeviceRegistrationService>().Init();
-            Until(() => Mvx.Resolve<IDataStore>().Find<DeviceCredentials>(d => d.Server == cloud.Address).Count > 0);
+            TestPlatform.Until(() => Mvx.Resolve<IDataStore>().Find<DeviceCredentials>(d => d.Server == cloud.Address).Count > 0);
         }
 
         public void Dispose()
@@ -86,16 +85,6 @@ namespace pelvatra.Core.Tests
                 if (bundle != null && method.Name == "Update" && States.LastOrDefault() != bundle.State)
                     States.Add(bundle.State);
                 return method.Invoke(Inner, args);
-            }
-        }
-
-        static void Until(Func<bool> done, int seconds = 10)
-        {
-            var end = DateTime.UtcNow.AddSeconds(seconds);
-            while (!done())
-            {
-                Assert.True(DateTime.UtcNow < end, "timed out");
-                Task.Delay(100).Wait();
             }
         }
 
@@ -146,7 +135,7 @@ namespace pelvatra.Core.Tests
 
             Mvx.Resolve<IBundleLoaderService>().Init();
             bundles.SendToRender(id, users.CurrentUser.Email);
-            Until(() => bundles.GetBundleById(id).State == BundleState.Finished, 60);
+            TestPlatform.Until(() => bundles.GetBundleById(id).State == BundleState.Finished, 60);
 
             Assert.Equal(new[] { BundleState.Idle, BundleState.Compressing, BundleState.Registering, BundleState.Sending, BundleState.Processing,
                 BundleState.Downloading, BundleState.Decompressing, BundleState.Thumbnailing, BundleState.Finished }, store.States);

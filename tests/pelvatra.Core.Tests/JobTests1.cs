@@ -53,9 +53,7 @@ namespace pelvatra.Core.Tests
             TestPlatform.Register<Services.Application.IDebugService>();
             if (Directory.Exists(BundleFileUtility.GetBundlesDirectory()))
                 Directory.Delete(BundleFileUtility.GetBundlesDirectory(), true);
-            typeof(App).Assembly.CreatableTypes().EndingWith("Service").AsInterfaces().RegisterAsLazySingleton();
-            Mvx.LazyConstructAndRegisterSingleton<ICameraApi, CameraApi>();
-            Environment.SetEnvironmentVariable("PELVATRA_NTP_SERVER", "ntp.invalid"); // the licence check asks no outside clock
+            TestPlatform.RegisterCoreServices();
             viewerCalls.Clear();
             User.Answer = true;
         }
@@ -103,18 +101,8 @@ namespace pelvatra.Core.Tests
             Mvx.RegisterSingleton(DispatchProxy.Create<IApplicationInfoService, CloudTests.Platform>());
             Mvx.Resolve<IAppParamsService>().SaveParameters(serverAddress: cloud.Address);
             Mvx.Resolve<IDeviceRegistrationService>().Init();
-            Until(() => Mvx.Resolve<IDataStore>().Find<DeviceCredentials>(d => d.Server == cloud.Address).Count > 0);
+            TestPlatform.Until(() => Mvx.Resolve<IDataStore>().Find<DeviceCredentials>(d => d.Server == cloud.Address).Count > 0);
             return cloud;
-        }
-
-        static void Until(Func<bool> done)
-        {
-            var end = DateTime.UtcNow.AddSeconds(10);
-            while (!done())
-            {
-                Assert.True(DateTime.UtcNow < end, "timed out");
-                Thread.Sleep(20);
-            }
         }
 
         // Finished models in the store, then the gallery as the program opens it.
@@ -148,14 +136,14 @@ namespace pelvatra.Core.Tests
             scanning.Init(ScanningMode.FULL_BODY, false, false);
             Assert.Equal(4, scanning.DisplayedTips.Count); // first scan: every tip, the camera waits for "Got it"
             scanning.HideInitTipsCommand.Execute(null);
-            Until(() => scanning.CapturingState == CapturingState.Starting);
+            TestPlatform.Until(() => scanning.CapturingState == CapturingState.Starting);
             scanning.ScanningCommand.Execute(null);
-            Until(() => scanning.CapturingState == CapturingState.Scanning && scanning.IsStartButtonEnabled);
+            TestPlatform.Until(() => scanning.CapturingState == CapturingState.Scanning && scanning.IsStartButtonEnabled);
             scanning.ScanningCommand.Execute(null);
-            Until(() => platform.Requests.Count == 1);
+            TestPlatform.Until(() => platform.Requests.Count == 1);
             Assert.Equal(true, platform.Requests[0].ParameterValues["displayMyModelTab"]);
             var bundle = Mvx.Resolve<IBundleService>().GetAllBundles().Single();
-            Until(() => Stored(bundle.Id).State == BundleState.Idle);
+            TestPlatform.Until(() => Stored(bundle.Id).State == BundleState.Idle);
             Assert.True(File.Exists(BundleFileUtility.GetFile(bundle.Id, BundleFile.ONLINE_MESH)));
             Assert.True(File.Exists(BundleFileUtility.GetFile(bundle.Id, BundleFile.DISPLAY_IMAGE))); // the card's picture of the scan
             Assert.True(Mvx.Resolve<IAppParamsService>().GetParameters().IsFirstScanDone);
@@ -170,12 +158,12 @@ namespace pelvatra.Core.Tests
                 var card = Gallery(1, BundleState.Idle).DataBundles[0];
                 User.Answer = false; // "Proceed" without registration
                 card.FinalModelButtonCommand.Execute(null);
-                Until(() => Stored(card.Bundle.Id).State >= BundleState.Compressing && Stored(card.Bundle.Id).State < BundleState.Finished);
+                TestPlatform.Until(() => Stored(card.Bundle.Id).State >= BundleState.Compressing && Stored(card.Bundle.Id).State < BundleState.Finished);
                 var users = Mvx.Resolve<IUserService>();
                 Assert.True(users.IsUserAnonymous);
                 Assert.Equal(2, users.CountModelsForAnonymousAccount());
                 Mvx.Resolve<IBundleService>().DeleteBundleAsync(card.Bundle.Id); // waits for the loader's step, then no work is left
-                Until(() => Stored(card.Bundle.Id) == null);
+                TestPlatform.Until(() => Stored(card.Bundle.Id) == null);
             }
             finally
             {
@@ -190,7 +178,7 @@ namespace pelvatra.Core.Tests
             int id = gallery.DataBundles[0].Bundle.Id;
             gallery.DataBundles[0].BundleClickCommand.Execute(null);
             var viewer = (ModelViewerViewModel)new MvxViewModelLoader().LoadViewModel(platform.Requests.Last());
-            Until(() => !viewer.IsProgressRingVisible);
+            TestPlatform.Until(() => !viewer.IsProgressRingVisible);
             Assert.Equal("LoadModelData " + BundleFileUtility.GetFile(id, BundleFile.MODEL_MESH_PLY) + " "
                 + BundleFileUtility.GetFile(id, BundleFile.MODEL_TEXTURE) + " False", viewerCalls[0]);
 
@@ -217,7 +205,7 @@ namespace pelvatra.Core.Tests
             gallery.ModelInfoPanel.ModelDescription = "first scan";
             gallery.ModelInfoPanel.SaveModelInfoCommand.Execute(null);
             Assert.Equal("first scan", Stored(card.Bundle.Id).Description);
-            Until(() => card.Bundle.Name == "Anna");
+            TestPlatform.Until(() => card.Bundle.Name == "Anna");
             Assert.False(gallery.IsPanelOpen);
 
             card.BundleClickCommand.Execute(null);
@@ -227,7 +215,7 @@ namespace pelvatra.Core.Tests
             viewer.ModelPropertiesPanel.ModelName = "Anna B";
             viewer.ModelPropertiesPanel.ApplyButtonCommand.Execute(null);
             Assert.Equal("Anna B", Stored(card.Bundle.Id).Name);
-            Until(() => viewer.ModelName == "Anna B");
+            TestPlatform.Until(() => viewer.ModelName == "Anna B");
         }
 
         [Fact]
@@ -236,13 +224,13 @@ namespace pelvatra.Core.Tests
             var gallery = Gallery(4);
             var cards = gallery.DataBundles.ToList();
             cards[0].ContextMenu.Controls[1].Command.Execute(null);
-            Until(() => Stored(cards[0].Bundle.Id) == null && gallery.DataBundles.Count == 3);
+            TestPlatform.Until(() => Stored(cards[0].Bundle.Id) == null && gallery.DataBundles.Count == 3);
 
             gallery.SelectingModeClickCommand.Execute(null);
             cards[1].BundleClickCommand.Execute(null);
             cards[3].BundleClickCommand.Execute(null);
             gallery.DeleteSelectedBundlesCommand.Execute(null);
-            Until(() => Stored(cards[1].Bundle.Id) == null && Stored(cards[3].Bundle.Id) == null);
+            TestPlatform.Until(() => Stored(cards[1].Bundle.Id) == null && Stored(cards[3].Bundle.Id) == null);
             Assert.Equal(new[] { cards[2] }, gallery.DataBundles);
             Assert.NotNull(Stored(cards[2].Bundle.Id));
             Assert.Equal(new[] { cards[2].Bundle.Id.ToString() },
@@ -258,15 +246,15 @@ namespace pelvatra.Core.Tests
                 Mvx.RegisterSingleton<ISampleService>(new WinSampleService(Mvx.Resolve<MvvmCross.Plugins.File.IMvxFileStore>(),
                     DispatchProxy.Create<IFileHelperService, GallerySamplesTests.ProgramFolder>()));
                 var gallery = Gallery(0);
-                Until(() => gallery.SampleModels.Count == 1);
+                TestPlatform.Until(() => gallery.SampleModels.Count == 1);
                 gallery.SampleModels[0].OpenSampleModelCommand.Execute(null);
                 var viewer = (ModelViewerViewModel)new MvxViewModelLoader().LoadViewModel(platform.Requests.Last());
                 var dialogs = new List<ProgressDialogDisplayItem>();
                 viewer.ShowDialog += (type, context) => dialogs.Add((ProgressDialogDisplayItem)context);
                 viewer.ShareMenuItem.SaveAsObjCommand.Execute(null);
-                Until(() => dialogs.Count == 1 && dialogs[0].Title == Resources.Localization.DialogFreeExports);
+                TestPlatform.Until(() => dialogs.Count == 1 && dialogs[0].Title == Resources.Localization.DialogFreeExports);
                 dialogs[0].YesButtonClickCommand.Execute(null);
-                Until(() => dialogs.Count == 2 && dialogs[1].Title == Resources.Localization.ShareModelSuccessfullyExported);
+                TestPlatform.Until(() => dialogs.Count == 2 && dialogs[1].Title == Resources.Localization.ShareModelSuccessfullyExported);
                 Assert.StartsWith("v ", File.ReadAllLines(Path.Combine(root, "Tetrahedron_obj", "model_mesh.obj")).First(l => l.StartsWith("v ")));
                 Assert.True(File.Exists(Path.Combine(root, "Tetrahedron_obj", "model_texture.jpg")));
                 Assert.Equal(2, Mvx.Resolve<ILicenseService>().FreeExportsLeft());

@@ -63,27 +63,14 @@ namespace pelvatra.Core.Tests
             ThreadPool.SetMinThreads(64, 64); // the bundle queues and dialogs of earlier tests each hold a pool thread
             Recorder.Folder = Directory.CreateDirectory(Path.Combine(platform.Root, "Logs")).FullName;
             lock (Recorder.Calls) Recorder.Calls.Clear();
-            Environment.SetEnvironmentVariable("PELVATRA_NTP_SERVER", "ntp.invalid");
             Mvx.RegisterSingleton(DispatchProxy.Create<IDebugService, Recorder>());
             Mvx.RegisterSingleton(DispatchProxy.Create<IFileHelperService, Recorder>());
             Mvx.RegisterSingleton(DispatchProxy.Create<IApplicationInfoService, Recorder>());
             Mvx.RegisterSingleton(DispatchProxy.Create<IAnalyticsService, Recorder>());
             TestPlatform.Register<ISystemUtilsService>();
             TestPlatform.Register<ISampleService>();
-            Mvx.RegisterType<ICrypto, WinCrypto>();
-            typeof(App).Assembly.CreatableTypes().EndingWith("Service").AsInterfaces().RegisterAsLazySingleton();
-            Mvx.LazyConstructAndRegisterSingleton<ScanningApi.ICameraApi, ScanningApi.CameraApi>();
+            TestPlatform.RegisterCoreServices();
             return platform;
-        }
-
-        static void Until(Func<bool> done)
-        {
-            var end = DateTime.UtcNow.AddSeconds(10);
-            while (!done())
-            {
-                Assert.True(DateTime.UtcNow < end, "timed out");
-                Thread.Sleep(20);
-            }
         }
 
         [Fact]
@@ -101,7 +88,7 @@ namespace pelvatra.Core.Tests
             Assert.Equal("Sample", viewer.SketchfabPanel.Title);
             viewer.SketchfabPanel.Token = "token";
             viewer.SketchfabPanel.ShareCommand.Execute(null);
-            Until(() => dialog?.Title == Resources.Localization.DialogNoFreeModelExportsAreAvailable);
+            TestPlatform.Until(() => dialog?.Title == Resources.Localization.DialogNoFreeModelExportsAreAvailable);
             Assert.IsType<SketchfabProgressDialogDisplayItem>(dialog);
             dialog.NoButtonClickCommand.Execute(null);
         }
@@ -125,7 +112,7 @@ namespace pelvatra.Core.Tests
                 profile.Email = "ann@example.org";
                 profile.Password = "secret1";
                 profile.SignInCommand.Execute(null);
-                Until(() => bundles.GetBundleById(id).Owner == "ann@example.org");
+                TestPlatform.Until(() => bundles.GetBundleById(id).Owner == "ann@example.org");
             }
         }
 
@@ -210,11 +197,11 @@ namespace pelvatra.Core.Tests
                 gallery.ShowDialogAsync += (type, item) => { update = item as UpdateDialogDisplayItem ?? update; return Task.CompletedTask; };
                 gallery.HideDialogAsync += type => { hidden = type == GalleryViewModel.DialogType.Update; return Task.FromResult<object>(update); };
                 gallery.OnViewLoaded();
-                Until(() => update != null);
+                TestPlatform.Until(() => update != null);
                 Assert.Equal(Resources.Localization.NewVersionAvailable, update.Title);
 
                 update.YesButtonCommand.Execute(null);
-                Until(() => hidden);
+                TestPlatform.Until(() => hidden);
                 Assert.Equal(installer, File.ReadAllBytes(Path.Combine(platform.Root, "Updates", "pelvatra_scanner_2.0.1.msi")));
                 Assert.Contains(Recorder.Seen, c => c.Name == "TrackEvent" && (string)c.Args[1] == "Install");
                 Environment.SetEnvironmentVariable("PELVATRA_UPDATE_SERVER", null);

@@ -30,12 +30,10 @@ namespace pelvatra.Core.Tests
             TestPlatform.Register<Services.Samples.ISampleService>();
             TestPlatform.Register<Services.Media.IImageLoaderService>();
             TestPlatform.Register<Services.Sharing.IFacebookService>();
-            Environment.SetEnvironmentVariable("PELVATRA_NTP_SERVER", "ntp.invalid"); // the licence check asks no outside clock
             // BundleFileUtility keeps the first test's bundles folder in a static; empty it, as bundle ids restart.
             if (Directory.Exists(BundleFileUtility.GetBundlesDirectory()))
                 Directory.Delete(BundleFileUtility.GetBundlesDirectory(), true);
-            typeof(App).Assembly.CreatableTypes().EndingWith("Service").AsInterfaces().RegisterAsLazySingleton();
-            Mvx.LazyConstructAndRegisterSingleton<ICameraApi, CameraApi>();
+            TestPlatform.RegisterCoreServices();
         }
 
         class FileHelper : FileHelperService
@@ -46,16 +44,6 @@ namespace pelvatra.Core.Tests
             public override string BrowseDirectory() { return root; }
             public override void SendFileByEmail(string filePath, string toEmail, string subject, string message) { }
             public override string GetEULAFile() { return null; }
-        }
-
-        static void Until(Func<bool> done)
-        {
-            var end = DateTime.UtcNow.AddSeconds(10);
-            while (!done())
-            {
-                Assert.True(DateTime.UtcNow < end, "timed out");
-                Thread.Sleep(20);
-            }
         }
 
         // A new bundle, once the start-up clean-up of bundles in state Capturing has run.
@@ -75,7 +63,7 @@ namespace pelvatra.Core.Tests
             Assert.Equal(ScanningSdkStatus.SCANNING_SDK_OK, scanning.StartCapturing(id, p, new DrawingParams(), false));
             Assert.True(scanning.BeginScanning());
             scanning.StopCapturing(true);
-            Until(() => scanning.Stage == ScanningStage.STAGE_FINISHED);
+            TestPlatform.Until(() => scanning.Stage == ScanningStage.STAGE_FINISHED);
             return id;
         }
 
@@ -123,7 +111,7 @@ namespace pelvatra.Core.Tests
             ProgressDialogDisplayItem dialog = null;
             viewer.ShowDialog += (type, context) => dialog = (ProgressDialogDisplayItem)context;
             viewer.ShareMenuItem.SaveAsObjCommand.Execute(null);
-            Until(() => dialog?.Title == Resources.Localization.DialogNoFreeModelExportsAreAvailable);
+            TestPlatform.Until(() => dialog?.Title == Resources.Localization.DialogNoFreeModelExportsAreAvailable);
             dialog.NoButtonClickCommand.Execute(null);
         }
     }

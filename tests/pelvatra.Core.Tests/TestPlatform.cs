@@ -8,11 +8,15 @@ using MvvmCross.Core.ViewModels;
 using MvvmCross.Core.Views;
 using MvvmCross.Platform;
 using MvvmCross.Platform.Core;
+using MvvmCross.Platform.IoC;
 using MvvmCross.Plugins.File;
 using pelvatra.Core.Services.Analytics;
 using pelvatra.Core.Services.Application;
 using pelvatra.Core.Services.Database;
 using pelvatra.Core.Services.Web;
+using pelvatra.Core.ScanningApi;
+using pelvatra.Core.Utils;
+using pelvatra.Windows.Services;
 using pelvatra.UserInteractionPlugin;
 using Xunit;
 
@@ -46,6 +50,26 @@ namespace pelvatra.Core.Tests
         public static void Register<T>() where T : class
         {
             Mvx.RegisterSingleton<T>(DispatchProxy.Create<T, Idle>());
+        }
+
+        // The core's services as App.Initialize registers them, WinCrypto as Setup does; the licence check asks no outside clock.
+        public static void RegisterCoreServices()
+        {
+            Environment.SetEnvironmentVariable("PELVATRA_NTP_SERVER", "ntp.invalid");
+            Mvx.RegisterType<ICrypto, WinCrypto>();
+            typeof(App).Assembly.CreatableTypes().EndingWith("Service").AsInterfaces().RegisterAsLazySingleton();
+            Mvx.LazyConstructAndRegisterSingleton<ICameraApi, CameraApi>();
+        }
+
+        // Waits, at most the given seconds, until the condition holds.
+        public static void Until(Func<bool> done, int seconds = 10)
+        {
+            var end = DateTime.UtcNow.AddSeconds(seconds);
+            while (!done())
+            {
+                Assert.True(DateTime.UtcNow < end, "timed out");
+                System.Threading.Thread.Sleep(20);
+            }
         }
 
         public bool ShowViewModel(MvxViewModelRequest request)
