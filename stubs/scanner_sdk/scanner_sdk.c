@@ -1,4 +1,4 @@
-/* Stands in for the pelvaTra scanning SDK (scanner_sdk_internal.dll) and its depth camera: plain software behind every entry point SharedLibrary.cs declares. */
+/* Stands in for the pelvaTra scanning SDK (scanner_sdk_internal.dll) and its depth camera: plain software behind each entry point of SharedLibrary.cs that the program calls. */
 #include <errno.h>
 #include <float.h>
 #include <math.h>
@@ -202,7 +202,7 @@ static void put32(FILE *f, unsigned v)
 	put16(f, v >> 16);
 }
 
-/* ---- images: JPEG and PNG through libjpeg / libpng, GIF and MJPEG AVI written here ---- */
+/* ---- images: JPEG and PNG through libjpeg / libpng, MJPEG AVI written here ---- */
 
 typedef struct {
 	struct jpeg_error_mgr pub;
@@ -312,73 +312,6 @@ static unsigned char *load_image(const char *path, int *w, int *h)
 	return px;
 }
 
-typedef struct {
-	FILE *f;
-	unsigned acc;
-	int bits, n;
-	unsigned char block[255];
-} GifBits;
-
-static void gif_code(GifBits *g, unsigned code)
-{
-	g->acc |= code << g->bits;
-	g->bits += 9;
-	while (g->bits >= 8) {
-		g->block[g->n++] = g->acc & 255;
-		g->acc >>= 8;
-		g->bits -= 8;
-		if (g->n == 255) {
-			fputc(255, g->f);
-			fwrite(g->block, 1, 255, g->f);
-			g->n = 0;
-		}
-	}
-}
-
-/* 6x7x6 colour cube; LZW kept at 9-bit codes by a clear code every 250 pixels */
-static int save_gif(const char *path, unsigned char *const *frames, int count, int w, int h, int delay)
-{
-	FILE *f = open_out(path, "wb");
-
-	if (!f)
-		return SDK_INVALID_DIRECTORY;
-	fwrite("GIF89a", 1, 6, f);
-	put16(f, w);
-	put16(f, h);
-	fwrite("\xF7\0\0", 1, 3, f);
-	for (int i = 0; i < 256; i++) {
-		fputc(i / 42 % 6 * 51, f);
-		fputc(i / 6 % 7 * 255 / 6, f);
-		fputc(i % 6 * 51, f);
-	}
-	if (count > 1)
-		fwrite("\x21\xFF\x0BNETSCAPE2.0\x03\x01\0\0\0", 1, 19, f);
-	for (int k = 0; k < count; k++) {
-		GifBits g = { f, 0, 0, 0, { 0 } };
-		fwrite("\x21\xF9\x04\x04", 1, 4, f);
-		put16(f, delay);
-		fwrite("\0\0\x2C", 1, 3, f);
-		put32(f, 0);
-		put16(f, w);
-		put16(f, h);
-		fwrite("\0\x08", 1, 2, f);
-		for (int p = 0; p < w * h; p++) {
-			const unsigned char *c = frames[k] + 3 * p;
-			if (p % 250 == 0)
-				gif_code(&g, 256);
-			gif_code(&g, c[0] * 6 / 256 * 42 + c[1] * 7 / 256 * 6 + c[2] * 6 / 256);
-		}
-		gif_code(&g, 257);
-		if (g.bits > 0)
-			g.block[g.n++] = g.acc & 255;
-		fputc(g.n, f);
-		fwrite(g.block, 1, g.n, f);
-		fputc(0, f);
-	}
-	fputc(0x3B, f);
-	return close_out(f, path, false);
-}
-
 static int save_avi(const char *path, unsigned char *const *jpegs, const unsigned long *sizes, int count, int w, int h, int fps)
 {
 	unsigned movi = 4, largest = 0, offset = 4;
@@ -460,8 +393,6 @@ static int save_image(const char *path, unsigned char *rgb, int w, int h)
 		im.format = PNG_FORMAT_RGB;
 		return png_image_write_to_file(&im, path, 0, rgb, 0, NULL) ? SDK_OK : fail(SDK_ERROR, "Cannot write %s", path);
 	}
-	if (has_ext(path, ".gif"))
-		return save_gif(path, &rgb, 1, w, h, 0);
 	jpeg = jpeg_encode(rgb, w, h, &size);
 	status = jpeg ? write_file(path, jpeg, size) : fail(SDK_ERROR, "Cannot encode %s", path);
 	free(jpeg);
@@ -728,14 +659,13 @@ static struct {
 	pthread_t worker;
 	bool context, has_worker, cancel, window;
 	int stage, stop, mode, fps, rate, mask, frames, keyframes;
-	float volume;
 	double gravity[3];
 	char *output_dir, *image_dir;
 	EventHandler on_event;
 	StageHandler on_stage;
 	ProgressHandler on_progress;
 	DrawHandler on_draw;
-} S = { .mutex = PTHREAD_MUTEX_INITIALIZER, .volume = 1, .gravity = { 0, -1, 0 } };
+} S = { .mutex = PTHREAD_MUTEX_INITIALIZER, .gravity = { 0, -1, 0 } };
 
 static char *license_location;
 static int64_t external_time;
@@ -858,7 +788,7 @@ static int licensed(const char *what)
 
 /* ---- the stand-in camera: frames and keyframes on a thread, a textured ellipsoid as the scan ---- */
 
-static void scan_mesh(Mesh *m, int mode, float scale, int keyframes, const double *g)
+static void scan_mesh(Mesh *m, int mode, int keyframes, const double *g)
 {
 	static const float half[3][3] = { { 0.15f, 0.15f, 0.15f }, { 0.25f, 0.35f, 0.2f }, { 0.3f, 0.9f, 0.2f } };
 	const float *e = half[mode >= 0 && mode < 3 ? mode : 0];
@@ -890,7 +820,7 @@ static void scan_mesh(Mesh *m, int mode, float scale, int keyframes, const doubl
 	for (int i = 0; i <= rings; i++)
 		for (int j = 0; j <= segs; j++) {
 			double ph = M_PI * i / rings, th = 2 * M_PI * j / segs;
-			double x = e[0] * scale * sin(ph) * cos(th), y = e[1] * scale * cos(ph), z = e[2] * scale * sin(ph) * sin(th);
+			double x = e[0] * sin(ph) * cos(th), y = e[1] * cos(ph), z = e[2] * sin(ph) * sin(th);
 			int n = i * (segs + 1) + j;
 			for (int c = 0; c < 3; c++)
 				m->v[n * 3 + c] = side[c] * x + up[c] * y + fwd[c] * z;
@@ -973,7 +903,7 @@ static void postprocess(void)
 	unsigned char *tex;
 
 	set_stage(STAGE_MESH_POSTPROCESSING);
-	scan_mesh(&m, S.mode, S.volume, S.keyframes, S.gravity);
+	scan_mesh(&m, S.mode, S.keyframes, S.gravity);
 	tex = progress(25) ? scan_texture(S.keyframes, TEXTURE_SIZE) : NULL;
 	if (tex && progress(50) && !make_dirs(S.output_dir)
 		&& !save_image(join(path, sizeof path, S.output_dir, TEXTURE_FILE), tex, TEXTURE_SIZE, TEXTURE_SIZE) && progress(75)
@@ -1116,14 +1046,6 @@ int setGravityVector(double x, double y, double z)
 	return SDK_OK;
 }
 
-int changeScanningVolumeSize(float scale)
-{
-	if (!(scale > 0))
-		return fail(SDK_ERROR, "Invalid scanning volume scale %g", scale);
-	S.volume = scale;
-	return SDK_OK;
-}
-
 int initializeRenderingWindow(int width, int height)
 {
 	if (width <= 0 || height <= 0)
@@ -1256,54 +1178,6 @@ void replaceVerticesInModel(const char *dstModel, const char *originalModel, con
 		mesh_free(&src);
 	}
 	mesh_free(&orig);
-}
-
-/* the two textures side by side in one image, the second mesh appended with its texture coordinates moved there */
-void mergeTwoModels(const char *firstMeshFile, const char *firstTextureFile, int isFirstModelEncrypted, const char *secondMeshFile, const char *secondTextureFile, int isSecondModelEncrypted, const char *mergedMeshFile, const char *mergedTextureFile, int isMergedModelEncrypted)
-{
-	Mesh m[2], out = { 0 };
-	unsigned char *tex[2] = { NULL, NULL }, *merged = NULL;
-	int tw[2] = { 0, 0 }, th[2] = { 0, 0 }, w, h;
-
-	(void)isFirstModelEncrypted, (void)isSecondModelEncrypted, (void)isMergedModelEncrypted;
-	if (ply_load(firstMeshFile, &m[0]))
-		return;
-	if (ply_load(secondMeshFile, &m[1]) || !(tex[0] = load_image(firstTextureFile, &tw[0], &th[0]))
-		|| !(tex[1] = load_image(secondTextureFile, &tw[1], &th[1])) || !m[0].uv || !m[1].uv) {
-		if (tex[0] && tex[1])
-			fail(SDK_ERROR, "Models without texture coordinates cannot be merged");
-		goto done;
-	}
-	w = tw[0] + tw[1];
-	h = th[0] > th[1] ? th[0] : th[1];
-	merged = calloc((size_t)w * h, 3);
-	for (int k = 0; k < 2; k++)
-		for (int y = 0; y < th[k]; y++)
-			memcpy(merged + ((size_t)y * w + (k ? tw[0] : 0)) * 3, tex[k] + (size_t)y * tw[k] * 3, (size_t)tw[k] * 3);
-	out.nv = m[0].nv + m[1].nv;
-	out.nt = m[0].nt + m[1].nt;
-	out.v = malloc(sizeof(float) * 3 * out.nv);
-	out.uv = malloc(sizeof(float) * 2 * out.nv);
-	out.t = malloc(sizeof(int) * 3 * out.nt);
-	snprintf(out.tex, sizeof out.tex, "%s", mergedTextureFile ? mergedTextureFile : TEXTURE_FILE);
-	for (int k = 0, vo = 0, to = 0; k < 2; vo += m[k].nv, to += m[k].nt, k++) {
-		memcpy(out.v + vo * 3, m[k].v, sizeof(float) * 3 * m[k].nv);
-		for (int i = 0; i < m[k].nv; i++) {
-			out.uv[(vo + i) * 2] = ((k ? tw[0] : 0) + m[k].uv[i * 2] * tw[k]) / w;
-			out.uv[(vo + i) * 2 + 1] = 1 - (1 - m[k].uv[i * 2 + 1]) * th[k] / h;
-		}
-		for (int i = 0; i < m[k].nt * 3; i++)
-			out.t[to * 3 + i] = m[k].t[i] + vo;
-	}
-	if (!save_image(mergedTextureFile, merged, w, h))
-		ply_save(mergedMeshFile, &out);
-done:
-	free(tex[0]);
-	free(tex[1]);
-	free(merged);
-	mesh_free(&m[0]);
-	mesh_free(&m[1]);
-	mesh_free(&out);
 }
 
 void recolorTexture(const char *dstTextureFile, const char *srcTextureFile, const unsigned char *dstAvgColorRgb, const unsigned char *srcAvgColorRgb)
@@ -1634,11 +1508,6 @@ void *resetModelPositionInViewerWindow(View *v)
 	return v;
 }
 
-void flingModelInViewerWindow(View *v, float velocityX, float velocityY)
-{
-	rotateModelInViewerWindow(v, velocityY * 0.1f, velocityX * 0.1f, 0);
-}
-
 void *createModelToFileRenderer(int width, int height)
 {
 	return view_new(width, height);
@@ -1700,16 +1569,6 @@ bool renderModelVideo(View *v, const char *outputFile, View *modelRenderer)
 	ok = ok && !save_avi(outputFile, jpeg, size, FRAMES, v->width, v->height, FPS);
 	for (int f = 0; f < FRAMES; f++)
 		free(jpeg[f]);
-	free_frames(img, FRAMES);
-	return ok;
-}
-
-bool renderGif(View *v, const char *fileName, View *modelRenderer)
-{
-	enum { FRAMES = 12 };
-	unsigned char **img = turntable(v, modelRenderer, FRAMES, fileName);
-	bool ok = img && !save_gif(fileName, img, FRAMES, v->width, v->height, 15);
-
 	free_frames(img, FRAMES);
 	return ok;
 }
