@@ -12,7 +12,7 @@ namespace PelvatraCloud
 
 	public record Export(string Code, string User, string Kind, string Emails);
 
-	public class CloudServer
+	public class CloudServer : StandInServer
 	{
 		public const int FreeExportLimit = 3;
 		public const int TempScanLimit = 3;
@@ -32,7 +32,6 @@ namespace PelvatraCloud
 			public Dictionary<string, byte[]> Results;
 		}
 
-		readonly object sync = new object();
 		readonly Dictionary<string, string> devices = new Dictionary<string, string>();
 		readonly Dictionary<string, User> users = new Dictionary<string, User>(StringComparer.OrdinalIgnoreCase);
 		readonly Dictionary<string, Bundle> bundles = new Dictionary<string, Bundle>();
@@ -40,70 +39,11 @@ namespace PelvatraCloud
 		readonly Dictionary<string, string> resets = new Dictionary<string, string>();
 		readonly Dictionary<string, (string Email, string Redirect)> otaTokens = new Dictionary<string, (string, string)>();
 		readonly Dictionary<string, int> freeExports = new Dictionary<string, int>();
-		HttpListener listener;
 
 		public List<Mail> Outbox { get; } = new List<Mail>();
 		public List<Export> Exports { get; } = new List<Export>();
-		public string Address { get; private set; }
 
-		public void Start(int port)
-		{
-			Address = "http://127.0.0.1:" + port;
-			listener = new HttpListener();
-			listener.Prefixes.Add(Address + "/");
-			listener.Start();
-			Task.Run(Loop);
-		}
-
-		public void Stop()
-		{
-			listener?.Close();
-		}
-
-		async Task Loop()
-		{
-			while (listener.IsListening)
-			{
-				HttpListenerContext context;
-				try { context = await listener.GetContextAsync(); }
-				catch (Exception) { return; }
-				_ = Task.Run(() => Handle(context));
-			}
-		}
-
-		void Handle(HttpListenerContext context)
-		{
-			var request = context.Request;
-			var response = context.Response;
-			try
-			{
-				var body = new MemoryStream();
-				request.InputStream.CopyTo(body);
-				var form = ParseForm(request.ContentType, body.ToArray());
-				(int Status, object Content) reply;
-				lock (sync)
-					reply = Route(request, form);
-				byte[] bytes = reply.Content switch
-				{
-					null => Array.Empty<byte>(),
-					byte[] b => b,
-					string s => Encoding.UTF8.GetBytes(s),
-					_ => JsonSerializer.SerializeToUtf8Bytes(reply.Content),
-				};
-				response.StatusCode = reply.Status;
-				response.ContentType = reply.Content switch { byte[] => "application/octet-stream", string => "text/html; charset=utf-8", _ => "application/json" };
-				response.ContentLength64 = bytes.Length;
-				response.OutputStream.Write(bytes);
-			}
-			catch (Exception ex)
-			{
-				Console.Error.WriteLine("cloud: {0} {1}: {2}", request.HttpMethod, request.Url, ex);
-				response.StatusCode = 500;
-			}
-			response.Close();
-		}
-
-		(int, object) Route(HttpListenerRequest request, Dictionary<string, (string FileName, byte[] Data)> form)
+		protected override (int, object) Route(HttpListenerRequest request, Dictionary<string, (string FileName, byte[] Data)> form)
 		{
 			string path = "/" + request.Url.AbsolutePath.TrimStart('/');
 			string[] parts = path.Trim('/').Split('/');
@@ -343,8 +283,6 @@ namespace PelvatraCloud
 			Console.WriteLine("cloud mail to {0}: {1}: {2}", to, subject, body);
 		}
 
-		static string NewToken() => Convert.ToHexString(RandomNumberGenerator.GetBytes(16)).ToLowerInvariant();
-
 		static object Info(User user) => new
 		{
 			email = user.Email, first_name = user.FirstName, last_name = user.LastName, agree_contact = user.AgreeContact, agree_research = user.AgreeResearch,
@@ -449,33 +387,6 @@ namespace PelvatraCloud
 
 		static string Page(string title, string body) =>
 			"<!DOCTYPE html><html><head><title>" + Html(title) + "</title></head><body><h1>" + Html(title) + "</h1>" + body + "</body></html>";
-
-		static Dictionary<string, (string FileName, byte[] Data)> ParseForm(string contentType, byte[] body)
-		{
-			var form = new Dictionary<string, (string, byte[])>();
-			var boundary = Regex.Match(contentType ?? "", "boundary=\"?([^\";]+)");
-			if (!boundary.Success)
-				return form;
-			byte[] delimiter = Encoding.ASCII.GetBytes("--" + boundary.Groups[1].Value);
-			int at = body.AsSpan().IndexOf(delimiter);
-			while (at >= 0)
-			{
-				int start = at + delimiter.Length + 2;
-				int headerEnd = start < body.Length ? body.AsSpan(start).IndexOf("\r\n\r\n"u8) : -1;
-				if (headerEnd < 0)
-					break;
-				string headers = Encoding.UTF8.GetString(body, start, headerEnd);
-				int dataStart = start + headerEnd + 4;
-				int next = body.AsSpan(dataStart).IndexOf(delimiter);
-				if (next < 0)
-					break;
-				var name = Regex.Match(headers, "[;\\s]name=\"?([^\";\r\n]+)");
-				var fileName = Regex.Match(headers, "[;\\s]filename=\"?([^\";\r\n]+)");
-				form[name.Groups[1].Value] = (fileName.Success ? fileName.Groups[1].Value : null, body[dataStart..(dataStart + next - 2)]);
-				at = dataStart + next;
-			}
-			return form;
-		}
 	}
 
 	public static class Program
@@ -486,6 +397,12 @@ namespace PelvatraCloud
 			var server = new CloudServer();
 			server.Start(port);
 			Console.WriteLine("pelvaTra cloud stand-in listening on {0}/ (Ctrl+C stops it)", server.Address);
+			var sketchfab = new SketchfabServer();
+			sketchfab.Start(args.Length > 1 ? int.Parse(args[1]) : port + 1);
+			Console.WriteLine("Sketchfab stand-in listening on {0}/ (PELVATRA_SKETCHFAB_SERVER={0})", sketchfab.Address);
+			var facebook = new FacebookServer();
+			facebook.Start(args.Length > 2 ? int.Parse(args[2]) : port + 2);
+			Console.WriteLine("Facebook Graph stand-in listening on {0}/ (PELVATRA_FACEBOOK_SERVER={0})", facebook.Address);
 			Thread.Sleep(Timeout.Infinite);
 		}
 	}

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -21,6 +22,8 @@ using pelvatra.Core.Services.UserSettings;
 using pelvatra.Core.Services.Database.Data;
 using pelvatra.Core.Services.DataBundles;
 using pelvatra.Core.Services.FileSystem;
+using pelvatra.Core.Services.Media;
+using pelvatra.Core.Services.Sharing;
 using pelvatra.Core.Utils;
 using pelvatra.Core.ViewModels;
 using pelvatra.Core.ViewModels.DisplayItems;
@@ -33,7 +36,7 @@ using Xunit;
 namespace pelvatra.Core.Tests
 {
     // Jobs from the gallery: processing without an account, the 3D viewer, editing a model's name and description,
-    // deleting models, exporting a model to a file.
+    // deleting models, exporting a model to a file, sharing it to Sketchfab and to Facebook.
     public class JobTests1
     {
         readonly TestPlatform platform = new TestPlatform();
@@ -88,15 +91,22 @@ namespace pelvatra.Core.Tests
             }
         }
 
-        // The cloud stand-in on a free port, with the program pointed at it and the device registered.
-        static CloudServer Cloud()
+        // A stand-in server on a free port.
+        static T StandIn<T>() where T : StandInServer, new()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             var port = ((IPEndPoint)probe.LocalEndpoint).Port;
             probe.Stop();
-            var cloud = new CloudServer();
-            cloud.Start(port);
+            var server = new T();
+            server.Start(port);
+            return server;
+        }
+
+        // The cloud stand-in on a free port, with the program pointed at it and the device registered.
+        static CloudServer Cloud()
+        {
+            var cloud = StandIn<CloudServer>();
             Mvx.RegisterType<ICrypto, WinCrypto>();
             Mvx.RegisterSingleton(DispatchProxy.Create<IApplicationInfoService, CloudTests.Platform>());
             Mvx.Resolve<IAppParamsService>().SaveParameters(serverAddress: cloud.Address);
@@ -119,6 +129,20 @@ namespace pelvatra.Core.Tests
             var gallery = Mvx.IocConstruct<GalleryViewModel>();
             gallery.Init();
             return gallery;
+        }
+
+        // A finished model that holds the shipped sample mesh, open in the viewer.
+        ModelViewerViewModel OpenFinishedModel(out int id)
+        {
+            var card = Gallery(1).DataBundles[0];
+            id = card.Bundle.Id;
+            var sample = Path.Combine(DispatchProxy.Create<IFileHelperService, GallerySamplesTests.ProgramFolder>().GetInstallationDirectoryPath(), "SampleModels", "Tetrahedron");
+            File.Copy(Path.Combine(sample, "model_mesh.ply"), BundleFileUtility.GetFile(id, BundleFile.MODEL_MESH_PLY), true);
+            File.Copy(Path.Combine(sample, "model_texture.jpg"), BundleFileUtility.GetFile(id, BundleFile.MODEL_TEXTURE), true);
+            card.BundleClickCommand.Execute(null);
+            var viewer = (ModelViewerViewModel)new MvxViewModelLoader().LoadViewModel(platform.Requests.Last());
+            TestPlatform.Until(() => !viewer.IsProgressRingVisible);
+            return viewer;
         }
 
         static DataBundle Stored(int id)
@@ -262,6 +286,117 @@ namespace pelvatra.Core.Tests
             }
             finally
             {
+                cloud.Stop();
+            }
+        }
+
+        [Fact]
+        public void ModelIsSharedToSketchfabWithAFreeExport()
+        {
+            var cloud = Cloud();
+            var sketchfab = StandIn<SketchfabServer>();
+            Environment.SetEnvironmentVariable("PELVATRA_SKETCHFAB_SERVER", sketchfab.Address);
+            try
+            {
+                var viewer = OpenFinishedModel(out int id);
+                var dialogs = new List<ProgressDialogDisplayItem>();
+                viewer.ShowDialog += (type, context) => dialogs.Add((ProgressDialogDisplayItem)context);
+                viewer.ShareMenuItem.ShareToSketchfabCommand.Execute(null);
+                viewer.SketchfabPanel.Token = "sketchfab-token";
+                viewer.SketchfabPanel.ShareCommand.Execute(null);
+                TestPlatform.Until(() => dialogs.Count == 1 && dialogs[0].Title == Resources.Localization.DialogFreeExports);
+                dialogs[0].YesButtonClickCommand.Execute(null);
+                var dialog = (SketchfabProgressDialogDisplayItem)dialogs[0];
+                TestPlatform.Until(() => dialog.Title == Resources.Localization.SketchfabSharedSuccessfully);
+
+                var model = Assert.Single(sketchfab.Models.Values);
+                Assert.Equal("https://sketchfab.com/models/" + model.Uid, dialog.ModelLink);
+                Assert.Equal(dialog.ModelLink, Stored(id).SketchfabLink);
+                Assert.Equal(("Bust", "sketchfab-token"), (model.Name, model.Token));
+                using (var zip = new ZipArchive(new MemoryStream(model.Zip)))
+                    Assert.StartsWith("v ", new StreamReader(zip.GetEntry("model_mesh.obj").Open()).ReadToEnd().Split('\n').First(l => l.StartsWith("v ")));
+                TestPlatform.Until(() => model.Shading == "{\"type\":\"shadeless\"}", 15); // once Sketchfab has processed the model
+                dialog.YesButtonClickCommand.Execute(null);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PELVATRA_SKETCHFAB_SERVER", null);
+                sketchfab.Stop();
+                cloud.Stop();
+            }
+        }
+
+        // The desktop's Facebook login window hands the core this token.
+        class LoginWindow : FacebookService
+        {
+            protected override Task<string> RequestAccessTokenAsync() { return Task.FromResult("facebook-token"); }
+        }
+
+        // The desktop's OpenGL file renderer draws the video through the scanning SDK as this does.
+        public class VideoRenderer : TestPlatform.Idle
+        {
+            protected override object Invoke(MethodInfo method, object[] args)
+            {
+                if (method.Name != "RenderModelVideo")
+                    return base.Invoke(method, args);
+                var renderer = SharedLibrary.ModelToFileRendererMethods.CreateModelToFileRenderer(0, 0);
+                foreach (var model in (List<ModelInfo>)args[0])
+                    SharedLibrary.ModelToFileRendererMethods.AddModel(renderer, model.meshFile, model.textureFile, model.isEncrypted);
+                SharedLibrary.ModelToFileRendererMethods.SetLogo(renderer, (IntPtr)args[2], (int)args[3], (int)args[4]);
+                bool done = SharedLibrary.ModelToFileRendererMethods.RenderModelVideo(renderer, (string)args[1], (IntPtr)args[5]);
+                SharedLibrary.ModelToFileRendererMethods.DestroyModelToFileRenderer(renderer);
+                return done;
+            }
+        }
+
+        // No logo file here.
+        class NoImages : ImageLoaderService
+        {
+            protected override byte[] LoadImage(string fileName, out int width, out int height, out int channels)
+            {
+                width = height = channels = 0;
+                return null;
+            }
+        }
+
+        [Fact]
+        public async Task ModelIsSharedToFacebookAsAVideo()
+        {
+            var cloud = Cloud();
+            var facebook = StandIn<FacebookServer>();
+            Environment.SetEnvironmentVariable("PELVATRA_FACEBOOK_SERVER", facebook.Address);
+            try
+            {
+                Assert.True((await Mvx.Resolve<IUserService>().SignUpAnonymous()).IsOk);
+                Mvx.RegisterSingleton<IFacebookService>(new LoginWindow());
+                Mvx.RegisterSingleton<IImageLoaderService>(new NoImages());
+                Mvx.RegisterSingleton(DispatchProxy.Create<IModelToFileRenderer, VideoRenderer>());
+                var viewer = OpenFinishedModel(out int id);
+                var dialogs = new List<ProgressDialogDisplayItem>();
+                viewer.ShowDialog += (type, context) => dialogs.Add((ProgressDialogDisplayItem)context);
+                viewer.ShareMenuItem.ShareToFacebookCommand.Execute(null);
+                var panel = viewer.FacebookPanel;
+                TestPlatform.Until(() => panel.UserStatus == ViewModels.DisplayItems.Panels.FacebookDialogDisplayItem.UserStatuses.NotLoggedIn);
+                panel.LogInCommand.Execute(null);
+                TestPlatform.Until(() => panel.UserStatus == ViewModels.DisplayItems.Panels.FacebookDialogDisplayItem.UserStatuses.LoggedIn);
+                Assert.StartsWith("Facebook User ", panel.UserName);
+                panel.GenerateCommand.Execute(null);
+                TestPlatform.Until(() => panel.VideoFilePath != string.Empty);
+                var video = File.ReadAllBytes(panel.VideoFilePath);
+                panel.UploadCommand.Execute(null);
+                TestPlatform.Until(() => dialogs.Last().Description == Resources.Localization.FacebookSharingComplete);
+
+                var shared = Assert.Single(facebook.Videos);
+                Assert.Equal(video, shared.Data);
+                Assert.Equal("pelvaTra model: Bust", shared.Title);
+                Assert.Contains(shared.UserId.Substring(0, 4), panel.UserName);
+                Assert.Equal("RIFF", System.Text.Encoding.ASCII.GetString(video, 0, 4));
+                dialogs.Last().YesButtonClickCommand.Execute(null);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PELVATRA_FACEBOOK_SERVER", null);
+                facebook.Stop();
                 cloud.Stop();
             }
         }

@@ -22,6 +22,8 @@ namespace pelvatra.Core.Services.Sharing
 		readonly IMvxFileStore fileStore;
 		readonly IMvxJsonConverter jsonConverter;
 		readonly INetworkService networkService;
+		readonly string graphUrl = Environment.GetEnvironmentVariable("PELVATRA_FACEBOOK_SERVER") ?? "https://graph.facebook.com";
+		readonly string graphVideoUrl = Environment.GetEnvironmentVariable("PELVATRA_FACEBOOK_SERVER") ?? "https://graph-video.facebook.com";
 
 		public FacebookService ()
 		{
@@ -145,7 +147,7 @@ namespace pelvatra.Core.Services.Sharing
 		protected virtual async Task<bool> CheckIfTokenValidAsync(string token)
 		{
 			var client = networkService.GetNewHttpClient(true);
-			var request = new HttpRequestMessage(HttpMethod.Get, "https://graph.facebook.com/v2.3/me/permissions?access_token=" + token);
+			var request = new HttpRequestMessage(HttpMethod.Get, graphUrl + "/v2.3/me/permissions?access_token=" + token);
 			var response = await client.SendAsync(request);
 
 			if (!response.IsSuccessStatusCode)
@@ -165,7 +167,7 @@ namespace pelvatra.Core.Services.Sharing
 				// use default handler which not redirect POST to GET
 				var client = networkService.GetNewHttpClient(false);
 				var requestMessage = 
-					new HttpRequestMessage (HttpMethod.Get, string.Format("https://graph.facebook.com/v2.3/me?fields=name,email,picture,link&access_token={0}", user.Token)); 
+					new HttpRequestMessage (HttpMethod.Get, string.Format("{0}/v2.3/me?fields=name,email,picture,link&access_token={1}", graphUrl, user.Token)); 
 				var response = await client.SendAsync (requestMessage);
 				var contentRaw = await response.Content.ReadAsStringAsync ();
 
@@ -184,7 +186,7 @@ namespace pelvatra.Core.Services.Sharing
 					// so can try to request picture
 					// https://developers.facebook.com/docs/graph-api/reference/v2.3/user/picture
 					requestMessage = 
-						new HttpRequestMessage (HttpMethod.Get, string.Format("https://graph.facebook.com/{0}/picture?width=100&height=100&redirect=0", userId));
+						new HttpRequestMessage (HttpMethod.Get, string.Format("{0}/{1}/picture?width=100&height=100&redirect=0", graphUrl, userId));
 					response = await client.SendAsync (requestMessage);
 					contentRaw = await response.Content.ReadAsStringAsync ();
 
@@ -219,7 +221,7 @@ namespace pelvatra.Core.Services.Sharing
 
 				// https://developers.facebook.com/docs/graph-api/reference/v2.3/user/videos
 				var requestMessage = new HttpRequestMessage(
-					HttpMethod.Post, "https://graph-video.facebook.com/me/videos");
+					HttpMethod.Post, graphVideoUrl + "/me/videos");
 
 				var videoTitle = string.Format("pelvaTra model: {0}", bundleName);
 

@@ -21,8 +21,9 @@ namespace pelvatra.Core.Services.Sharing
     public class SketchfabService : ISketchfabService
     {
         private const string SKETCHFAB_FOLDER = "Sketchfab";
-        private const string SKETCHFAB_URL_V2 = "https://api.sketchfab.com/v2/models";
-        private const string SKETCHFAB_URL_V1 = "https://api.sketchfab.com/v1/models";
+        private static string SKETCHFAB_API => Environment.GetEnvironmentVariable("PELVATRA_SKETCHFAB_SERVER") ?? "https://api.sketchfab.com";
+        private static string SKETCHFAB_URL_V2 => SKETCHFAB_API + "/v2/models";
+        private static string SKETCHFAB_URL_V1 => SKETCHFAB_API + "/v1/models";
         private const string MODELS_URL = "https://sketchfab.com/models/";
 
         private IMvxFileStore fileStore;
