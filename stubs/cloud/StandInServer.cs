@@ -9,7 +9,7 @@ namespace PelvatraCloud
 {
 	public abstract class StandInServer
 	{
-		protected readonly object sync = new object();
+		readonly object sync = new object();
 		HttpListener listener;
 
 		public string Address { get; private set; }
