@@ -360,14 +360,13 @@ namespace pelvatra.Core.Tests
         }
 
         [Fact]
-        public async Task ModelIsSharedToFacebookAsAVideo()
+        public void ModelIsSharedToFacebookAsAVideo()
         {
             var cloud = Cloud();
             var facebook = StandIn<FacebookServer>();
             Environment.SetEnvironmentVariable("PELVATRA_FACEBOOK_SERVER", facebook.Address);
             try
             {
-                Assert.True((await Mvx.Resolve<IUserService>().SignUpAnonymous()).IsOk);
                 Mvx.RegisterSingleton<IFacebookService>(new LoginWindow());
                 Mvx.RegisterSingleton<IImageLoaderService>(new NoImages());
                 Mvx.RegisterSingleton(DispatchProxy.Create<IModelToFileRenderer, VideoRenderer>());

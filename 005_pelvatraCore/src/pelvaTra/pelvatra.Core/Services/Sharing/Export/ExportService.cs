@@ -84,7 +84,7 @@ namespace pelvatra.Core.Services.Sharing.Export
 
         public async void ExportBundleForNonCommercial(int bundleId)
         {
-            if (IsCommercial)
+            if (IsCommercial || userService.CurrentUser == null)
             {
                 return;
             }
