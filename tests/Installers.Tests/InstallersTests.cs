@@ -23,10 +23,10 @@ public class InstallersTests : IDisposable
 		return process.ExitCode;
 	}
 
-	void StandIn(string name, string what, string record)
+	void StandIn(string name, string what, string record, int exitCode = 0)
 	{
 		var path = Path.Combine(dir, name);
-		File.WriteAllText(path, $"#!/bin/sh\n# Stands in for {what}: records its arguments.\nprintf '%s\\n' \"$@\" > \"{record}\"\n");
+		File.WriteAllText(path, $"#!/bin/sh\n# Stands in for {what}: records its arguments.\nprintf '%s\\n' \"$@\" > \"{record}\"\nexit {exitCode}\n");
 		File.SetUnixFileMode(path, UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
 	}
 
@@ -49,6 +49,16 @@ public class InstallersTests : IDisposable
 		StandIn("intel_rs_sdk_runtime_core_10.0.26.396.exe", "the RealSense SDK runtime installer", "runtime.txt");
 
 		Assert.Equal(259 & 0xFF, Mono("setup.exe"));
+	}
+
+	[Theory]
+	[InlineData(1602)]
+	[InlineData(1603)]
+	public void SetupFailsWhenTheMsiIsCancelledOrFails(int msiExitCode)
+	{
+		StandIn("pelvatra_scanner_2.0.0.1.msi", "Windows Installer running the pelvaTra MSI", "msi.txt", msiExitCode & 0xFF);
+
+		Assert.Equal(259 & 0xFF, Mono("setup.exe", "/passive"));
 	}
 
 	[Fact]

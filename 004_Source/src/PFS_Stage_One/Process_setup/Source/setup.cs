@@ -286,7 +286,7 @@ namespace pelvatra.Windows.Installers.Setup
 
                 exeProcess.WaitForExit();
 
-                return true;
+                return exeProcess.ExitCode == (int)ReturnCodes.Success || exeProcess.ExitCode == (int)ReturnCodes.SuccessRebootRequired;
             }
             catch (Exception e)
             {
