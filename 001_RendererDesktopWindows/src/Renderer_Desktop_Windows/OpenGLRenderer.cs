@@ -25,6 +25,7 @@ namespace pelvatra.OpenGL.Win
             if (m_hRC != IntPtr.Zero)
             {
                 wglDeleteContext(m_hRC);
+                m_hRC = IntPtr.Zero;
             }
         }
 

@@ -229,8 +229,8 @@ namespace pelvatra.Windows.Services
             string value = "";
             try
             {
-                ManagementObjectSearcher Sys = new ManagementObjectSearcher("select * from Win32_ComputerSystem");
-                ManagementObjectCollection Info = Sys.Get();
+                using ManagementObjectSearcher Sys = new ManagementObjectSearcher("select * from Win32_ComputerSystem");
+                using ManagementObjectCollection Info = Sys.Get();
                 string proc = "";
                 string proccount = "";
                 foreach (ManagementObject obj in Info)
@@ -241,8 +241,8 @@ namespace pelvatra.Windows.Services
 
                 value = String.Format("Prc: {0} LogPrc: {1}", proc, proccount);
 
-                ManagementObjectSearcher oSys = new ManagementObjectSearcher("select * from CIM_OperatingSystem");
-                ManagementObjectCollection oInfo = oSys.Get();
+                using ManagementObjectSearcher oSys = new ManagementObjectSearcher("select * from CIM_OperatingSystem");
+                using ManagementObjectCollection oInfo = oSys.Get();
                 string totalVisMem = "";
                 foreach (ManagementObject obj in oInfo)
                 {
@@ -265,8 +265,8 @@ namespace pelvatra.Windows.Services
 
             try
             {
-                ManagementObjectSearcher Sys = new ManagementObjectSearcher("select * from Win32_ComputerSystem");
-                ManagementObjectCollection Info = Sys.Get();
+                using ManagementObjectSearcher Sys = new ManagementObjectSearcher("select * from Win32_ComputerSystem");
+                using ManagementObjectCollection Info = Sys.Get();
                 foreach (ManagementObject obj in Info)
                 {
                     value = obj["Model"].ToString();

@@ -217,6 +217,7 @@ namespace pelvatra.Windows.Services
                 else
                 {
                     Mvx.Trace("CheckForUpdates: there is no RS SDK version");
+                    latestRSSDKVersion = null;
                 }
 
                 Mvx.Trace("Check for updates, current  app\\rs sdk versions: {0}\\{1}, server versions: {2}\\{3}", currentVersion, RealSenseScanningApi.RSSdkVersion,
