@@ -52,6 +52,7 @@ namespace pelvatra.UI.WinDesktop.Controls.Media
             this.timer.Interval = TimeSpan.FromMilliseconds(500);
             this.timer.Tick += ontick;
             this.timer.Start();
+            this.Unloaded += (o, e) => this.timer.Stop();
 
             var fadeInAnimation = new DoubleAnimation
             {
@@ -106,6 +107,8 @@ namespace pelvatra.UI.WinDesktop.Controls.Media
                 catch (Exception ex)
                 {
                     MvvmCross.Platform.Mvx.Error("Exception during set first frame image for video: {0}", ex);
+                    this.firstFrameImageUri = null;
+                    this.IsFirstFrameVisible = false;
                 }
             }
             else
@@ -256,6 +259,7 @@ namespace pelvatra.UI.WinDesktop.Controls.Media
 
         private void mediaPlayer_Loaded(object sender, RoutedEventArgs e)
         {
+            this.timer.Start();
             this.Play();
             this.Pause();
             this.IsFirstFrameVisible = true;

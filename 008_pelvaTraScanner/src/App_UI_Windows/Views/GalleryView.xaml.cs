@@ -26,6 +26,10 @@ namespace pelvatra.UI.WinDesktop.Views
                 {
                     if (ViewModel != null)
                     {
+                        ViewModel.ShowDialogAsync -= OnShowDialog;
+                        ViewModel.HideDialogAsync -= OnHideDialog;
+                        ViewModel.ShowDialogAsync += OnShowDialog;
+                        ViewModel.HideDialogAsync += OnHideDialog;
                         ViewModel.OnViewLoaded();
                     }
                 };

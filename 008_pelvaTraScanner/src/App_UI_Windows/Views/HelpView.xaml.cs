@@ -43,7 +43,13 @@ namespace pelvatra.UI.WinDesktop.Views
         {
             if (e.Property.Name == "DataContext")
             {
+                HelpViewModel oldViewModel = e.OldValue as HelpViewModel;
                 HelpViewModel newViewModel = e.NewValue as HelpViewModel;
+                if (oldViewModel != null)
+                {
+                    oldViewModel.ShowScanModeDialog -= OnShowDialog;
+                    oldViewModel.HideScanModeDialog -= OnHideDialog;
+                }
                 if (newViewModel != null)
                 {
                     newViewModel.ShowScanModeDialog += OnShowDialog;

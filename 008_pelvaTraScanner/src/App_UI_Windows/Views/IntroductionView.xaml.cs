@@ -33,6 +33,7 @@ namespace pelvatra.UI.WinDesktop.Views
                     {
                         parentWindow.SetTitleBarVisibility(true);
                     }
+                    ViewModel.ShowVideo -= HideWelcomeBanner;
                 };
         }
 

@@ -1,5 +1,5 @@
-using Cirrious.CrossCore;
-using Cirrious.CrossCore.Platform;
+using MvvmCross.Platform;
+using MvvmCross.Platform.Platform;
 using pelvatra.Core.Services.Analytics;
 using pelvatra.Core.Services.Application;
 using pelvatra.Core.SharedLibrary;

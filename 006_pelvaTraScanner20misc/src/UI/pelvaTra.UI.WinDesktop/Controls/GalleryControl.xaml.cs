@@ -180,7 +180,7 @@ namespace pelvatra.UI.WinDesktop.Controls
 
         private void RelocateControls(double screenPosition)
         {
-            int firstRowIndex = (int)Math.Ceiling(screenPosition / ControlHeightWithMargin);
+            int firstRowIndex = (int)Math.Floor(screenPosition / ControlHeightWithMargin);
             double startPosition = firstRowIndex * ControlHeightWithMargin;
             firstIndex = firstRowIndex * columnsNumber;
             lastIndex = firstIndex - 1;

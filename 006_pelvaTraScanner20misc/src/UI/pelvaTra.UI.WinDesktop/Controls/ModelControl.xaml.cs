@@ -72,12 +72,18 @@ namespace pelvatra.UI.WinDesktop.Controls
 
         private async Task DisplayImageAsync(string imageFile)
         {
-            if (imageCache.ContainsKey(imageFile))
+            ImageData cachedData;
+            bool isCached;
+            lock (imageCache)
+            {
+                isCached = imageCache.TryGetValue(imageFile, out cachedData);
+            }
+            if (isCached)
             {
                 lock (imageMutex)
                 {
                     imageFilePath = imageFile;
-                    imageData = imageCache[imageFile];
+                    imageData = cachedData;
                 }
                 if (!imageData.isGrayScaled)
                 {
@@ -129,6 +135,13 @@ namespace pelvatra.UI.WinDesktop.Controls
 
                             imageCache.Add(imageFile, imageData);
                         }
+                    }
+                }
+                else
+                {
+                    lock (imageMutex)
+                    {
+                        imageData = new ImageData();
                     }
                 }
 

@@ -74,6 +74,7 @@ namespace pelvatra.UI.WinDesktop.Controls.Media
 			timer.Interval = TimeSpan.FromMilliseconds(500);
 			timer.Tick += ontick;
 			timer.Start();
+			Unloaded += (o, e) => timer.Stop();
 
 			var animation = new DoubleAnimation()
 			{
@@ -120,6 +121,8 @@ namespace pelvatra.UI.WinDesktop.Controls.Media
 				catch (Exception exc)
 				{
 					Mvx.Error("Exception during set first frame image for video: {0}", exc);
+					firstFrameImageUri = null;
+					IsFirstFrameVisible = false;
 				}
 			else
 				IsFirstFrameVisible = false;
@@ -256,6 +259,7 @@ namespace pelvatra.UI.WinDesktop.Controls.Media
 
 		private void mediaPlayer_Loaded(object sender, RoutedEventArgs e)
 		{
+			timer.Start();
 			Play();
 			Pause();
 

@@ -22,8 +22,13 @@ namespace pelvatra.UI.WinDesktop.Views {
 
         protected override void OnPropertyChanged (DependencyPropertyChangedEventArgs e) {
             if (e.Property.Name == "DataContext") {
+                HelpViewModel oldModel = e.OldValue as HelpViewModel;
                 HelpViewModel newModel = e.NewValue as HelpViewModel;
 
+                if (oldModel != null) {
+                    oldModel.ShowScanModeDialog -= OnShowDialog;
+                    oldModel.HideScanModeDialog -= OnHideDialog;
+                }
                 if (newModel != null) {
                     newModel.ShowScanModeDialog += OnShowDialog;
                     newModel.HideScanModeDialog += OnHideDialog;

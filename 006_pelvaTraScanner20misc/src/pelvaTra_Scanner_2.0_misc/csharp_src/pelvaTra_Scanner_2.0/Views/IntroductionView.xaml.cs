@@ -30,6 +30,7 @@ namespace pelvatra.UI.WinDesktop.Views {
                 if (parentWindow != null) {
                     parentWindow.SetTitleBarVisibility (true);
                 }
+                ViewModel.ShowVideo -= HideWelcomeBanner;
             };
         }
 
