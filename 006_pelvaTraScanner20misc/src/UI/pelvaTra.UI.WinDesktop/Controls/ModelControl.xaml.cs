@@ -183,6 +183,11 @@ namespace pelvatra.UI.WinDesktop.Controls
                     bundleImage.Source = imageData.convertedBitmap;
                 }
             }
+            else
+            {
+                bundleImage.OpacityMask = null;
+                bundleImage.Source = null;
+            }
         }
     }
 }
