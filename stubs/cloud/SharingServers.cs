@@ -69,6 +69,9 @@ namespace PelvatraCloud
 
 		public List<FacebookVideo> Videos { get; } = new List<FacebookVideo>();
 
+		// The user declined the publish permission in the login window.
+		public bool PublishDeclined { get; set; }
+
 		// The user an access token names: an id made from the token, and a name and e-mail made from the id.
 		static string UserOf(string token) => (BitConverter.ToUInt64(SHA256.HashData(Encoding.UTF8.GetBytes(token))) % 1000000000000000).ToString("D15");
 
@@ -92,7 +95,7 @@ namespace PelvatraCloud
 			switch (request.HttpMethod + " " + path)
 			{
 				case "GET v2.3/me/permissions":
-					return (200, new { data = new[] { new { permission = "public_profile", status = "granted" }, new { permission = "email", status = "granted" }, new { permission = "publish_actions", status = "granted" } } });
+					return (200, new { data = new[] { new { permission = "public_profile", status = "granted" }, new { permission = "email", status = "granted" }, new { permission = "publish_actions", status = PublishDeclined ? "declined" : "granted" } } });
 				case "GET v2.3/me":
 					return (200, new { id, name = "Facebook User " + id.Substring(0, 4), email = "user" + id + "@facebook.example", link = Address + "/" + id });
 				case "POST me/videos":

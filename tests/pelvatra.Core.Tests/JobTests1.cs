@@ -326,6 +326,39 @@ namespace pelvatra.Core.Tests
             }
         }
 
+        [Fact]
+        public void SketchfabShareOfAModelThatDoesNotConvertShowsTheFailure()
+        {
+            var cloud = Cloud();
+            var sketchfab = StandIn<SketchfabServer>();
+            Environment.SetEnvironmentVariable("PELVATRA_SKETCHFAB_SERVER", sketchfab.Address);
+            try
+            {
+                var card = Gallery(1).DataBundles[0]; // its mesh file holds no mesh
+                card.BundleClickCommand.Execute(null);
+                var viewer = (ModelViewerViewModel)new MvxViewModelLoader().LoadViewModel(platform.Requests.Last());
+                TestPlatform.Until(() => !viewer.IsProgressRingVisible);
+                var dialogs = new List<ProgressDialogDisplayItem>();
+                viewer.ShowDialog += (type, context) => dialogs.Add((ProgressDialogDisplayItem)context);
+                viewer.ShareMenuItem.ShareToSketchfabCommand.Execute(null);
+                viewer.SketchfabPanel.Token = "sketchfab-token";
+                viewer.SketchfabPanel.ShareCommand.Execute(null);
+                TestPlatform.Until(() => dialogs.Count == 1 && dialogs[0].Title == Resources.Localization.DialogFreeExports);
+                dialogs[0].YesButtonClickCommand.Execute(null);
+                var dialog = (SketchfabProgressDialogDisplayItem)dialogs[0];
+                TestPlatform.Until(() => dialog.Title == Resources.Localization.SketchfabFailed);
+                Assert.False(dialog.IsModelLinkAvailable);
+                Assert.Empty(sketchfab.Models);
+                dialog.YesButtonClickCommand.Execute(null);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PELVATRA_SKETCHFAB_SERVER", null);
+                sketchfab.Stop();
+                cloud.Stop();
+            }
+        }
+
         // The desktop's Facebook login window hands the core this token.
         class LoginWindow : FacebookService
         {
@@ -398,6 +431,62 @@ namespace pelvatra.Core.Tests
                 facebook.Stop();
                 cloud.Stop();
             }
+        }
+
+        [Fact]
+        public void FacebookUserIsLoggedOutAfterLogOutOrWithoutThePublishPermission()
+        {
+            var facebook = StandIn<FacebookServer>();
+            Environment.SetEnvironmentVariable("PELVATRA_FACEBOOK_SERVER", facebook.Address);
+            try
+            {
+                Mvx.RegisterSingleton<IFacebookService>(new LoginWindow());
+                var panel = OpenFinishedModel(out int id).FacebookPanel;
+                panel.LogInCommand.Execute(null);
+                TestPlatform.Until(() => panel.UserStatus == ViewModels.DisplayItems.Panels.FacebookDialogDisplayItem.UserStatuses.LoggedIn);
+                panel.LogOutCommand.Execute(null);
+                panel.CheckLoggedInUser(); // as the share menu does when it opens the panel
+                TestPlatform.Until(() => panel.UserStatus != ViewModels.DisplayItems.Panels.FacebookDialogDisplayItem.UserStatuses.Checking);
+                Assert.Equal(ViewModels.DisplayItems.Panels.FacebookDialogDisplayItem.UserStatuses.NotLoggedIn, panel.UserStatus);
+
+                panel.LogInCommand.Execute(null);
+                TestPlatform.Until(() => panel.UserStatus == ViewModels.DisplayItems.Panels.FacebookDialogDisplayItem.UserStatuses.LoggedIn);
+                facebook.PublishDeclined = true;
+                panel.CheckLoggedInUser();
+                TestPlatform.Until(() => panel.UserStatus != ViewModels.DisplayItems.Panels.FacebookDialogDisplayItem.UserStatuses.Checking);
+                Assert.Equal(ViewModels.DisplayItems.Panels.FacebookDialogDisplayItem.UserStatuses.NotLoggedIn, panel.UserStatus);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PELVATRA_FACEBOOK_SERVER", null);
+                facebook.Stop();
+            }
+        }
+
+        // Facebook is out of reach: logging in works, the GIF upload meets a network error.
+        public class NetworkDown : TestPlatform.Idle
+        {
+            protected override object Invoke(MethodInfo method, object[] args)
+            {
+                if (method.Name == "LogInNewUserAsync")
+                    return Task.FromResult(new FacebookUser { Token = "facebook-token" });
+                if (method.Name == "UploadGifFileAsync")
+                    return Task.FromException<string>(new System.Net.Http.HttpRequestException("Network is unreachable"));
+                return base.Invoke(method, args);
+            }
+        }
+
+        [Fact]
+        public void FacebookGifShareShowsTheFailureOnANetworkError()
+        {
+            Mvx.RegisterSingleton(DispatchProxy.Create<IFacebookService, NetworkDown>());
+            var viewer = OpenFinishedModel(out int id);
+            var dialogs = new List<ProgressDialogDisplayItem>();
+            viewer.ShowDialog += (type, context) => dialogs.Add((ProgressDialogDisplayItem)context);
+            viewer.FacebookPanel.ShareGifCommand.Execute(null);
+            TestPlatform.Until(() => dialogs.Count == 1 && dialogs[0].YesButtonEnabled);
+            Assert.Equal(Resources.Localization.FacebookSharingFailed, dialogs[0].Description);
+            dialogs[0].YesButtonClickCommand.Execute(null);
         }
     }
 }

@@ -209,7 +209,7 @@ namespace pelvatra.Core.ViewModels.DisplayItems.Panels
                     return false;
                 }
             }
-            return true;
+            return emails.Length > 0;
         }
     }
 }

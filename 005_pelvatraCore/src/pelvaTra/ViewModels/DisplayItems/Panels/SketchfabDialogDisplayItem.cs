@@ -113,7 +113,7 @@ namespace pelvatra.Core.ViewModels.DisplayItems.Panels
 
 		public string ShareButtonLabel => Localization.Share;
 
-		public bool IsShareButtonEnabled { get { return !string.IsNullOrEmpty(Title) && !string.IsNullOrEmpty(Token); } }
+		public bool IsShareButtonEnabled { get { return !string.IsNullOrWhiteSpace(Title) && !string.IsNullOrWhiteSpace(Token); } }
 
 		public string TokenLabelPart1 => Localization.EnterYour;
 

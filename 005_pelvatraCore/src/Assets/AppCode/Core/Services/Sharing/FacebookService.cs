@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Threading;
@@ -112,10 +113,10 @@ namespace pelvatra.Core.Services.Sharing
 					throw new Exception (string.Format ("Unable read file: {0}", filePath));
 
 				// use default handler which not redirect POST to GET
-				var client = networkService.GetNewHttpClient(false);
+				using var client = networkService.GetNewHttpClient(false);
 
 				var requestMessage = 
-					new HttpRequestMessage (HttpMethod.Post, "http://upload.giphy.com/v1/gifs?api_key=YOUR_GIPHY_API_KEY&file=image.gif");
+					new HttpRequestMessage (HttpMethod.Post, "https://upload.giphy.com/v1/gifs?api_key=YOUR_GIPHY_API_KEY&file=image.gif");
 
 				var requestContent = new MultipartFormDataContent();
 				requestContent.Add(new StreamContent(new System.IO.MemoryStream(data)), "file", "image.gif");
@@ -146,7 +147,7 @@ namespace pelvatra.Core.Services.Sharing
 
 		protected virtual async Task<bool> CheckIfTokenValidAsync(string token)
 		{
-			var client = networkService.GetNewHttpClient(true);
+			using var client = networkService.GetNewHttpClient(true);
 			var request = new HttpRequestMessage(HttpMethod.Get, graphUrl + "/v2.3/me/permissions?access_token=" + token);
 			var response = await client.SendAsync(request);
 
@@ -154,7 +155,7 @@ namespace pelvatra.Core.Services.Sharing
 				return false;
 
 			var responseBody = await response.Content.ReadAsStringAsync ();
-			return responseBody.Contains ("publish_actions");
+			return JObject.Parse (responseBody).SelectToken ("data").Any (p => (string)p.SelectToken ("permission") == "publish_actions" && (string)p.SelectToken ("status") == "granted");
 		}
 
 
@@ -165,7 +166,7 @@ namespace pelvatra.Core.Services.Sharing
 					return false;
 
 				// use default handler which not redirect POST to GET
-				var client = networkService.GetNewHttpClient(false);
+				using var client = networkService.GetNewHttpClient(false);
 				var requestMessage = 
 					new HttpRequestMessage (HttpMethod.Get, string.Format("{0}/v2.3/me?fields=name,email,picture,link&access_token={1}", graphUrl, user.Token)); 
 				var response = await client.SendAsync (requestMessage);
@@ -217,10 +218,10 @@ namespace pelvatra.Core.Services.Sharing
 				// see more about uploading video in campaing context
 				// https://developers.facebook.com/docs/graph-api/video-uploads
 
-				var client = networkService.GetNewHttpClient(false);
+				using var client = networkService.GetNewHttpClient(false);
 
 				// https://developers.facebook.com/docs/graph-api/reference/v2.3/user/videos
-				var requestMessage = new HttpRequestMessage(
+				using var requestMessage = new HttpRequestMessage(
 					HttpMethod.Post, graphVideoUrl + "/me/videos");
 
 				var videoTitle = string.Format("pelvaTra model: {0}", bundleName);
@@ -249,7 +250,8 @@ namespace pelvatra.Core.Services.Sharing
 				else
 					response = await client.SendAsync(requestMessage);
 
-				return response.IsSuccessStatusCode;
+				using (response)
+					return response.IsSuccessStatusCode;
 			} 
 			catch (TaskCanceledException ex) {
 				Mvx.Trace ("Sharing to Facebook cancelled: {0}", ex);

@@ -275,9 +275,11 @@ namespace pelvatra.Core.ViewModels.DisplayItems.Panels {
                     ImagePtr logoImage = imageLoaderService.LoadImage(FileNames.GetFile(FileType.LOGO_IMAGE));
                     bool isCommercialModel = viewModel.BundleId > 0 ? bundleService.IsBundleEncrypted(viewModel.BundleId) : true;
                     using (var renderer = Mvx.Resolve<IModelToFileRenderer>()) {
-                        bool result = renderer.RenderModelVideo(viewModel.GetShowedModels(), videoFile, logoImage.Data, logoImage.Width, logoImage.Height, viewModel.ModelRenderer.GetNativeRenderer());
-                        imageLoaderService.ReleaseImage(logoImage);
-                        return result;
+                        try {
+                            return renderer.RenderModelVideo(viewModel.GetShowedModels(), videoFile, logoImage.Data, logoImage.Width, logoImage.Height, viewModel.ModelRenderer.GetNativeRenderer());
+                        } finally {
+                            imageLoaderService.ReleaseImage(logoImage);
+                        }
                     }
                 });
             } catch (Exception e) {
@@ -300,6 +302,7 @@ namespace pelvatra.Core.ViewModels.DisplayItems.Panels {
         public ICommand LogOutCommand {
             get {
                 return new MvxCommand(() => {
+                    facebookUser = null;
                     UserStatus = UserStatuses.NotLoggedIn;
                     userService.UpdateFacebookToken(string.Empty);
                     facebookService.LogOutUser();
@@ -393,6 +396,8 @@ namespace pelvatra.Core.ViewModels.DisplayItems.Panels {
                 }
             } catch (Exception e) {
                 Mvx.Error("Exception: {0}", e);
+                progressDialog.Update(Localization.FacebookSharingFailed, Localization.FacebookCouldNotShare, true, false, Localization.OK, null);
+                analyticsService.TrackEvent(AnalyticsCategory.Sharing, "Facebook", "Failed");
             }
         }
 
@@ -451,6 +456,8 @@ namespace pelvatra.Core.ViewModels.DisplayItems.Panels {
                 }
             } catch (Exception e) {
                 Mvx.Error("Exception: {0}", e);
+                progressDialog.Update(Localization.FacebookSharingFailed, Localization.FacebookCouldNotShare, true, false, Localization.OK, null);
+                analyticsService.TrackEvent(AnalyticsCategory.Sharing, "Facebook", "Failed");
             }
         }
 

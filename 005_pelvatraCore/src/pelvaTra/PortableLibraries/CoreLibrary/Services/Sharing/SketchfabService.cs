@@ -74,6 +74,12 @@ namespace pelvatra.Core.Services.Sharing
             }
             catch (Exception ex)
             {
+                if (modelFileData == null)
+                {
+                    Mvx.Error("Exception during sharing to Sketchfab: {0}", ex);
+                    return Tuple.Create(string.Empty, (string)null);
+                }
+
                 string exPath = fileStore.NativePath(SKETCHFAB_FOLDER);
                 string failedPath = string.Format("{0}_failed_{1}", exPath, DateTime.Now.ToString("MM-dd-yyyy-HH-mm-ss"));
                 fileStore.EnsureFolderExists(fileStore.NativePath(failedPath));
@@ -200,8 +206,8 @@ namespace pelvatra.Core.Services.Sharing
             request.ContentType = contentType;
             request.CookieContainer = new CookieContainer();
 
-            Stream requestStream = await request.GetRequestStreamAsync();
-            requestStream.Write(formData, 0, formData.Length);
+            using (Stream requestStream = await request.GetRequestStreamAsync())
+                requestStream.Write(formData, 0, formData.Length);
 
             var response = await request.GetResponseAsync();
             return response as HttpWebResponse;
@@ -287,10 +293,10 @@ namespace pelvatra.Core.Services.Sharing
             try
             {
                 string url = String.Format("{0}/{1}/status?token={2}", SKETCHFAB_URL_V2, uidModel, token);
-                var client = Mvx.Resolve<INetworkService>().GetNewHttpClient(false);
-                var request = new HttpRequestMessage(HttpMethod.Get, url);
+                using var client = Mvx.Resolve<INetworkService>().GetNewHttpClient(false);
+                using var request = new HttpRequestMessage(HttpMethod.Get, url);
 
-                HttpResponseMessage response = await client.SendAsync(request);
+                using HttpResponseMessage response = await client.SendAsync(request);
 
                 string responseContent = await response.Content.ReadAsStringAsync();
                 if(response.StatusCode == HttpStatusCode.OK)
@@ -324,7 +330,7 @@ namespace pelvatra.Core.Services.Sharing
                 parameters.Add("token", token);
                 parameters.Add("value", "{\"type\":\"shadeless\"}");
 
-                var response = await MultipartFormDataPostAsync(url, parameters);
+                using var response = await MultipartFormDataPostAsync(url, parameters);
 
                 if (response.StatusCode == HttpStatusCode.OK)
                 {
@@ -349,7 +355,7 @@ namespace pelvatra.Core.Services.Sharing
             try
             {
                 string url = string.Format("{0}/{1}?token={2}", SKETCHFAB_URL_V2, uidModel, token);
-                HttpRequestMessage request = new HttpRequestMessage(new HttpMethod("PATCH"), url);
+                using HttpRequestMessage request = new HttpRequestMessage(new HttpMethod("PATCH"), url);
 
                 Dictionary<string, string> parameters = new Dictionary<string, string>();
                 parameters.Add("categories", "b908aaeed5f2490682c5d5136ea85921");
@@ -361,9 +367,9 @@ namespace pelvatra.Core.Services.Sharing
                 }
                 request.Content = requestContent;
 
-                var client = new HttpClient();
+                using var client = new HttpClient();
 
-                HttpResponseMessage response = await client.SendAsync(request);
+                using HttpResponseMessage response = await client.SendAsync(request);
 
                 if (response.StatusCode == HttpStatusCode.OK)
                 {

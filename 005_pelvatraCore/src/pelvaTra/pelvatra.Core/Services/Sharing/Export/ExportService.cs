@@ -167,7 +167,7 @@ namespace pelvatra.Core.Services.Sharing.Export
                     break;
             }
 
-            analyticsService.TrackEvent(AnalyticsCategory.Export, exportStatus.IsCompleted ? "Success" : "OK", null);
+            analyticsService.TrackEvent(AnalyticsCategory.Export, exportStatus.IsCompleted ? "Success" : "Failed", null);
 
             return exportStatus;
         }
