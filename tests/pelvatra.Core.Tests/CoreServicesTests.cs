@@ -1,10 +1,12 @@
 using System;
 using System.Buffers.Binary;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
@@ -27,6 +29,7 @@ using pelvatra.Core.Services.Time;
 using pelvatra.Core.Services.UserSettings;
 using pelvatra.Core.Services.ZIP;
 using pelvatra.Core.Utils;
+using pelvatra.Core.ValueConverters;
 using pelvatra.Core.ViewModels;
 using pelvatra.Windows.Services;
 using Xunit;
@@ -169,6 +172,24 @@ namespace pelvatra.Core.Tests
                 Assert.Equal(0, await time.GetNtpTimeAsync());
                 Environment.SetEnvironmentVariable("PELVATRA_NTP_SERVER", null);
             }
+        }
+
+        [Fact]
+        public void DrawingParamsCarryTheChosenFitModeToTheSdk()
+        {
+            var drawing = new DrawingParams { fitMode = ImageFitMode.FIT_MODE_CROP };
+            IntPtr native = Marshal.AllocHGlobal(Marshal.SizeOf<DrawingParams>());
+            Marshal.StructureToPtr(drawing, native, false);
+            Assert.Equal((int)ImageFitMode.FIT_MODE_CROP, Marshal.ReadInt32(native, (int)Marshal.OffsetOf<DrawingParams>("fitMode")));
+            Marshal.FreeHGlobal(native);
+        }
+
+        [Fact]
+        public void OnlyTheCheckedRadioButtonWritesItsValueBack()
+        {
+            var converter = new EnumMatchToBoolConverter();
+            Assert.Equal(ScanningMode.OBJECT, converter.ConvertBack(true, typeof(ScanningMode), "OBJECT", CultureInfo.InvariantCulture));
+            Assert.NotEqual(ScanningMode.OBJECT, converter.ConvertBack(false, typeof(ScanningMode), "OBJECT", CultureInfo.InvariantCulture));
         }
     }
 }

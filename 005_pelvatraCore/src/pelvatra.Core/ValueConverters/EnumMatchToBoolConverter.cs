@@ -20,7 +20,7 @@ namespace pelvatra.Core.ValueConverters
 
 		public override object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
 		{
-			if (parameter == null)
+			if (parameter == null || !(value is bool) || !(bool)value)
 			{
 				return null;
 			}

@@ -9,6 +9,6 @@ namespace pelvatra.Core.DllImport
         public bool drawInExternalWindow;
         [MarshalAs(UnmanagedType.FunctionPtr)]
         public DrawFrameHandler drawHandler;
-        ImageFitMode fitMode;
+        public ImageFitMode fitMode;
     };
 }
