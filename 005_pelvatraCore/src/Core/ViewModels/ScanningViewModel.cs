@@ -1060,7 +1060,7 @@ namespace pelvatra.Core.ViewModels
                     Mvx.Error("Hardware is not supported!");
                     userInteraction.Alert(Localization.HardwareNotSupported, null, Localization.ScanCouldNotStartScanning);
                     CapturingState = CapturingState.NotInitialized;
-                    StopScanning(true);
+                    StopScanning(false);
                     return;
                 }
 

@@ -50,12 +50,15 @@ namespace pelvatra.Core.Services.Preview
             totalProgress = 0;
             bundleService.UpdateBundleFields(bundleId, progress: totalProgress, previewProgressDirty: true);
 
-            var result = await TryRunPreviewAsync(bundleId);
-
-            IsInProgress = false;
-            CurrentBundleId = 0;
-
-            return result;
+            try
+            {
+                return await TryRunPreviewAsync(bundleId);
+            }
+            finally
+            {
+                IsInProgress = false;
+                CurrentBundleId = 0;
+            }
 		}
 
         public Int32 CurrentBundleId { get; protected set; }

@@ -674,9 +674,14 @@ namespace pelvatra.Core.ViewModels
                 if (!fileStore.Exists(mainModel.textureFile))
                 {
                     string oldFile = BundleFileUtility.GetFile(bundleId, BundleFile.MODEL_TEXTURE_OLD);
-                    Mvx.Error("Model texture file not found: {0}", mainModel.textureFile);
+                    if (fileStore.Exists(oldFile))
+                        mainModel.textureFile = oldFile;
+                    else
+                    {
+                        Mvx.Error("Model texture file not found: {0}", mainModel.textureFile);
 
-                    mainModel.textureFile = null;
+                        mainModel.textureFile = null;
+                    }
                 }
 
                 foreach (string hairFolder in fileStore.GetFoldersIn(BundleFileUtility.GetDirectory(bundleId, BundleDir.HAIRS))

@@ -810,13 +810,15 @@ namespace pelvatra.Core.ViewModels {
                             });
                         break;
                     case BundleChangingType.Delete:
-                        var displayItem = dataBundles.FirstOrDefault(item => item.Bundle.Id == message.BundleId);
-                        if (displayItem != null)
-                            Dispatcher.RequestMainThreadAction(() =>
+                        Dispatcher.RequestMainThreadAction(() =>
+                            {
+                                var displayItem = dataBundles.FirstOrDefault(item => item.Bundle.Id == message.BundleId);
+                                if (displayItem != null)
                                 {
                                     dataBundles.Remove(displayItem);
                                     lastUpdatedItem = null;
-                                });
+                                }
+                            });
                         break;
                 }
             }
@@ -830,9 +832,12 @@ namespace pelvatra.Core.ViewModels {
 
         private void HandleUserChanged(UserChangedMessage msg)
         {
-            SettingsPanel.RaiseAllPropertiesChanged();
-            foreach (var b in dataBundles)
-                b.RaiseAllPropertiesChanged();
+            Dispatcher.RequestMainThreadAction(() =>
+                {
+                    SettingsPanel.RaiseAllPropertiesChanged();
+                    foreach (var b in dataBundles)
+                        b.RaiseAllPropertiesChanged();
+                });
         }
 
         private void BundleSelectionChanged(BundleSelectionChangedMessage msg)

@@ -67,7 +67,7 @@ namespace pelvatra.Core.Services.Network
 		{
             HttpClient newHttpClient = new HttpClient(new NativeMessageHandler());
 
-			newHttpClient.Timeout = TimeSpan.FromMilliseconds(86400000);
+			newHttpClient.Timeout = TimeSpan.FromMilliseconds(shortTimeout ? 60000 : 86400000);
 
 			return newHttpClient;
 		}
@@ -416,7 +416,6 @@ namespace pelvatra.Core.Services.Network
 					AddAllAuthHeaders(request, relativeUrl, bundle.AuthEmail, bundle.GetAuthPassword(), bundle.ServerAddress);
 				else
 					AddAllAuthHeaders(request, relativeUrl, bundle.ServerAddress);
-				AddUserAgentHeader(request);
 
 				HttpResponseMessage response = await httpClient.SendAsync(request);
 				Mvx.Trace("Get bundle response is: {0}", response.StatusCode);
@@ -676,12 +675,14 @@ namespace pelvatra.Core.Services.Network
 				context.Add(file, "data", System.IO.Path.GetFileName(fileToSend));
 				request.Content = context;
 
-				HttpClient httpClientLongTimeout = GetNewHttpClient();
-				HttpResponseMessage response = await httpClientLongTimeout.SendAsync(request);
-				Mvx.Trace("Send file response is: {0}", response.StatusCode);
+				using (HttpClient httpClientLongTimeout = GetNewHttpClient())
+				{
+					HttpResponseMessage response = await httpClientLongTimeout.SendAsync(request);
+					Mvx.Trace("Send file response is: {0}", response.StatusCode);
 
-				var dataFileResponse = await ProcessResponseAsync<DataFile>(response);
-				return dataFileResponse;
+					var dataFileResponse = await ProcessResponseAsync<DataFile>(response);
+					return dataFileResponse;
+				}
 			}
 			catch (Exception ex)
 			{
@@ -720,15 +721,21 @@ namespace pelvatra.Core.Services.Network
 
 		public async Task<string> DownloadStringAsync(string url)
 		{
-			var downloadedString = await GetNewHttpClient().GetStringAsync(url);
-			return downloadedString;
+			using (HttpClient client = GetNewHttpClient())
+			{
+				var downloadedString = await client.GetStringAsync(url);
+				return downloadedString;
+			}
 		}
 
 		public async Task<long> GetFileSizeAsync(string url)
 		{
-			HttpResponseMessage response = await GetNewHttpClient().SendAsync(new HttpRequestMessage(HttpMethod.Get, url), HttpCompletionOption.ResponseHeadersRead);
-			var fileSize = response.Content.Headers.ContentLength ?? 0;
-			return fileSize;
+			using (HttpClient client = GetNewHttpClient())
+			using (HttpResponseMessage response = await client.SendAsync(new HttpRequestMessage(HttpMethod.Get, url), HttpCompletionOption.ResponseHeadersRead))
+			{
+				var fileSize = response.Content.Headers.ContentLength ?? 0;
+				return fileSize;
+			}
 		}
 
 		public async Task<string> GetMyModelsUrlAsync()

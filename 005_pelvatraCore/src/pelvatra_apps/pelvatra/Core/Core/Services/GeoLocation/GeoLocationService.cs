@@ -35,7 +35,7 @@ namespace pelvatra.Core.Services.GeoLocation {
 
 				if (!resolved) {
 					// Try to resolve location every 10 second+
-					await Task.Delay ((int)Math.Pow(2, timer) * 10000);
+					await Task.Delay ((int)Math.Min(Math.Pow(2, timer) * 10000, int.MaxValue));
 				}
 
 				timer++;
