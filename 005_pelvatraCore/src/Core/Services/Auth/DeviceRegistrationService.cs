@@ -55,6 +55,8 @@ namespace pelvatra.Core.Services.Auth
             string serverAddress = message.ServerAddress;
             lock (authTaskMutex)
             {
+                if (GetDBDeviceCredentials(serverAddress) != null)
+                    return;
                 if (!registerTasks.ContainsKey(serverAddress) || registerTasks[serverAddress].IsCompleted)
                     registerTasks[serverAddress] = RegisterDeviceAsync(serverAddress);
             }

@@ -302,7 +302,10 @@ namespace pelvatra.Core.Services.DataBundles
 				// Bundle may be in the queue.
 				// In this case, it is enough just to change its state to "Delete",
 				// that is the delete service stops the task.
-				UpdateStateAndProgress (bundleId, BundleState.Deleting);
+				if (updateView)
+					UpdateStateAndProgress (bundleId, BundleState.Deleting);
+				else
+					UpdateBundleFields (bundleId, state: BundleState.Deleting, updateView: false);
 
 				IBundleLoaderService loaderService;
 				Mvx.TryResolve(out loaderService);
@@ -388,16 +391,20 @@ namespace pelvatra.Core.Services.DataBundles
 		public void SendToRender(int bundleId, string emailOwner)
 		{
 			Mvx.Trace("Send to render for bundle #{0}", bundleId);
+			DataBundle bundle = GetBundleById(bundleId);
 			UpdateStateAndProgress(bundleId, BundleState.Compressing);
 			UpdateBundleFields(bundleId, owner: emailOwner);
-			messenger.Publish(new BundleStateUpdateRequiredMessage(this, bundleId));
+			if (bundle != null && bundle.State == BundleState.Compressing)
+				messenger.Publish(new BundleStateUpdateRequiredMessage(this, bundleId));
 		}
 
 		public void CalculateLocally(int bundleId)
 		{
 			Mvx.Trace("Requested local calculation for bundle {0}", bundleId);
+			DataBundle bundle = GetBundleById(bundleId);
 			UpdateStateAndProgress(bundleId, BundleState.LocalCalculation, 0);
-			messenger.Publish(new BundleStateUpdateRequiredMessage(this, bundleId));
+			if (bundle != null && bundle.State == BundleState.LocalCalculation)
+				messenger.Publish(new BundleStateUpdateRequiredMessage(this, bundleId));
 		}
 
 		public bool TryArchiveBundle(int bundleId)
@@ -584,10 +591,10 @@ namespace pelvatra.Core.Services.DataBundles
 			foreach (DataBundle dataBundle in bundles)
 			{
 				DataBundle bundle = GetBundleById(dataBundle.Id);
-				if (bundle.State == BundleState.Sending || 
+				if (bundle != null && (bundle.State == BundleState.Sending || 
 					bundle.State == BundleState.Processing || 
 					bundle.State == BundleState.Downloading || 
-					bundle.State == BundleState.Decompressing)
+					bundle.State == BundleState.Decompressing))
 					UpdateBundleFields(bundle.Id, isUsedSpecialAuthentication: true, authEmail: anonymEmail, authPassword: anonymPassword);
 			}
 		}

@@ -76,7 +76,8 @@ namespace pelvatra.Core.Services.DataBundles
 
         public Task GetBundleTask (int bundleId)
         {
-            return stateHandlersTasks.ContainsKey (bundleId) ? stateHandlersTasks [bundleId] : null;
+            lock (stateUpdateMutex)
+                return stateHandlersTasks.ContainsKey (bundleId) ? stateHandlersTasks [bundleId] : null;
         }
 
         private void UpdateStateHandler (BundleStateUpdateRequiredMessage message)
@@ -277,7 +278,7 @@ namespace pelvatra.Core.Services.DataBundles
                 return BundleState.Finished;
             } else {
                 await Task.Delay (3000);
-                return BundleState.Downloading;
+                return bundleService.GetBundleById (bundleId).IsComputedLocally ? BundleState.Idle : BundleState.Downloading;
             }
         }
 

@@ -31,6 +31,7 @@ namespace pelvatra.Core.Services.Database
             catch (Exception ex)
             {
                 Mvx.Error("Unable to open the database: {0}", ex);
+                connection?.Dispose();
                 connection = null;
             }
         }

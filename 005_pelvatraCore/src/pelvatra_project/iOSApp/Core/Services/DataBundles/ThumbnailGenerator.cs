@@ -192,7 +192,8 @@ namespace pelvatra.Core.Services.DataBundles
                             Mvx.Error("Hair display image file wasn't generated: {0}", outDisplayImage);
                     }
                         
-                    images.Add(outDisplayImage);
+                    if (fileStore.Exists(outDisplayImage))
+                        images.Add(outDisplayImage);
 
                     // updating progress
                     progress += progressDelta;
