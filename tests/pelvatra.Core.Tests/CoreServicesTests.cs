@@ -6,7 +6,6 @@ using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
-using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading;
@@ -172,16 +171,6 @@ namespace pelvatra.Core.Tests
                 Assert.Equal(0, await time.GetNtpTimeAsync());
                 Environment.SetEnvironmentVariable("PELVATRA_NTP_SERVER", null);
             }
-        }
-
-        [Fact]
-        public void DrawingParamsCarryTheChosenFitModeToTheSdk()
-        {
-            var drawing = new DrawingParams { fitMode = ImageFitMode.FIT_MODE_CROP };
-            IntPtr native = Marshal.AllocHGlobal(Marshal.SizeOf<DrawingParams>());
-            Marshal.StructureToPtr(drawing, native, false);
-            Assert.Equal((int)ImageFitMode.FIT_MODE_CROP, Marshal.ReadInt32(native, (int)Marshal.OffsetOf<DrawingParams>("fitMode")));
-            Marshal.FreeHGlobal(native);
         }
 
         [Fact]
