@@ -141,6 +141,36 @@ namespace pelvatra.Core.Tests
         }
 
         [Fact]
+        public void ArchiveEntryWithParentFolderIsNotWrittenOutsideTheFolder()
+        {
+            var folder = Directory.CreateTempSubdirectory("pelvatra").FullName;
+            var stream = new MemoryStream();
+            using (var archive = new System.IO.Compression.ZipArchive(stream, System.IO.Compression.ZipArchiveMode.Create, true))
+                foreach (var name in new[] { "../x.txt", "model.ply" })
+                    using (var writer = new StreamWriter(archive.CreateEntry(name).Open()))
+                        writer.Write(name);
+            stream.Position = 0;
+            new ZipService().ExtractArchive(stream, Path.Combine(folder, "results"));
+            Assert.False(File.Exists(Path.Combine(folder, "x.txt")));
+            Assert.Equal("model.ply", File.ReadAllText(Path.Combine(folder, "results", "model.ply")));
+        }
+
+        [Fact]
+        public void StoredPasswordIsNotDecryptedByTheEmailAlone()
+        {
+            StartApp();
+            var user = new User { Email = "ann@example.org" };
+            user.EncryptPassword("secret1");
+            Assert.Equal("secret1", user.GetDecryptedPassword());
+            Assert.Equal("secret1", new DataBundle { AuthEmail = user.Email, AuthPassword = user.Password }.GetAuthPassword());
+
+            var crypto = new WinCrypto();
+            string decrypted = null;
+            try { decrypted = crypto.DecryptString(user.Password, crypto.Sha1Hash(user.Email)); } catch (CryptographicException) { }
+            Assert.NotEqual("secret1", decrypted);
+        }
+
+        [Fact]
         public void RequestSignatureCanBeCheckedWithTheDeviceSecret()
         {
             StartApp();

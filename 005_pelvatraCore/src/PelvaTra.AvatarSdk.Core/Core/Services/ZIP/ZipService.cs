@@ -20,11 +20,14 @@ namespace pelvatra.Core.Services.ZIP
 
         public void ExtractArchive(Stream archiveStream, string directory)
         {
+            string folder = Path.GetFullPath(directory).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
             using (var archive = new ZipArchive(archiveStream, ZipArchiveMode.Read))
             {
                 foreach (var entry in archive.Entries.Where(e => e.Name.Length > 0))
                 {
-                    string file = Path.Combine(directory, entry.FullName);
+                    string file = Path.GetFullPath(Path.Combine(directory, entry.FullName));
+                    if (!file.StartsWith(folder, StringComparison.Ordinal))
+                        continue;
                     Directory.CreateDirectory(Path.GetDirectoryName(file));
                     entry.ExtractToFile(file, true);
                 }
