@@ -83,30 +83,30 @@ namespace pelvatra.Core.Services.DataBundles
 			foreach (var fileName in filesToDownloadUrls.Keys)
             {
                 Mvx.Trace("Downloading {0}...", fileName);
-                using (Stream networkStream = await networkService.DownloadFileAsync(filesToDownloadUrls[fileName]))
-					fileStore.WriteFile(fileName, stream =>
+                using Stream networkStream = await networkService.DownloadFileAsync(filesToDownloadUrls[fileName]);
+				fileStore.WriteFile(fileName, stream =>
+				{
+					byte[] buffer = new byte[4096];
+					int readLength = 0;
+					do
 					{
-						byte[] buffer = new byte[4096];
-						int readLength = 0;
-						do
-						{
-							readLength = networkStream.Read(buffer, 0, buffer.Length);
-							stream.Write(buffer, 0, readLength);
-							bytesDownloaded += readLength;
+						readLength = networkStream.Read(buffer, 0, buffer.Length);
+						stream.Write(buffer, 0, readLength);
+						bytesDownloaded += readLength;
 
-							if (totalBytes > 0)
+						if (totalBytes > 0)
+						{
+							int percentage = (int)(((double)bytesDownloaded / totalBytes) * 100);
+							if (percentage == 100 || percentage - bundle.Progress >= 5)
 							{
-								int percentage = (int)(((double)bytesDownloaded / totalBytes) * 100);
-								if (percentage == 100 || percentage - bundle.Progress >= 5)
-								{
-									bundleService.UpdateStateAndProgress(bundle.Id, BundleState.Downloading, percentage);
-									bundle.Progress = percentage;
-								}
+								bundleService.UpdateStateAndProgress(bundle.Id, BundleState.Downloading, percentage);
+								bundle.Progress = percentage;
 							}
 						}
-						while (readLength > 0);
-						Mvx.Trace("Downloaded {0} bytes...", bytesDownloaded);
-                    });
+					}
+					while (readLength > 0);
+					Mvx.Trace("Downloaded {0} bytes...", bytesDownloaded);
+                });
                 Mvx.Trace("Downloaded {0}!", fileName);
             }
             Mvx.Trace("We downloaded everything for {0}!", bundle.Id);

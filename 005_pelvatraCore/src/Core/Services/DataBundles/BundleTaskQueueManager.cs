@@ -40,9 +40,6 @@ namespace pelvatra.Core.Services.DataBundles
             var resultTask = new Task<bool>(() =>
             {
                 bool success = bundleProcessingState[bundleId].Take();
-                BlockingCollection<bool> results;
-                if (bundleProcessingState.TryRemove(bundleId, out results))
-                    results.Dispose();
                 return success;
             });
             resultTask.Start();
