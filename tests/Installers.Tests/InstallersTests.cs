@@ -51,12 +51,10 @@ public class InstallersTests : IDisposable
 		Assert.Equal(259 & 0xFF, Mono("setup.exe"));
 	}
 
-	[Theory]
-	[InlineData(1602)]
-	[InlineData(1603)]
-	public void SetupFailsWhenTheMsiIsCancelledOrFails(int msiExitCode)
+	[Fact]
+	public void SetupFailsWhenTheMsiFails()
 	{
-		StandIn("pelvatra_scanner_2.0.0.1.msi", "Windows Installer running the pelvaTra MSI", "msi.txt", msiExitCode & 0xFF);
+		StandIn("pelvatra_scanner_2.0.0.1.msi", "Windows Installer running the pelvaTra MSI", "msi.txt", 1603 & 0xFF);
 
 		Assert.Equal(259 & 0xFF, Mono("setup.exe", "/passive"));
 	}

@@ -290,6 +290,21 @@ namespace pelvatra.Core.Tests
             }
         }
 
+        // Shares the viewer's model to Sketchfab with a free export; the progress dialog once it shows the title.
+        static SketchfabProgressDialogDisplayItem ShareToSketchfab(ModelViewerViewModel viewer, string title)
+        {
+            var dialogs = new List<ProgressDialogDisplayItem>();
+            viewer.ShowDialog += (type, context) => dialogs.Add((ProgressDialogDisplayItem)context);
+            viewer.ShareMenuItem.ShareToSketchfabCommand.Execute(null);
+            viewer.SketchfabPanel.Token = "sketchfab-token";
+            viewer.SketchfabPanel.ShareCommand.Execute(null);
+            TestPlatform.Until(() => dialogs.Count == 1 && dialogs[0].Title == Resources.Localization.DialogFreeExports);
+            dialogs[0].YesButtonClickCommand.Execute(null);
+            var dialog = (SketchfabProgressDialogDisplayItem)dialogs[0];
+            TestPlatform.Until(() => dialog.Title == title);
+            return dialog;
+        }
+
         [Fact]
         public void ModelIsSharedToSketchfabWithAFreeExport()
         {
@@ -299,15 +314,7 @@ namespace pelvatra.Core.Tests
             try
             {
                 var viewer = OpenFinishedModel(out int id);
-                var dialogs = new List<ProgressDialogDisplayItem>();
-                viewer.ShowDialog += (type, context) => dialogs.Add((ProgressDialogDisplayItem)context);
-                viewer.ShareMenuItem.ShareToSketchfabCommand.Execute(null);
-                viewer.SketchfabPanel.Token = "sketchfab-token";
-                viewer.SketchfabPanel.ShareCommand.Execute(null);
-                TestPlatform.Until(() => dialogs.Count == 1 && dialogs[0].Title == Resources.Localization.DialogFreeExports);
-                dialogs[0].YesButtonClickCommand.Execute(null);
-                var dialog = (SketchfabProgressDialogDisplayItem)dialogs[0];
-                TestPlatform.Until(() => dialog.Title == Resources.Localization.SketchfabSharedSuccessfully);
+                var dialog = ShareToSketchfab(viewer, Resources.Localization.SketchfabSharedSuccessfully);
 
                 var model = Assert.Single(sketchfab.Models.Values);
                 Assert.Equal("https://sketchfab.com/models/" + model.Uid, dialog.ModelLink);
@@ -338,15 +345,7 @@ namespace pelvatra.Core.Tests
                 card.BundleClickCommand.Execute(null);
                 var viewer = (ModelViewerViewModel)new MvxViewModelLoader().LoadViewModel(platform.Requests.Last());
                 TestPlatform.Until(() => !viewer.IsProgressRingVisible);
-                var dialogs = new List<ProgressDialogDisplayItem>();
-                viewer.ShowDialog += (type, context) => dialogs.Add((ProgressDialogDisplayItem)context);
-                viewer.ShareMenuItem.ShareToSketchfabCommand.Execute(null);
-                viewer.SketchfabPanel.Token = "sketchfab-token";
-                viewer.SketchfabPanel.ShareCommand.Execute(null);
-                TestPlatform.Until(() => dialogs.Count == 1 && dialogs[0].Title == Resources.Localization.DialogFreeExports);
-                dialogs[0].YesButtonClickCommand.Execute(null);
-                var dialog = (SketchfabProgressDialogDisplayItem)dialogs[0];
-                TestPlatform.Until(() => dialog.Title == Resources.Localization.SketchfabFailed);
+                var dialog = ShareToSketchfab(viewer, Resources.Localization.SketchfabFailed);
                 Assert.False(dialog.IsModelLinkAvailable);
                 Assert.Empty(sketchfab.Models);
                 dialog.YesButtonClickCommand.Execute(null);
