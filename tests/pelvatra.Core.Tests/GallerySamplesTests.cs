@@ -18,7 +18,7 @@ namespace pelvatra.Core.Tests
             protected override object Invoke(MethodInfo method, object[] args)
             {
                 return method.Name == "GetInstallationDirectoryPath"
-                    ? Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../008_pelvaTraScanner/src/pelvaTra.UI.WinDesktop"))
+                    ? Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../../src/pelvatra.UI.WinDesktop"))
                     : base.Invoke(method, args);
             }
         }
