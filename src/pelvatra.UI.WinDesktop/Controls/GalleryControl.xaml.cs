@@ -169,10 +169,10 @@ namespace pelvatra.UI.WinDesktop.Controls
                     controls.RemoveLast();
                 }
             }
-            ModelControl controlFrist = controls.First.Value[0];
-            ModelControl controlLastt = controls.Last.Value[0];
-            if (controlFrist.Margin.Top > e.VerticalOffset ||
-                controlLastt.Margin.Top + ControlHeightWithMargin < e.VerticalOffset + e.ViewportHeight)
+            ModelControl firstRowControl = controls.First.Value[0];
+            ModelControl lastRowControl = controls.Last.Value[0];
+            if (firstRowControl.Margin.Top > e.VerticalOffset ||
+                lastRowControl.Margin.Top + ControlHeightWithMargin < e.VerticalOffset + e.ViewportHeight)
             {
                 RelocateControls(e.VerticalOffset);
             }
@@ -184,19 +184,19 @@ namespace pelvatra.UI.WinDesktop.Controls
             double startPosition = firstRowIndex * ControlHeightWithMargin;
             firstIndex = firstRowIndex * columnsNumber;
             lastIndex = firstIndex - 1;
-            int idx = 0;
+            int rowIdx = 0;
             foreach (var row in controls)
             {
-                int idx2 = 0;
+                int colIdx = 0;
                 foreach (var col in row)
                 {
                     lastIndex++;
-                    col.Margin = new Thickness(ControlWidthWithMargin * idx2, startPosition + ControlHeightWithMargin * idx, 0, 0);
+                    col.Margin = new Thickness(ControlWidthWithMargin * colIdx, startPosition + ControlHeightWithMargin * rowIdx, 0, 0);
                     col.Visibility = lastIndex < displayItems.Count ? Visibility.Visible : Visibility.Collapsed;
                     col.DataContext = GetItemByIndex(lastIndex);
-                    idx2++;
+                    colIdx++;
                 }
-                idx++;
+                rowIdx++;
             }
         }
 
@@ -229,7 +229,7 @@ namespace pelvatra.UI.WinDesktop.Controls
                 controlsCount = controlsCount - 1;
                 if (controlsCount > 1)
                 {
-                    margin = (width - controlsCount * CONTROL_WIDTH) / ((double)controlsCount - 1);
+                    margin = (width - controlsCount * CONTROL_WIDTH) / (controlsCount - 1);
                 }
                 else
                 {
