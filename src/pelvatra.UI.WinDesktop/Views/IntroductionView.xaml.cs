@@ -54,7 +54,7 @@ namespace pelvatra.UI.WinDesktop.Views {
             Storyboard.SetTargetProperty (opacityAnimation, new PropertyPath (UIElement.OpacityProperty));
 
             // When animation was finished, hide the welcome banner and show the video
-            sb.Completed += (e, l) => {
+            sb.Completed += (o, e) => {
                 welcomeBanner.Visibility = Visibility.Hidden;
 
                 // Kind of random, but is sufficient enough to ensure first application video frame is rendered.

@@ -48,7 +48,7 @@ namespace pelvatra.UI.WinDesktop.Views {
                     using (var stream = new MemoryStream (Encoding.Default.GetBytes (sr.ReadToEnd ()))) {
                         richtextBoxPelvaTraLic.Selection.Load (stream, System.Windows.DataFormats.Rtf);
                         richtextBoxPelvaTraLic.Selection.Select (richtextBoxPelvaTraLic.Document.ContentStart, richtextBoxPelvaTraLic.Document.ContentStart);
-                    };
+                    }
 
                     isPelvaTraLicenseLoaded = true;
                 }

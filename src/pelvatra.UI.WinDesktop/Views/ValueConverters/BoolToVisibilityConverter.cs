@@ -12,14 +12,14 @@ namespace pelvatra.UI.WinDesktop.Views.ValueConverters {
             if (value.GetType () != typeof(bool)) {
                 throw new ArgumentException ("Invalid argument type");
             }
-            return ((bool)value) == true ? Visibility.Visible : Visibility.Collapsed;
+            return (bool)value ? Visibility.Visible : Visibility.Collapsed;
         }
 
         public object ConvertBack (object value, Type targetType, object parameter, System.Globalization.CultureInfo culture) {
             if (value.GetType () != typeof(Visibility)) {
                 throw new ArgumentException ("Invalid argument type");
             }
-            return (((Visibility)value) == Visibility.Visible) ? true : false;
+            return (Visibility)value == Visibility.Visible;
         }
 
         #endregion
