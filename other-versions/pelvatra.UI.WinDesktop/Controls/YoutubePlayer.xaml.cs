@@ -46,8 +46,6 @@ namespace pelvatra.UI.WinDesktop.Controls
         #region Private Methods
         private void browser_LoadCompleted(object sender, NavigationEventArgs e)
         {
-            var httpResponse = e.WebResponse;
-
             var code = @"document.body.style.overflow ='hidden'";
 
             ((WebBrowser)sender).InvokeScript("execScript", new Object[] { code, "JavaScript" });

@@ -37,8 +37,8 @@ namespace pelvatra.UI.WinDesktop.Controls.Dialogs
                 rng.GetBytes(stateBytes);
             }
             var state = BitConverter.ToInt32(stateBytes, 0) & int.MaxValue;
-            var cl = @"https://www.facebook.com/dialog/oauth?client_id={0}&redirect_uri=https://www.facebook.com/connect/login_success.html&scope=email,publish_actions&display=popup&response_type=token&state={1}";
-            var facebookUrl = string.Format(cl, APP_ID, state);
+            var oauthUrlFormat = @"https://www.facebook.com/dialog/oauth?client_id={0}&redirect_uri=https://www.facebook.com/connect/login_success.html&scope=email,publish_actions&display=popup&response_type=token&state={1}";
+            var facebookUrl = string.Format(oauthUrlFormat, APP_ID, state);
             
             DeleteFacebookCookie();
             FacebookWebBrowser.Navigate(new Uri(facebookUrl));
@@ -52,7 +52,6 @@ namespace pelvatra.UI.WinDesktop.Controls.Dialogs
 
         private void FacebookWebBrowser_Navigated(object sender, NavigationEventArgs e)
         {
-            var url = e.Uri.AbsoluteUri;
             var authUrl = e.Uri.Fragment;
             authUrl = new System.Text.RegularExpressions.Regex("#").Replace(authUrl, "?", 1);
 
@@ -64,8 +63,7 @@ namespace pelvatra.UI.WinDesktop.Controls.Dialogs
             {
                 if (authUrl.Contains("access_token"))
                 {
-                    var accessToken = System.Web.HttpUtility.ParseQueryString(authUrl).Get("access_token");
-                    AccessToken = accessToken;
+                    AccessToken = System.Web.HttpUtility.ParseQueryString(authUrl).Get("access_token");
                     this.DialogResult = true;
                 }
                 else
@@ -79,8 +77,8 @@ namespace pelvatra.UI.WinDesktop.Controls.Dialogs
 
         private void DeleteFacebookCookie()
         {
-            var c = @"c_user=; expires={0:R}; path=/; domain=.facebook.com";
-            var cookie = string.Format(c, DateTime.UtcNow.AddDays(-1).ToString("R"));
+            var cookieFormat = @"c_user=; expires={0:R}; path=/; domain=.facebook.com";
+            var cookie = string.Format(cookieFormat, DateTime.UtcNow.AddDays(-1).ToString("R"));
             Application.SetCookie(new Uri(@"https://www.facebook.com"), cookie);
         }
     }
