@@ -15,7 +15,7 @@ namespace pelvatra.Core.ViewModels.DisplayItems
         private GalleryViewModel galleryViewModel = null;
 
         private string title = string.Empty;
-        private string messsage = string.Empty;
+        private string message = string.Empty;
         private bool isYesButtonVisible = true;
         private bool isNoButtonVisible = true;
         private bool isCancelButtonVisible = false;
@@ -43,11 +43,11 @@ namespace pelvatra.Core.ViewModels.DisplayItems
 		{
             get 
 			{ 
-				return messsage; 
+				return message; 
 			}
 			set
 			{ 
-				messsage = value; 
+				message = value; 
 				RaisePropertyChanged(() => Message);
 			}
 		}

@@ -353,14 +353,14 @@ namespace pelvatra.Core.ViewModels.DisplayItems.Panels
 						return;
 					}
 
-					HttpStatusCode responce = HttpStatusCode.BadRequest;
+					HttpStatusCode response = HttpStatusCode.BadRequest;
 					var showSuggestChangeServerMessage = true;
 
 					try
 					{
-						responce = await networkService.TestServerConnection(ServerAddress);
+						response = await networkService.TestServerConnection(ServerAddress);
 						showSuggestChangeServerMessage = true;
-						if (responce >= HttpStatusCode.OK && responce < HttpStatusCode.Ambiguous)
+						if (response >= HttpStatusCode.OK && response < HttpStatusCode.Ambiguous)
 						{
 							showSuggestChangeServerMessage = true;
 						}
