@@ -271,8 +271,7 @@ namespace pelvatra.Core.ViewModels.DisplayItems
 			{ 
 				return new MvxCommand(() => 
 				{
-					bool isHandled = false;
-					isHandled = parentViewModel.HandleBundleClick(this);
+					bool isHandled = parentViewModel.HandleBundleClick(this);
 					if (!isHandled)
 					{
 						IsFrontSideInView = !IsFrontSideInView;
@@ -439,7 +438,7 @@ namespace pelvatra.Core.ViewModels.DisplayItems
 			set
 			{
 				modelStatusLabel = value;
-				RaisePropertyChanged ((() => ModelStatusLabel));
+				RaisePropertyChanged (() => ModelStatusLabel);
 			}
 		}
 

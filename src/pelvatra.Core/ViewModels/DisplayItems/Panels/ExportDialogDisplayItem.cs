@@ -149,8 +149,7 @@ namespace pelvatra.Core.ViewModels.DisplayItems.Panels
             {
                 return new MvxCommand(async () => 
                 {
-                    var result = await DoExportAsync();
-                    isExportMade = result;
+                    isExportMade = await DoExportAsync();
                     if (isExportMade)
                     {
                         HidePanel();

@@ -398,8 +398,7 @@ namespace pelvatra.Core.ViewModels.DisplayItems.Panels
 					}
 					catch (Exception ex)
 					{
-						Exception currentException = ex;
-						Mvx.Error("Exception during openning my profile url: {0}", currentException);
+						Mvx.Error("Exception during openning my profile url: {0}", ex);
 					}
 				});
 			}
@@ -935,8 +934,7 @@ namespace pelvatra.Core.ViewModels.DisplayItems.Panels
 						if (remainingBundles.Count > 0)
 						{
 							dialog.Update(Localization.TryAgain, Localization.CouldNotMoveModels, true, true, Localization.TryAgain, Localization.Cancel);
-							var result = await dialog.WaitForCloseAsync();
-							tryAgain = result;
+							tryAgain = await dialog.WaitForCloseAsync();
 							models = remainingBundles;
 
 							if (!tryAgain)

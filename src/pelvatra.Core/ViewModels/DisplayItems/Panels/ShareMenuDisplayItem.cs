@@ -357,8 +357,7 @@ namespace pelvatra.Core.ViewModels.DisplayItems.Panels
                 if (result)
                 {
                     viewModel.ChangeActivePanel(ViewModelWithPanels.PanelType.Export);
-                    bool export = await viewModel.ExportPanel.WaitForCloseAsync();
-                    return export;
+                    return await viewModel.ExportPanel.WaitForCloseAsync();
                 }
                 return false;
             }
