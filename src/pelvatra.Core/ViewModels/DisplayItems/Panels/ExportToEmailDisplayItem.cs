@@ -200,7 +200,7 @@ namespace pelvatra.Core.ViewModels.DisplayItems.Panels
 
         private bool AreEmailsCorrect(string emailAddresses)
         {
-            string[] emails = Email.Split(new char[]{','}, StringSplitOptions.RemoveEmptyEntries);
+            string[] emails = emailAddresses.Split(new char[]{','}, StringSplitOptions.RemoveEmptyEntries);
             foreach (string email in emails)
             {
                 int index = email.IndexOf('@');
