@@ -200,8 +200,8 @@ namespace pelvatra.Core.ViewModels.DisplayItems.Panels
 					var idTuple = await sketchfabService.TryShareAsync(filePathTuple, Title, Description, Token, IsPrivate);
 					if (string.IsNullOrEmpty(idTuple.Item1))
 					{
-						var imagePath = idTuple.Item2;
-						sketchfabPanel.Update(Localization.SketchfabFallback, Localization.SketchfabFailed, isButtonEnabled: true, modelLink: imagePath);
+						var failedZipFile = idTuple.Item2;
+						sketchfabPanel.Update(Localization.SketchfabFallback, Localization.SketchfabFailed, isButtonEnabled: true, modelLink: failedZipFile);
 						analyticsService.TrackEvent(AnalyticsCategory.Sharing, "Sketchfab", "Failed");
 					}
 					else
