@@ -33,8 +33,7 @@ namespace pelvatra.Core.Services.Auth
 
         private DeviceCredentials GetDBDeviceCredentials(string server)
         {
-            return (from d in dataStore.Find<DeviceCredentials>((d) => d.Server.Equals(server))
-                    select d).FirstOrDefault();
+            return dataStore.Find<DeviceCredentials>((d) => d.Server.Equals(server)).FirstOrDefault();
         }
 
         public DeviceCredentials GetDeviceCredentials(string server)
@@ -65,8 +64,7 @@ namespace pelvatra.Core.Services.Auth
         private async Task RegisterDeviceAsync(string serverAddress)
         {
             string guid = Guid.NewGuid().ToString();
-            var result = Mvx.Resolve<INetworkService>().RegisterDeviceAsync(guid);
-            var response = await result;
+            var response = await Mvx.Resolve<INetworkService>().RegisterDeviceAsync(guid);
             if (response.IsFailed)
             {
                 Mvx.Warning("Device registration failed");

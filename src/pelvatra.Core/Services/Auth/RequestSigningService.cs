@@ -27,9 +27,7 @@ namespace pelvatra.Core.Services.Auth
             var signingKey = crypto.Sha1Hash(nowString + secret);
             string hmac64 = crypto.HMACBase64(signingKey, stuffToBeSigned);
 
-            string result = string.Format("{0}:{1}", nowString, hmac64);
-
-            return result;
+            return string.Format("{0}:{1}", nowString, hmac64);
         }
     }
 }
