@@ -28,17 +28,17 @@ namespace pelvatra.Core.Services.GeoLocation {
 			Mvx.Trace ("GeoLocationService initialization");
 
 			bool resolved = false;
-			int timer = 0; // in seconds
+			int attempt = 0;
 
 			while(!resolved) {
 				resolved = await TryToResolveLocationAsync ();
 
 				if (!resolved) {
 					// Try to resolve location every 10 second+
-					await Task.Delay ((int)Math.Min(Math.Pow(2, timer) * 10000, int.MaxValue));
+					await Task.Delay ((int)Math.Min(Math.Pow(2, attempt) * 10000, int.MaxValue));
 				}
 
-				timer++;
+				attempt++;
 			}
 		}
 
