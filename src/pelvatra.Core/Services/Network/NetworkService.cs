@@ -100,8 +100,7 @@ namespace pelvatra.Core.Services.Network
 		private string GetFullUrl(string relativeUrl, string serverAddress = null)
 		{
 			string serverAddr = String.IsNullOrWhiteSpace(serverAddress) ? GetMainServerAddress() : serverAddress;
-			string fullUrl = serverAddr + relativeUrl;
-			return fullUrl;
+			return serverAddr + relativeUrl;
 		}
 
 		private void AddDeviceAuthHeaders(HttpRequestMessage request, string relativeUrl, string serverAddress)
@@ -161,13 +160,11 @@ namespace pelvatra.Core.Services.Network
 				response = jsonConverter.DeserializeObject<ResponseType>(responseAsString);
 			}
 
-			NetworkResponse<ResponseType> networkResponse = new NetworkResponse<ResponseType>
+			return new NetworkResponse<ResponseType>
 			{
 				StatusCode = httpResponse.StatusCode,
 				Content = response
 			};
-
-			return networkResponse;
 		}
 
 		private NetworkResponse<ResponseType> ProcessException<ResponseType>(Exception ex) where ResponseType : class
@@ -197,9 +194,7 @@ namespace pelvatra.Core.Services.Network
 
 				var response = await httpClient.PostAsync(fullUrl, context);
 				Mvx.Trace("Register device response: {0}", response.StatusCode);
-				var registerResponse = await ProcessResponseAsync<ClientDevice>(response);
-
-				return registerResponse;
+				return await ProcessResponseAsync<ClientDevice>(response);
 			}
 			catch (Exception ex)
 			{
@@ -251,8 +246,7 @@ namespace pelvatra.Core.Services.Network
 				HttpResponseMessage response = await httpClient.SendAsync(request);
 				Mvx.Trace("Register user response is: {0}", response.StatusCode);
 
-				var userInfo = await ProcessResponseAsync<UserInfo>(response);
-				return userInfo;
+				return await ProcessResponseAsync<UserInfo>(response);
 			}
 			catch (Exception ex)
 			{
@@ -272,8 +266,7 @@ namespace pelvatra.Core.Services.Network
 				HttpResponseMessage response = await httpClient.SendAsync(request);
 				Mvx.Trace("Get user info response is: {0}", response.StatusCode);
 
-				var userInfo = await ProcessResponseAsync<UserInfo>(response);
-				return userInfo;
+				return await ProcessResponseAsync<UserInfo>(response);
 			}
 			catch (Exception ex)
 			{
@@ -297,8 +290,7 @@ namespace pelvatra.Core.Services.Network
 				HttpResponseMessage response = await httpClient.SendAsync(request);
 				Mvx.Trace("Forgot password response is: {0}", response.StatusCode);
 
-				var userInfo = await ProcessResponseAsync<UserInfo>(response);
-				return userInfo;
+				return await ProcessResponseAsync<UserInfo>(response);
 			}
 			catch (Exception ex)
 			{
@@ -321,8 +313,7 @@ namespace pelvatra.Core.Services.Network
 				HttpResponseMessage response = await httpClient.SendAsync(request);
 				Mvx.Trace("Forgot password response is: {0}", response.StatusCode);
 
-				var userInfo = await ProcessResponseAsync<UserInfo>(response);
-				return userInfo;
+				return await ProcessResponseAsync<UserInfo>(response);
 			}
 			catch (Exception ex)
 			{
@@ -346,8 +337,7 @@ namespace pelvatra.Core.Services.Network
 				HttpResponseMessage response = await httpClient.SendAsync(request);
 				Mvx.Trace("Resend activation link response is: {0}", response.StatusCode);
 
-				var userInfo = await ProcessResponseAsync<UserInfo>(response);
-				return userInfo;
+				return await ProcessResponseAsync<UserInfo>(response);
 			}
 			catch (Exception ex)
 			{
@@ -368,8 +358,7 @@ namespace pelvatra.Core.Services.Network
 				HttpResponseMessage response = await httpClient.SendAsync(request);
 				Mvx.Trace("Register anonymous user response is: {0}", response.StatusCode);
 
-				var userInfo = await ProcessResponseAsync<AnonymousUserInfo>(response);
-				return userInfo;
+				return await ProcessResponseAsync<AnonymousUserInfo>(response);
 			}
 			catch (Exception ex)
 			{
@@ -397,8 +386,7 @@ namespace pelvatra.Core.Services.Network
 				HttpResponseMessage response = await httpClient.SendAsync(request);
 				Mvx.Trace("Register bundle response is: {0}", response.StatusCode);
 
-				var registeredBundle = await ProcessResponseAsync<RegisteredBundle>(response);
-				return registeredBundle;
+				return await ProcessResponseAsync<RegisteredBundle>(response);
 			}
 			catch (Exception ex)
 			{
@@ -420,8 +408,7 @@ namespace pelvatra.Core.Services.Network
 				HttpResponseMessage response = await httpClient.SendAsync(request);
 				Mvx.Trace("Get bundle response is: {0}", response.StatusCode);
 
-				var registeredBundle = await ProcessResponseAsync<RegisteredBundle>(response);
-				return registeredBundle;
+				return await ProcessResponseAsync<RegisteredBundle>(response);
 			}
 			catch (Exception ex)
 			{
@@ -446,8 +433,7 @@ namespace pelvatra.Core.Services.Network
 				HttpResponseMessage response = await httpClient.SendAsync(request);
 				Mvx.Trace("Migrate bundles response is: {0}", response.StatusCode);
 
-				var result = await ProcessResponseAsync<List<string>>(response);
-				return result;
+				return await ProcessResponseAsync<List<string>>(response);
 			}
 			catch (Exception ex)
 			{
@@ -488,8 +474,7 @@ namespace pelvatra.Core.Services.Network
 				HttpResponseMessage response = await httpClient.SendAsync(request);
 				Mvx.Trace("Sync bundle info response is: {0}", response.StatusCode);
 
-				var bundlesResult = await ProcessResponseAsync<List<BundleUpdateInfo>>(response);
-				return bundlesResult;
+				return await ProcessResponseAsync<List<BundleUpdateInfo>>(response);
 			}
 			catch (Exception ex)
 			{
@@ -523,7 +508,7 @@ namespace pelvatra.Core.Services.Network
 				request.Content = context;
 
 				HttpResponseMessage response = await httpClient.SendAsync(request);
-				var responseStr = await response.Content.ReadAsStringAsync();
+				await response.Content.ReadAsStringAsync();
 				Mvx.Trace("Export bundle response is: {0}", response.StatusCode);
 
 				return response.StatusCode;
@@ -564,7 +549,7 @@ namespace pelvatra.Core.Services.Network
 				request.Content = context;
 
 				HttpResponseMessage response = await httpClient.SendAsync(request);
-				var responseStr = await response.Content.ReadAsStringAsync();
+				await response.Content.ReadAsStringAsync();
 				Mvx.Trace("Export bundle response is: {0}", response.StatusCode);
 
 				return response.StatusCode;
@@ -680,8 +665,7 @@ namespace pelvatra.Core.Services.Network
 					HttpResponseMessage response = await httpClientLongTimeout.SendAsync(request);
 					Mvx.Trace("Send file response is: {0}", response.StatusCode);
 
-					var dataFileResponse = await ProcessResponseAsync<DataFile>(response);
-					return dataFileResponse;
+					return await ProcessResponseAsync<DataFile>(response);
 				}
 			}
 			catch (Exception ex)
@@ -704,8 +688,7 @@ namespace pelvatra.Core.Services.Network
 				HttpResponseMessage response = await httpClient.SendAsync(request);
 				Mvx.Trace("Get result response is: {0}", response.StatusCode);
 
-				var result = await ProcessResponseAsync<BundleResult>(response);
-				return result;
+				return await ProcessResponseAsync<BundleResult>(response);
 			}
 			catch (Exception ex)
 			{
@@ -715,16 +698,14 @@ namespace pelvatra.Core.Services.Network
 
 		public async Task<Stream> DownloadFileAsync(string url)
 		{
-			var stream = await GetNewHttpClient().GetStreamAsync(url);
-			return stream;
+			return await GetNewHttpClient().GetStreamAsync(url);
 		}
 
 		public async Task<string> DownloadStringAsync(string url)
 		{
 			using (HttpClient client = GetNewHttpClient())
 			{
-				var downloadedString = await client.GetStringAsync(url);
-				return downloadedString;
+				return await client.GetStringAsync(url);
 			}
 		}
 
@@ -733,40 +714,34 @@ namespace pelvatra.Core.Services.Network
 			using (HttpClient client = GetNewHttpClient())
 			using (HttpResponseMessage response = await client.SendAsync(new HttpRequestMessage(HttpMethod.Get, url), HttpCompletionOption.ResponseHeadersRead))
 			{
-				var fileSize = response.Content.Headers.ContentLength ?? 0;
-				return fileSize;
+				return response.Content.Headers.ContentLength ?? 0;
 			}
 		}
 
 		public async Task<string> GetMyModelsUrlAsync()
 		{
-            var fullUrl = await AuthenticateAndGetUrlAsync("/models");
-			return fullUrl;
+			return await AuthenticateAndGetUrlAsync("/models");
 		}
 
 		public async Task<string> GetProfileInfoUrlAsync()
 		{
-            var fullUrl = await AuthenticateAndGetUrlAsync("/account-info");
-			return fullUrl;
+			return await AuthenticateAndGetUrlAsync("/account-info");
 		}
 
 		public async Task<string> GetBillingUrlAsync()
 		{
-            var fullUrl = await AuthenticateAndGetUrlAsync("/subscription#subscription-win");
-			return fullUrl;
+			return await AuthenticateAndGetUrlAsync("/subscription#subscription-win");
 		}
 
 		public async Task<string> GetModelPrintUrlAsync(string modelId)
 		{
             var relativeUrl = string.Format("/print/{0}/", modelId);
-            var fullUrl = await AuthenticateAndGetUrlAsync(relativeUrl);
-			return fullUrl;
+			return await AuthenticateAndGetUrlAsync(relativeUrl);
 		}
         public async Task<string> GetModelUrlAsync(string modelId)
         {
             var relativeUrl = string.Format("/models/{0}/", modelId);
-            var fullUrl = await AuthenticateAndGetUrlAsync(relativeUrl);
-            return fullUrl;
+            return await AuthenticateAndGetUrlAsync(relativeUrl);
         }
 
         private async Task<string> AuthenticateAndGetUrlAsync(string url)
