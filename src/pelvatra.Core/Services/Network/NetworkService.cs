@@ -746,9 +746,9 @@ namespace pelvatra.Core.Services.Network
 
         private async Task<string> AuthenticateAndGetUrlAsync(string url)
 		{
-			var modelsUrl = ACCOUNTS_ADDRESS + url;
+			var fullUrl = ACCOUNTS_ADDRESS + url;
 			if (!userService.IsLoggedIn)
-				return modelsUrl;
+				return fullUrl;
 
 			try
 			{
@@ -765,15 +765,15 @@ namespace pelvatra.Core.Services.Network
 				Mvx.Trace("otatoken response: {0}", response.StatusCode);
 				var jToken = JObject.Parse(text);
 
-				var relativeModelsUrl = (string)jToken.SelectToken("url");
-				modelsUrl = serverAddress + relativeModelsUrl;
+				var relativeTokenUrl = (string)jToken.SelectToken("url");
+				fullUrl = serverAddress + relativeTokenUrl;
 			}
 			catch (Exception ex)
 			{
-				Mvx.Error("Exception during otatoken request url: {0}, Exception: {1}", modelsUrl, ex);
+				Mvx.Error("Exception during otatoken request url: {0}, Exception: {1}", fullUrl, ex);
 			}
 
-			return modelsUrl;
+			return fullUrl;
 		}
 		#endregion
 	}
