@@ -13,8 +13,8 @@ namespace pelvatra.UI.WinDesktop.Services
             {
                 var dlg = new FacebookDialog();
 
-                var accessToken = dlg.ShowDialog();
-                if (accessToken.HasValue && accessToken.Value)
+                var dialogResult = dlg.ShowDialog();
+                if (dialogResult.HasValue && dialogResult.Value)
                     return dlg.AccessToken;
 
                 return string.Empty;
