@@ -25,8 +25,8 @@ namespace pelvatra.UI.WinDesktop.Controls.Dialogs
 
         private void FacebookDialog_Loaded(object sender, RoutedEventArgs e)
         {
-            var workingLeft = SystemParameters.WorkArea.Width;
-            this.Left = (int)((workingLeft / 2) - (this.Width / 2));
+            var workAreaWidth = SystemParameters.WorkArea.Width;
+            this.Left = (int)((workAreaWidth / 2) - (this.Width / 2));
             this.Top = 100;
 
             var FacebookURL = new Uri(string.Format("https://www.facebook.com/dialog/oauth?client_id={0}&redirect_uri=https://www.facebook.com/connect/login_success.html&scope=email,publish_actions&display=popup&response_type=token&state={1}", APP_ID, CreateState()));
@@ -64,8 +64,7 @@ namespace pelvatra.UI.WinDesktop.Controls.Dialogs
             else
             {
                 NameValueCollection query = HttpUtility.ParseQueryString(redirParams);
-                var accessToken = query.Get("access_token");
-                AccessToken = accessToken;
+                AccessToken = query.Get("access_token");
                 DialogResult = true;
             }
             Close();
@@ -73,7 +72,7 @@ namespace pelvatra.UI.WinDesktop.Controls.Dialogs
 
         private void DeleteFacebookCookie()
         {
-            string value = string.Format("c_user=; expires={0:R}; path=/; domain=.facebook.com", DateTime.UtcNow.AddDays(-1).ToString("R"));
+            string value = string.Format("c_user=; expires={0:R}; path=/; domain=.facebook.com", DateTime.UtcNow.AddDays(-1));
             Application.SetCookie(new Uri("https://www.facebook.com"), value);
         }
     }
