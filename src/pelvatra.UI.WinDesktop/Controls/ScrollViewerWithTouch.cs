@@ -60,7 +60,7 @@ namespace pelvatra.UI.WinDesktop.Controls
             Task.Run(() =>
             {
                 double currentVelocity;
-                double a = (velocity > 0 ? -0.002 : 0.002); // velocity acceleration
+                double acceleration = (velocity > 0 ? -0.002 : 0.002);
                 DateTime prevTime = DateTime.Now;
                 currentVelocity = velocity;
                 while (velocity * currentVelocity > 0)
@@ -69,7 +69,7 @@ namespace pelvatra.UI.WinDesktop.Controls
                     {
                         return;
                     }
-                    currentVelocity = velocity + a * (DateTime.Now - prevTime).TotalMilliseconds;
+                    currentVelocity = velocity + acceleration * (DateTime.Now - prevTime).TotalMilliseconds;
                     Dispatcher.Invoke(new Action<double, double>((vel, ms) =>
                     {
                         ScrollToVerticalOffset(VerticalOffset - vel * ms);
