@@ -72,7 +72,7 @@ namespace pelvatra.UI.WinDesktop.Controls.Media
 			InitializeComponent();
 
 			timer.Interval = TimeSpan.FromMilliseconds(500);
-			timer.Tick += ontick;
+			timer.Tick += timer_Tick;
 			timer.Start();
 			Unloaded += (o, e) => timer.Stop();
 
@@ -175,7 +175,7 @@ namespace pelvatra.UI.WinDesktop.Controls.Media
 
 		public event Action MediaEnded;
 
-		private void ontick(object sender, EventArgs e)
+		private void timer_Tick(object sender, EventArgs e)
 		{
 			if (!isSliderMoving)
 			{
