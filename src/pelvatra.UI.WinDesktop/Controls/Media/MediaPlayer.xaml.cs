@@ -296,17 +296,17 @@ namespace pelvatra.UI.WinDesktop.Controls.Media
                     using (var stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resource))
                     using (var reader = new StreamReader(stream))
                     {
-                        var strings = reader.ReadToEnd();
-                        string[] lines = strings.Split(new char[] { '\n', '\r' })
+                        var text = reader.ReadToEnd();
+                        string[] lines = text.Split(new char[] { '\n', '\r' })
                                                 .Where(l => !String.IsNullOrWhiteSpace(l))
                                                 .ToArray();
                         for (int i = 0; i < lines.Length; i += 3)
                         {
                             SubtitleRecord record;
 
-                            var actionLine = lines[i + 1].Split(new string[] { "-->" }, StringSplitOptions.RemoveEmptyEntries);
-                            record.startTime = TimeSpan.Parse(actionLine[0].Replace(',', '.'));
-                            record.endTime = TimeSpan.Parse(actionLine[1].Replace(',', '.'));
+                            var times = lines[i + 1].Split(new string[] { "-->" }, StringSplitOptions.RemoveEmptyEntries);
+                            record.startTime = TimeSpan.Parse(times[0].Replace(',', '.'));
+                            record.endTime = TimeSpan.Parse(times[1].Replace(',', '.'));
 
                             record.label = lines[i + 2];
 
