@@ -42,7 +42,7 @@ namespace pelvatra.UI.WinDesktop
             Mvx.LazyConstructAndRegisterSingleton<IScanningService, RealSenseScanningApi>();
 
             Mvx.RegisterType<ICrypto, WinCrypto>();
-            Mvx.RegisterType<IModelToFileRenderer, ModelToFileRenderer >();
+            Mvx.RegisterType<IModelToFileRenderer, ModelToFileRenderer>();
             Mvx.RegisterType<IFacebookService, WpfFacebookService>();
             Mvx.RegisterType<IWebService, WebService>();
             Mvx.RegisterType<IFileHelperService, WinFileHelperService>();
