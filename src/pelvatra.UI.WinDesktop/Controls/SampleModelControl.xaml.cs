@@ -7,7 +7,7 @@ using pelvatra.Core.ViewModels.DisplayItems;
 namespace pelvatra.UI.WinDesktop.Controls
 {
     /// <summary>
-    /// Control of the saple model.
+    /// Control of the sample model.
     /// </summary>
     public partial class SampleModelControl
     {

@@ -44,7 +44,7 @@ namespace pelvatra.UI.WinDesktop.Controls.Windows
                 }
             };
 
-            // This is needed to update cintrol's layout
+            // This is needed to update control's layout
             StateChanged += (o, e) => 
             {
                 if (WindowState == WindowState.Normal)
