@@ -59,7 +59,7 @@ namespace pelvatra.UI.WinDesktop.Views
             fadeOutStoryboard.Children.Add(fadeOutAnimation);
             Storyboard.SetTarget(fadeOutAnimation, welcomeBanner);
             Storyboard.SetTargetProperty(fadeOutAnimation, new PropertyPath(UIElement.OpacityProperty));
-            fadeOutStoryboard.Completed += (param0, param1) =>
+            fadeOutStoryboard.Completed += (sender, e) =>
             {
                 welcomeBanner.Visibility = Visibility.Hidden;
                 videoElement.Position = new TimeSpan(0, 0, 0, 1);
