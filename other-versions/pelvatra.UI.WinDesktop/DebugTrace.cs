@@ -46,10 +46,10 @@ namespace pelvatra.UI.WinDesktop
             {
                 if (version == null)
                     version = TryGetVersion();
-                var formatedMessage = string.Format(message, args);
-                var formatedMessageWithVersion = string.Format("Version {0} : Time {1}: {2} : {3}",
-                    string.IsNullOrEmpty(version) ? "Unknown" : version, DateTime.Now.ToString("dd/MM/yyyy hh:mm:ss.fff tt"), level, formatedMessage);
-                Handle(level, formatedMessageWithVersion);
+                var formattedMessage = string.Format(message, args);
+                var formattedMessageWithVersion = string.Format("Version {0} : Time {1}: {2} : {3}",
+                    string.IsNullOrEmpty(version) ? "Unknown" : version, DateTime.Now.ToString("dd/MM/yyyy hh:mm:ss.fff tt"), level, formattedMessage);
+                Handle(level, formattedMessageWithVersion);
             }
             catch (FormatException)
             {
