@@ -12,7 +12,7 @@ namespace pelvatra.OpenGL.Win
         {
             if (nativeRenderer != IntPtr.Zero)
             {
-                pelvatra.Core.SharedLibrary.ModelRendererMethods.DestroyModelViewerRenderer(nativeRenderer);
+                ModelRendererMethods.DestroyModelViewerRenderer(nativeRenderer);
             }
             nativeRenderer = IntPtr.Zero;
         }
@@ -41,7 +41,7 @@ namespace pelvatra.OpenGL.Win
             {
                 nativeRenderer = ModelRendererMethods.CreateModelViewerRenderer();
             }
-            return pelvatra.Core.SharedLibrary.ModelRendererMethods.RendererLoadNewModel(nativeRenderer, model, texture, isEncrypted);
+            return ModelRendererMethods.RendererLoadNewModel(nativeRenderer, model, texture, isEncrypted);
         }
 
         /// <summary>
@@ -87,8 +87,7 @@ namespace pelvatra.OpenGL.Win
         /// <param name="mode">Mode with or without texture</param>
         public virtual void ChangeModelMode(ModelMode mode)
         {
-            byte textureMode = (byte)((mode == ModelMode.Surface) ? 1 : 0);
-            ModelRendererMethods.ChangeRenderingMode(nativeRenderer, textureMode > 0);
+            ModelRendererMethods.ChangeRenderingMode(nativeRenderer, mode == ModelMode.Surface);
             DrawScene();
         }
 

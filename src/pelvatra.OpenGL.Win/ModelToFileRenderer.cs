@@ -110,8 +110,7 @@ namespace pelvatra.OpenGL.Win
         {
             m_hWnd = CreateInvisibleWindow();
 
-            IntPtr controlHandle = m_hWnd;
-            InitializeOpenGL(controlHandle);
+            InitializeOpenGL(m_hWnd);
 
             nativeRenderer = ModelToFileRendererMethods.CreateModelToFileRenderer(imageWidth, imageHeight);
         }

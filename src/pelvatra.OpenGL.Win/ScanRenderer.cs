@@ -5,7 +5,7 @@ namespace pelvatra.OpenGL.Win
 {
     public class ScanRenderer : OpenGLRenderer, IScanRenderer
     {
-        private bool isOpenGLIsInitialized;
+        private bool isOpenGLInitialized;
 
         /// <summary>
         /// Destroy scan renderer
@@ -42,10 +42,10 @@ namespace pelvatra.OpenGL.Win
         /// <param name="height">Height of the viewport in pixels</param>
         public override void Resize(int width, int height)
         {
-            if (!this.isOpenGLIsInitialized)
+            if (!this.isOpenGLInitialized)
             {
                 ScanningSdkMethods.InitializeRenderingWindow(width, height);
-                this.isOpenGLIsInitialized = true;
+                this.isOpenGLInitialized = true;
             }
             else
             {
@@ -58,7 +58,7 @@ namespace pelvatra.OpenGL.Win
         /// </summary>
         public ScanRenderer()
         {
-            this.isOpenGLIsInitialized = false;
+            this.isOpenGLInitialized = false;
         }
 
         protected override void Dispose(bool disposing)
