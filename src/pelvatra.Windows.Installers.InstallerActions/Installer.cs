@@ -118,7 +118,7 @@ namespace pelvatra.Windows.Installers.InstallerActions
 		[SecurityPermission(SecurityAction.Demand)]
 		public override void Uninstall(System.Collections.IDictionary savedState)
 		{
-		    string itseezDataDataDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "pelvaTra Scanner", "2.0");
+		    string itseezDataDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData), "pelvaTra Scanner", "2.0");
 
 			// Delete app data
 			try
@@ -127,8 +127,8 @@ namespace pelvatra.Windows.Installers.InstallerActions
 			    ShowWindow(hwndToMsgBox, SW_HIDE);
 			    DialogResult answer = MessageBox.Show(new WindowWrapper(hwndToMsgBox), "Would you also like to delete all data collected by application?\n\rThis includes your account settings, captured datasets and 3D models.", "pelvaTra Scanner 2.0", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
 			    ShowWindow(hwndToMsgBox, SW_SHOW);
-                if (answer == DialogResult.Yes && Directory.Exists(itseezDataDataDir))
-                    Directory.Delete(itseezDataDataDir, true);
+                if (answer == DialogResult.Yes && Directory.Exists(itseezDataDir))
+                    Directory.Delete(itseezDataDir, true);
 			}
 			catch (Exception e)
 			{
