@@ -231,15 +231,15 @@ namespace pelvatra.Windows.Services
             {
                 using ManagementObjectSearcher Sys = new ManagementObjectSearcher("select * from Win32_ComputerSystem");
                 using ManagementObjectCollection Info = Sys.Get();
-                string proc = "";
-                string proccount = "";
+                string processors = "";
+                string logicalProcessors = "";
                 foreach (ManagementObject obj in Info)
                 {
-                    proc = obj["NumberOfProcessors"].ToString();
-                    proccount = obj["NumberOfLogicalProcessors"].ToString();
+                    processors = obj["NumberOfProcessors"].ToString();
+                    logicalProcessors = obj["NumberOfLogicalProcessors"].ToString();
                 }
 
-                value = String.Format("Prc: {0} LogPrc: {1}", proc, proccount);
+                value = String.Format("Prc: {0} LogPrc: {1}", processors, logicalProcessors);
 
                 using ManagementObjectSearcher oSys = new ManagementObjectSearcher("select * from CIM_OperatingSystem");
                 using ManagementObjectCollection oInfo = oSys.Get();

@@ -64,7 +64,7 @@ namespace pelvatra.Windows.Services
 			startInfo.RedirectStandardOutput = true;
 			startInfo.CreateNoWindow = true;
 
-			bool result = await Task.Run<bool>(delegate
+			return await Task.Run<bool>(delegate
 			{
 				try
 				{
@@ -103,8 +103,6 @@ namespace pelvatra.Windows.Services
 					previewProcess = null;
 				}
 			});
-
-			return result;
 		}
 
 		private void OnOutputDataReceived(object sender, DataReceivedEventArgs e)

@@ -14,12 +14,12 @@ namespace pelvatra.UI.WinDesktop.Services
 
         protected override IEnumerable<string> GetSampleNames()
         {
-            IEnumerable<string> strings = fileStore.GetFoldersIn(GetSamplesDirectory());
+            IEnumerable<string> folders = fileStore.GetFoldersIn(GetSamplesDirectory());
             List<string> sampleNames = new List<string>();
 
-            foreach (string str in strings)
+            foreach (string folder in folders)
             {
-                string name = Path.GetFileName(str);
+                string name = Path.GetFileName(folder);
                 sampleNames.Add(name);
             }
 
