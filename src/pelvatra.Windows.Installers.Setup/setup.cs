@@ -339,12 +339,10 @@ namespace pelvatra.Windows.Installers.Setup
         {
             Regex regex = new Regex(pattern);
 
-            string filePath, fileName;
             string[] files = Directory.GetFiles(Directory.GetCurrentDirectory());
             foreach (var file in files)
             {
-                filePath = file;
-                fileName = Path.GetFileName(filePath);
+                string fileName = Path.GetFileName(file);
 
                 if (regex.Match(fileName).Success)
                     return fileName;
