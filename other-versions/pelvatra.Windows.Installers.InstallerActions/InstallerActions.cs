@@ -74,10 +74,10 @@ namespace pelvatra.Windows.Installers.InstallerActions {
       if( createStartMenuShortcut ) {
         try {
           string programDataFolder = Environment.GetEnvironmentVariable("ProgramData");
-          string startMenuDir = programDataFolder + @"\Microsoft\Windows\Start Menu\Programs\pelvaTra Scanner.lnk";          
+          string startMenuPath = programDataFolder + @"\Microsoft\Windows\Start Menu\Programs\pelvaTra Scanner.lnk";          
 
           WshShell wsh = new WshShell();
-          IWshShortcut shortcut = (IWshShortcut) wsh.CreateShortcut( startMenuDir );
+          IWshShortcut shortcut = (IWshShortcut) wsh.CreateShortcut( startMenuPath );
           shortcut.WorkingDirectory = installationDir;
           shortcut.TargetPath = Path.Combine( installationDir, executableFile );
           shortcut.Save();
@@ -168,7 +168,7 @@ namespace pelvatra.Windows.Installers.InstallerActions {
 
       if( Context.Parameters.ContainsKey( "run" ) && ( Context.Parameters["run"] == "1" ) ) {
         try {            
-          System.Diagnostics.Process.Start( Path.Combine( Path.GetDirectoryName( Context.Parameters["assemblypath"] ), "pelvaTra Scanner.exe" ) );    
+          Process.Start( Path.Combine( Path.GetDirectoryName( Context.Parameters["assemblypath"] ), executableFile ) );    
         }
         catch( Exception exception ) {          
           EventLog.WriteEntry( logSource, string.Format( "Unable to start application: {0}", exception ), EventLogEntryType.Error );
