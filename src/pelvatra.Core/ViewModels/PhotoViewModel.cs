@@ -113,20 +113,20 @@ namespace pelvatra.Core.ViewModels
                 return new MvxCommand(async () => 
                     {
                         bool isPhotoBundleCreated = false;
-                        string displayImagePath = null;
+                        string faceImagePath = null;
                         try
                         {
-                            displayImagePath = BundleFileUtility.GetFile(currentBundleId, BundleFile.FACE_IMAGE);
+                            faceImagePath = BundleFileUtility.GetFile(currentBundleId, BundleFile.FACE_IMAGE);
                             bundleService.FinalizeNewBundle(currentBundleId, BundleState.Idle, 0, BundleType.PhotoBundle);
-                            WriteSensorCharcteristicsIntoClientInfo(currentBundleId);
+                            WriteSensorCharacteristicsIntoClientInfo(currentBundleId);
 
-                            SharedLibrary.ImageUtilsMethods.ResizeImage(displayImagePath, BundleFileUtility.GetFile(currentBundleId, BundleFile.DISPLAY_IMAGE), 
+                            SharedLibrary.ImageUtilsMethods.ResizeImage(faceImagePath, BundleFileUtility.GetFile(currentBundleId, BundleFile.DISPLAY_IMAGE), 
                                 450, 450); 
 
                             bundleService.SendToRender(currentBundleId, userService.CurrentUser.Email);
                             analyticsService.TrackEvent(AnalyticsCategory.CloudProcessing, "Send to render", null);
                             isPhotoBundleCreated = true;
-                            displayImagePath = null;
+                            faceImagePath = null;
                         }
                         catch (Exception ex)
                         {
@@ -190,7 +190,7 @@ namespace pelvatra.Core.ViewModels
 
         public string RetakeButtonLabel { get { return Localization.Retake; } }
 
-        private void WriteSensorCharcteristicsIntoClientInfo(int bundleId)
+        private void WriteSensorCharacteristicsIntoClientInfo(int bundleId)
         {
             try
             {
