@@ -110,7 +110,7 @@ namespace pelvatra.Core.ViewModels
         #region Ctors
 
         public ScanningViewModel(
-            IScanningService cameraApi,
+            IScanningService scanningService,
             IBundleService bundleService,
             IAnalyticsService analyticsService,
             INotificationService notificationService,
@@ -120,7 +120,7 @@ namespace pelvatra.Core.ViewModels
             IImageLoaderService imageLoaderService,
             ISystemUtilsService systemUtilsService)
         {
-            this.scanningService = cameraApi;
+            this.scanningService = scanningService;
             this.bundleService = bundleService;
             this.analyticsService = analyticsService;
             this.notificationService = notificationService;
@@ -946,12 +946,12 @@ namespace pelvatra.Core.ViewModels
 
         private void OnPercentsChanged(float percents)
         {
-            int tmp = (int)Math.Round(percents);
+            int roundedPercents = (int)Math.Round(percents);
 
-            if (tmp >= 97 && !(percentsComplete < 97))
+            if (roundedPercents >= 97 && !(percentsComplete < 97))
                 percentsComplete = 100;
             else
-                percentsComplete = tmp;
+                percentsComplete = roundedPercents;
 
             PercentsLabel = string.Format("{0}%", percentsComplete);
 
