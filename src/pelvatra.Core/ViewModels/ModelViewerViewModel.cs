@@ -364,7 +364,7 @@ namespace pelvatra.Core.ViewModels
             set
             {
                 isHairColorPanelVisible = value;
-                RaisePropertyChanged(() => IsHairColorPanelVisible); ;
+                RaisePropertyChanged(() => IsHairColorPanelVisible);
             }
         }
 
@@ -402,7 +402,7 @@ namespace pelvatra.Core.ViewModels
             }
         }
 
-        public ICommand ExistFromFullScreenCommand
+        public ICommand ExitFromFullScreenCommand
         {
             get
             {
