@@ -134,7 +134,7 @@ namespace pelvatra.Core.ViewModels {
                 },
                 new MenuButtonDisplayItem {
                 	TitleFunc = () => Localization.Settings,
-                	Command = ShowSettingsPanelCommnad,
+                	Command = ShowSettingsPanelCommand,
                 	IconName = "Settings"
                 },
                 new MenuButtonDisplayItem {
@@ -303,7 +303,7 @@ namespace pelvatra.Core.ViewModels {
             set { isFirstBundleMode = value; RaisePropertyChanged(() => IsFirstBundleMode); }
         }
 
-        public ICommand ShowSettingsPanelCommnad
+        public ICommand ShowSettingsPanelCommand
         {
             get
             {
@@ -465,8 +465,8 @@ namespace pelvatra.Core.ViewModels {
         {
             get {
                 return new MvxCommand(async () => {
-                    var bust = await InvokeHideDialogAsync(DialogType.ScanMode);
-                    StartScanning(bust as ScanModeDialogDisplayItem, ScanningMode.BUST);
+                    var scanModeDialog = await InvokeHideDialogAsync(DialogType.ScanMode);
+                    StartScanning(scanModeDialog as ScanModeDialogDisplayItem, ScanningMode.BUST);
                 });
             }
         }
@@ -475,8 +475,8 @@ namespace pelvatra.Core.ViewModels {
         {
             get {
                 return new MvxCommand(async () => {
-                    var body = await InvokeHideDialogAsync(DialogType.ScanMode);
-                    StartScanning(body as ScanModeDialogDisplayItem, ScanningMode.FULL_BODY);
+                    var scanModeDialog = await InvokeHideDialogAsync(DialogType.ScanMode);
+                    StartScanning(scanModeDialog as ScanModeDialogDisplayItem, ScanningMode.FULL_BODY);
                 });
             }
         }
@@ -485,8 +485,8 @@ namespace pelvatra.Core.ViewModels {
         {
             get {
                 return new MvxCommand(async () => {
-                    var obj = await InvokeHideDialogAsync(DialogType.ScanMode);
-                    StartScanning(obj as ScanModeDialogDisplayItem, ScanningMode.OBJECT);
+                    var scanModeDialog = await InvokeHideDialogAsync(DialogType.ScanMode);
+                    StartScanning(scanModeDialog as ScanModeDialogDisplayItem, ScanningMode.OBJECT);
                 });
             }
         }
@@ -749,9 +749,9 @@ namespace pelvatra.Core.ViewModels {
             DataBundles = new ObservableCollection<DataBundleDisplayItem>();
 
      
-            List<DataBundle> wrongBundles = bundleService.GetBundles(b => 
+            List<DataBundle> storedBundles = bundleService.GetBundles(b => 
                                                                      b.State != BundleState.Deleting && (int)b.State<(int)BundleState.LastState);
-            foreach (var b in wrongBundles)
+            foreach (var b in storedBundles)
             {
                 dataBundles.Insert(0, new DataBundleDisplayItem(this, bundleService, b, analyticsService, userInteraction, fileStore, webService, networkService,userService, messenger, appInfoService));
             }
