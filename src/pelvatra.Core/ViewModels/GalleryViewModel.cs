@@ -750,7 +750,7 @@ namespace pelvatra.Core.ViewModels {
 
      
             List<DataBundle> storedBundles = bundleService.GetBundles(b => 
-                                                                     b.State != BundleState.Deleting && (int)b.State<(int)BundleState.LastState);
+                                                                     b.State != BundleState.Deleting && b.State<BundleState.LastState);
             foreach (var b in storedBundles)
             {
                 dataBundles.Insert(0, new DataBundleDisplayItem(this, bundleService, b, analyticsService, userInteraction, fileStore, webService, networkService,userService, messenger, appInfoService));
@@ -761,7 +761,7 @@ namespace pelvatra.Core.ViewModels {
 
         private async void CreateSampleModelsListAsync()
         {
-            await Task.Run ((Action)(() => {
+            await Task.Run (() => {
                 try {
                     foreach (var sample in sampleService.GetSamples()) {
                         Dispatcher.RequestMainThreadAction (() => 
@@ -771,7 +771,7 @@ namespace pelvatra.Core.ViewModels {
                 catch (Exception ex) {
                     Mvx.Error("Error occurred in sample models loader: {0}", ex.ToString());
                 }
-            }));
+            });
         }
 
         private void UpdateBundle(BundleChangedMessage message)
