@@ -55,7 +55,7 @@ namespace pelvatra.Core.Services.DataBundles
                 { BundleState.Downloading, DownloadResultsAsync },
                 { BundleState.Decompressing, DecompressBundleAsync },
                 { BundleState.Thumbnailing, GenerateThumbnailAsync },
-                { BundleState.LocalCalculation, CaclulateLocallyAsync }
+                { BundleState.LocalCalculation, CalculateLocallyAsync }
             };
         }
 
@@ -234,7 +234,7 @@ namespace pelvatra.Core.Services.DataBundles
             }
         }
 
-        private async Task<BundleState> CaclulateLocallyAsync (int bundleId)
+        private async Task<BundleState> CalculateLocallyAsync (int bundleId)
         {
             if (await localCalculationService.CalculateAsync (bundleId)) {
                 return BundleState.Thumbnailing;
