@@ -99,8 +99,8 @@ namespace pelvatra.Core.Services.DataBundles
             {
                 if (renderer == null) throw new Exception("Could not create model to file renderer!");
 
-                bool isEncrypred = this.bundleService.IsBundleEncrypted(bundle.Id);
-                if (!renderer.RenderModelToFile(meshFile, textureFile, outImageFile, isEncrypred))
+                bool isEncrypted = this.bundleService.IsBundleEncrypted(bundle.Id);
+                if (!renderer.RenderModelToFile(meshFile, textureFile, outImageFile, isEncrypted))
                 {
                     throw new Exception("Could not render thumbnail image!");
                 }
@@ -144,9 +144,9 @@ namespace pelvatra.Core.Services.DataBundles
                 int progress = progressDelta;
                 this.bundleService.UpdateStateAndProgress(bundle.Id, BundleState.Thumbnailing, progress);
 
-                foreach (string hairName in cloudHairFiles)
+                foreach (string cloudHairFile in cloudHairFiles)
                 {
-                    string cloudHairName = BundleFileUtility.GetBundleCloudHairName(hairName);
+                    string cloudHairName = BundleFileUtility.GetBundleCloudHairName(cloudHairFile);
 
                     // getting resources
                     HairData hairData = hairService.GetHairData(cloudHairName);
@@ -170,12 +170,12 @@ namespace pelvatra.Core.Services.DataBundles
 
                     // 1. Scale mesh to the size of user's head
                     // 2. Copy vertices to its normals
-                    SharedLibrary.ModelSavingMethods.ReplaceVerticesInModel(outMeshFile, hairData.MeshFile, hairName, true, true, modelInfo.isEncrypted);
+                    SharedLibrary.ModelSavingMethods.ReplaceVerticesInModel(outMeshFile, hairData.MeshFile, cloudHairFile, true, true, modelInfo.isEncrypted);
 
                     fileHelperService.CopyFile(hairData.TextureFile, outTextureFile);
 
                     // Render images
-                    using (IModelToFileRenderer rendererer = Mvx.Resolve<IModelToFileRenderer>())
+                    using (IModelToFileRenderer renderer = Mvx.Resolve<IModelToFileRenderer>())
                     {
                         List<ModelInfo> modelFiles = new List<ModelInfo>() 
                         {
@@ -188,7 +188,7 @@ namespace pelvatra.Core.Services.DataBundles
                             isEncrypted = true
                         });
 
-                        if (!rendererer.RenderModelToFile(outDisplayImage, modelFiles))
+                        if (!renderer.RenderModelToFile(outDisplayImage, modelFiles))
                             Mvx.Error("Hair display image file wasn't generated: {0}", outDisplayImage);
                     }
                         
