@@ -41,7 +41,7 @@ namespace pelvatra.Core.Services.DataBundles
                     return false;
                 }
 
-                bundleService.UpdateBundleFields(bundle.Id, null, null, null, null, null, null, null, null, null, null, null, true, null, null, true);
+                bundleService.UpdateBundleFields(bundle.Id, isComputedLocally: true);
                 return true;
             });
         }

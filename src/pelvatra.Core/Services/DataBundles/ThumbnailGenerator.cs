@@ -109,7 +109,7 @@ namespace pelvatra.Core.Services.DataBundles
             // update screenshot file in the DB
             if (fileStore.Exists(outImageFile))
             {
-                this.bundleService.UpdateBundleFields(bundle.Id, null, null, null, null, null, outImageFile);
+                this.bundleService.UpdateBundleFields(bundle.Id, displayImage: outImageFile);
                 Mvx.Trace("Display image is created for bundle #{0}", bundle.Id);
             }
             else
