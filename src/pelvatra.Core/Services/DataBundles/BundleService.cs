@@ -124,7 +124,7 @@ namespace pelvatra.Core.Services.DataBundles
 			dataStore.Insert(bundle);
 			Mvx.Trace ("Created new bundle with id {0}", bundle.Id);
 
-			foreach (BundleDir bundleDir in ((BundleDir[])Enum.GetValues(typeof(BundleDir))).Cast<BundleDir>())
+			foreach (BundleDir bundleDir in Enum.GetValues(typeof(BundleDir)))
 				fileStore.EnsureFolderExists (BundleFileUtility.GetDirectory (bundle.Id, bundleDir));
 
 			return bundle;
@@ -415,7 +415,7 @@ namespace pelvatra.Core.Services.DataBundles
 					if (fileStore.Exists (archiveFile))
 						fileStore.DeleteFile (archiveFile);
 					List<string> files = BundleFileUtility.GetFilesToArchive(bundleId);
-                    if (files.Count <= 1 && appInfoService.GetAppType() == pelvatra.Core.Services.Application.ApplicationType.Scanner) {
+                    if (files.Count <= 1 && appInfoService.GetAppType() == ApplicationType.Scanner) {
 						Mvx.Error("This is really bad, number of files to archive is too small!");
 						analyticsService.TrackEvent(AnalyticsCategory.Application, "Empty archive",
 							string.Format("Too small number of files. Files: {0}", string.Join(", ", files)));

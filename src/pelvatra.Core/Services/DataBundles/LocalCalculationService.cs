@@ -35,7 +35,7 @@ namespace pelvatra.Core.Services.DataBundles
                 string capturedDataDirectory = BundleFileUtility.GetDirectory(bundle.Id, BundleDir.CAPTURED_DATA);
                 string resultDirectory = BundleFileUtility.GetDirectory(bundle.Id, BundleDir.RESULTS);
                 var status = SharedLibrary.ScanningSdkMethods.Calculate3DModel(capturedDataDirectory, resultDirectory, bundle.Id, progressHandler);
-                if (status != Core.DllImport.ScanningSdkStatus.SCANNING_SDK_OK)
+                if (status != ScanningSdkStatus.SCANNING_SDK_OK)
                 {
                     MvxTrace.Error("Local calculations failed for bundle {0} reason: {1}", bundle.Id, status);
                     return false;
