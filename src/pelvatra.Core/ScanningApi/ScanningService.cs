@@ -86,8 +86,7 @@ namespace pelvatra.Core.ScanningApi
                 }
             }
 
-            string result = Encoding.UTF8.GetString(errorBytes, 0, actualLength);
-            return result;
+            return Encoding.UTF8.GetString(errorBytes, 0, actualLength);
         }
 
         public ScanningSdkStatus StartCapturing(int bundleId, ScanningParamsExt scanningParams, DrawingParams drawingParams, bool isDatasetCapturing)

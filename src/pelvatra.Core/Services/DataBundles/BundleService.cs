@@ -494,8 +494,7 @@ namespace pelvatra.Core.Services.DataBundles
 					return null;
 				}
 
-				BundleInfo bundleInfo = jsonConverter.DeserializeObject<BundleInfo> (json);
-				return bundleInfo;
+				return jsonConverter.DeserializeObject<BundleInfo> (json);
 			} catch (Exception e) {
 				Mvx.Error ("Exception during getting bundle info: {0}", e);
 				return null;
@@ -515,8 +514,7 @@ namespace pelvatra.Core.Services.DataBundles
 					Mvx.Error ("Unable to read result_information.json file: {0}", resultInformationFile);
 					return null;
 				}
-				ResultInformation resultInformation = jsonConverter.DeserializeObject<ResultInformation> (json);
-				return resultInformation;
+				return jsonConverter.DeserializeObject<ResultInformation> (json);
 			} catch (Exception e) {
 				Mvx.Error ("Exception during getting result information: {0}", e);
 				return null;

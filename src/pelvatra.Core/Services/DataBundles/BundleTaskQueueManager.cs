@@ -37,11 +37,7 @@ namespace pelvatra.Core.Services.DataBundles
             bundleProcessingState.TryAdd(bundleId, new BlockingCollection<bool>());
             bundlesToProcess.Add(bundleId);
 
-            var resultTask = new Task<bool>(() =>
-            {
-                bool success = bundleProcessingState[bundleId].Take();
-                return success;
-            });
+            var resultTask = new Task<bool>(() => bundleProcessingState[bundleId].Take());
             resultTask.Start();
             return resultTask;
         }

@@ -19,8 +19,7 @@ namespace pelvatra.Core.Services.DataBundles
 
         public async Task<bool> CalculateAsync(int bundleId)
         {
-            bool result = await ProcessBundleAsync(bundleId);
-            return result;
+            return await ProcessBundleAsync(bundleId);
         }
 
         public bool IsCalculating()

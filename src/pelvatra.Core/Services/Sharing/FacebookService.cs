@@ -35,15 +35,13 @@ namespace pelvatra.Core.Services.Sharing
 
 		public async Task<bool> TryShareModelAsync(string token, string videoFile, string bundleName, string bundleDescription, PrivacyMode privacyMode) 
 		{
-			var result = await UploadVideoFileAsync (token, videoFile, bundleName, bundleDescription, privacyMode);
-			return result;
+			return await UploadVideoFileAsync (token, videoFile, bundleName, bundleDescription, privacyMode);
 		}
 
 		public async Task<bool> TryShareModelAsync(string token, string videoFile, string bundleName, string bundleDescription, PrivacyMode privacyMode, CancellationToken cancellationToken)
 		{
-			var result = await UploadVideoFileAsync (
+			return await UploadVideoFileAsync (
 				token, videoFile, bundleName, bundleDescription, privacyMode, cancellationToken);
-			return result;
 		}
 
 		public virtual Task<bool> TryShareLinkAsync(string link) 
