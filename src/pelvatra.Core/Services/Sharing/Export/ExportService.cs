@@ -148,7 +148,7 @@ namespace pelvatra.Core.Services.Sharing.Export
         {
             var exportStatus = new ExportStatus
             {
-                IsCompleted = (int)statusCode == 200
+                IsCompleted = statusCode == HttpStatusCode.OK
             };
 
             switch (statusCode)
