@@ -142,7 +142,7 @@ namespace pelvatra.Core.Services.Sharing
                 
                 fileStore.EnsureFolderExists(sketchPath);
 
-                convertModelToObj(srcPlyModelPath, sketchModelFile);
+                ConvertModelToObj(srcPlyModelPath, sketchModelFile);
                 fileStore.TryCopy(srcTexturePath, sketchTextureFile, overwrite: true);
 
                 if (!fileStore.Exists(sketchModelFile))
@@ -167,7 +167,7 @@ namespace pelvatra.Core.Services.Sharing
             });
         }
 
-        private void convertModelToObj(string srcPlyModelPath, string objFile)
+        private void ConvertModelToObj(string srcPlyModelPath, string objFile)
         {
             SharedLibrary.ModelSavingMethods.ConvertModelToObjForced(srcPlyModelPath, objFile);
         }
@@ -216,16 +216,16 @@ namespace pelvatra.Core.Services.Sharing
         private byte[] GetMultipartFormData(Dictionary<string, object> postParameters, string boundary)
         {
             Stream formDataStream = new System.IO.MemoryStream();
-            bool needsCLRF = false;
+            bool needsCRLF = false;
 
             foreach (var param in postParameters)
             {
                 // Add a CRLF to allow multiple parameters to be added.
                 // Skip it on the first parameter, add it to subsequent parameters.
-                if (needsCLRF)
+                if (needsCRLF)
                     formDataStream.Write(encoding.GetBytes("\r\n"), 0, encoding.GetByteCount("\r\n"));
 
-                needsCLRF = true;
+                needsCRLF = true;
 
                 if (param.Value is byte[])
                 {
