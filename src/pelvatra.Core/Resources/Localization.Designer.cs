@@ -248,9 +248,9 @@ namespace pelvatra.Core.Resources {
             }
         }
         
-        public static string BundleStateTaimedOut {
+        public static string BundleStateTimedOut {
             get {
-                return ResourceManager.GetString("BundleStateTaimedOut", resourceCulture);
+                return ResourceManager.GetString("BundleStateTimedOut", resourceCulture);
             }
         }
         

@@ -22,7 +22,7 @@ namespace pelvatra.Core.Utils
                 case BundleServerState.Failed:
                     return Localization.BundleStateFailed;
                 case BundleServerState.TimedOut:
-                    return Localization.BundleStateTaimedOut;
+                    return Localization.BundleStateTimedOut;
                 default:
                     return Localization.BundleStateUnknown;
             }
