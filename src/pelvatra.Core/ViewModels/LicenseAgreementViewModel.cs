@@ -61,7 +61,7 @@ namespace pelvatra.Core.ViewModels
             get { return Localization.LicenseAccept; }
         }
 
-        public string DesagreeLicenseButtonLabel
+        public string DisagreeLicenseButtonLabel
         {
             get { return Localization.LicenseDoNotAccept; }
         }
