@@ -374,9 +374,9 @@ namespace pelvatra.Core.Resources {
             }
         }
         
-        public static string DialigAnotherModelBeingProcessedNow {
+        public static string DialogAnotherModelBeingProcessedNow {
             get {
-                return ResourceManager.GetString("DialigAnotherModelBeingProcessedNow", resourceCulture);
+                return ResourceManager.GetString("DialogAnotherModelBeingProcessedNow", resourceCulture);
             }
         }
         
@@ -1916,9 +1916,9 @@ namespace pelvatra.Core.Resources {
             }
         }
         
-        public static string ServerUnrechableDialogMessage {
+        public static string ServerUnreachableDialogMessage {
             get {
-                return ResourceManager.GetString("ServerUnrechableDialogMessage", resourceCulture);
+                return ResourceManager.GetString("ServerUnreachableDialogMessage", resourceCulture);
             }
         }
         
@@ -2288,9 +2288,9 @@ namespace pelvatra.Core.Resources {
             }
         }
         
-        public static string TipReadAreas {
+        public static string TipRedAreas {
             get {
-                return ResourceManager.GetString("TipReadAreas", resourceCulture);
+                return ResourceManager.GetString("TipRedAreas", resourceCulture);
             }
         }
         

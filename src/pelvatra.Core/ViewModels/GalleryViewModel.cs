@@ -420,7 +420,7 @@ namespace pelvatra.Core.ViewModels {
                 return new MvxCommand(async () =>
                     {
                         if (scanningService.IsRunning || localCalculationService.IsCalculating()) {
-                            await userInteraction.AlertAsync(Localization.DialogPleaseWaitUntilFinishedCalculating, Localization.DialigAnotherModelBeingProcessedNow, Localization.OK);
+                            await userInteraction.AlertAsync(Localization.DialogPleaseWaitUntilFinishedCalculating, Localization.DialogAnotherModelBeingProcessedNow, Localization.OK);
                             return;
                         }
 

@@ -82,7 +82,7 @@ namespace pelvatra.Core.ViewModels
                 {
                     if (scanningService.IsRunning)
                     {
-                        await userInteraction.AlertAsync(Localization.DialogPleaseWaitUntilFinishedCalculating, Localization.DialigAnotherModelBeingProcessedNow, Localization.OK);
+                        await userInteraction.AlertAsync(Localization.DialogPleaseWaitUntilFinishedCalculating, Localization.DialogAnotherModelBeingProcessedNow, Localization.OK);
                         return;
                     }
 

@@ -907,7 +907,7 @@ namespace pelvatra.Core.ViewModels
         {
             if (nearSurface > 20 && nearSurface < 60 && !isShownTipForRedSurface && percentsComplete > 20)
             {
-                notificationService.ShowTip(Localization.TipReadAreas, 7000, 50);
+                notificationService.ShowTip(Localization.TipRedAreas, 7000, 50);
 
                 isShownTipForRedSurface = true;
             }

@@ -366,14 +366,14 @@ namespace pelvatra.Core.ViewModels.DisplayItems.Panels
 						}
 						else
 						{
-							showSuggestChangeServerMessage = await userInteraction.ConfirmAsync(Localization.ServerUnrechableDialogMessage, Localization.ServerUnreachableDialogTitle, "OK", "Cancel");
+							showSuggestChangeServerMessage = await userInteraction.ConfirmAsync(Localization.ServerUnreachableDialogMessage, Localization.ServerUnreachableDialogTitle, "OK", "Cancel");
 						}
 					}
 					catch (Exception e)
 					{
 						Mvx.Error("Testing new server failed:{0}", e.Message);
 
-						showSuggestChangeServerMessage = await userInteraction.ConfirmAsync(Localization.ServerUnrechableDialogMessage, Localization.ServerUnreachableDialogTitle, "OK", "Cancel");
+						showSuggestChangeServerMessage = await userInteraction.ConfirmAsync(Localization.ServerUnreachableDialogMessage, Localization.ServerUnreachableDialogTitle, "OK", "Cancel");
 					}
 
 					if (showSuggestChangeServerMessage)
