@@ -52,7 +52,7 @@ namespace pelvatra.Core.Services.Auth
                 var user = new User { Email = response.Content.username, IsAnonymous = true };
                 DataExtensions.EncryptPassword(user, response.Content.password);
                 CreateUser(user);
-                appParamsService.SaveParameters(countModelsForAnonymousAccount: response.Content.scan_limit);
+                appParamsService.SaveParameters(null, null, null, null, null, null, null, null, null, null, response.Content.scan_limit, null);
                 return UserServiceResponse.OkResponse();
             }
 
@@ -217,7 +217,7 @@ namespace pelvatra.Core.Services.Auth
         public void DecreaseModelsForAnonymousAccount(int count)
         {
             var current = appParamsService.GetParameters().CountModelsForAnonymousAccount;
-            appParamsService.SaveParameters(countModelsForAnonymousAccount: current - count);
+            appParamsService.SaveParameters(null, null, null, null, null, null, null, null, null, null, current - count, null);
         }
 
         public bool CanUseAnonymousAccount()
@@ -298,7 +298,7 @@ namespace pelvatra.Core.Services.Auth
 
         private void PreventToUseAnonymousAccount()
         {
-            appParamsService.SaveParameters(countModelsForAnonymousAccount: 0);
+            appParamsService.SaveParameters(null, null, null, null, null, null, null, null, null, null, 0, null);
         }
     }
 }
